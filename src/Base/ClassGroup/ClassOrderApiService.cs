@@ -1,0 +1,49 @@
+using JalleLor.Base.ClassGroup.Entities;
+using JalleLor.Base.ClassGroup.Dtos;
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+using OSharp.AspNetCore;
+using OSharp.AspNetCore.UI;
+using OSharp.AspNetCore.Mvc;
+using OSharp.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc;
+
+using OSharp.Data;
+using OSharp.Core.Options;
+using OSharp.Entity;
+using OSharp.Authorization;
+using OSharp.Authorization.Defaults;
+using OSharp.Authorization.Functions;
+using OSharp.Authorization.Modules;
+using OSharp.Authorization.Entities;
+using OSharp.Filter;
+using OSharp.Mapping;
+using JalleLor.Core;
+using Microsoft.Extensions.DependencyInjection;
+using OSharp.Utility.Extensions;
+using JalleLor.Core.Extensions;
+using OSharp.Utility.Logging;
+using OSharp.Utility.Logging.Abstractions;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Caching.Distributed;
+
+namespace JalleLor.Application.Base.ClassGroup
+{
+    /// <summary>
+    /// 工厂模型-排班顺序管理业务服务
+    /// </summary>
+    [ModuleInfo(Position = "ClassGroups", PositionName = "班组排班模块")]
+    [Description("工厂模型-排班顺序管理")]
+    public class ClassOrderApiService : ClassGroupApiServiceBase<HT_BASE_CLASSORDER, HT_BASE_CLASSORDERInputDto, HT_BASE_CLASSORDEROutputDto, int>
+    {
+        /// <summary>
+        /// 初始化一个<see cref="ClassOrderApiService"/>类型的新实例
+        /// </summary>
+        public ClassOrderApiService(IServiceProvider provider)
+            : base(provider)
+        {
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using JalleLor.Base.ClassGroup.Entities;
+using JalleLor.Base.ClassGroup.Dtos;
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+using OSharp.AspNetCore;
+using OSharp.AspNetCore.UI;
+using OSharp.AspNetCore.Mvc;
+using OSharp.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc;
+
+using OSharp.Data;
+using OSharp.Core.Options;
+using OSharp.Entity;
+using OSharp.Authorization;
+using OSharp.Authorization.Defaults;
+using OSharp.Authorization.Functions;
+using OSharp.Authorization.Modules;
+using OSharp.Authorization.Entities;
+using OSharp.Filter;
+using OSharp.Mapping;
+using JalleLor.Core;
+using Microsoft.Extensions.DependencyInjection;
+using OSharp.Utility.Extensions;
+using JalleLor.Core.Extensions;
+using OSharp.Utility.Logging;
+using OSharp.Utility.Logging.Abstractions;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Caching.Distributed;
+
+namespace JalleLor.Application.Base.ClassGroup
+{
+    /// <summary>
+    /// 工厂模型-班次信息管理业务服务
+    /// </summary>
+    [ModuleInfo(Position = "ClassGroups", PositionName = "班组排班模块")]
+    [Description("工厂模型-班次信息管理")]
+    public class ShiftTimeApiService : ClassGroupApiServiceBase<HT_BASE_SHIFTTIME, HT_BASE_SHIFTTIMEInputDto, HT_BASE_SHIFTTIMEOutputDto, int>
+    {
+        /// <summary>
+        /// 初始化一个<see cref="ShiftTimeApiService"/>类型的新实例
+        /// </summary>
+        public ShiftTimeApiService(IServiceProvider provider)
+            : base(provider)
+        {
+        }
+    }
+}

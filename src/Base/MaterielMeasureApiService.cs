@@ -1,0 +1,33 @@
+using JalleLor.Doc.File.Dtos;
+using JalleLor.Doc.File.Entities;
+using OSharp.AspNetCore.Mvc.Filters;
+using System;
+using System.ComponentModel;
+using JalleLor.Core.Utils;
+using JalleLor.Core;
+using OSharp.Filter;
+using OSharp.Entity;
+using OSharp.Data;
+using OSharp.AspNetCore.UI;
+using OSharp.AspNetCore;
+using OSharp.Authorization.Datas;
+using Microsoft.AspNetCore.Mvc;
+using OSharp.Authorization.Modules;
+using JalleLor.Materirels.Entities;
+using JalleLor.Materirels.Dtos;
+
+namespace JalleLor.Application.Base
+{
+    /// <summary>
+    /// 物料单位转换服务接口
+    /// </summary>
+    [ModuleInfo(Position = "Materiels", PositionName = "物料管理模块")]
+    [Description("工厂模型-物料单位转换表")]
+    public class MaterielMeasureApiService : BaseModelApiService<HT_BASE_MATERIELMEASURE, HT_BASE_MATERIELMEASUREInputDto, HT_BASE_MATERIELMEASUREOutputDto, string>
+    {
+        public MaterielMeasureApiService(IServiceProvider provider)
+            : base(provider)
+        {
+        }
+    }
+}

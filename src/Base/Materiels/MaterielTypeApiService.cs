@@ -1,0 +1,49 @@
+using JalleLor.Materirels.Entities;
+using JalleLor.Materirels.Dtos;
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+using OSharp.AspNetCore;
+using OSharp.AspNetCore.UI;
+using OSharp.AspNetCore.Mvc;
+using OSharp.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc;
+
+using OSharp.Data;
+using OSharp.Core.Options;
+using OSharp.Entity;
+using OSharp.Authorization;
+using OSharp.Authorization.Defaults;
+using OSharp.Authorization.Functions;
+using OSharp.Authorization.Modules;
+using OSharp.Authorization.Entities;
+using OSharp.Filter;
+using OSharp.Mapping;
+using JalleLor.Core;
+using Microsoft.Extensions.DependencyInjection;
+using OSharp.Utility.Extensions;
+using JalleLor.Core.Extensions;
+using OSharp.Utility.Logging;
+using OSharp.Utility.Logging.Abstractions;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Caching.Distributed;
+
+namespace JalleLor.Application.Base.Materiels
+{
+    /// <summary>
+    /// 工厂模型-物料类型管理业务服务
+    /// </summary>
+    [ModuleInfo(Position = "Materiels", PositionName = "物料管理模块")]
+    [Description("工厂模型-物料类型管理")]
+    public class MaterielTypeApiService : BaseModelApiService<HT_BASE_MATERIELTYPE, HT_BASE_MATERIELTYPEInputDto, HT_BASE_MATERIELTYPEOutputDto, string>
+    {
+        /// <summary>
+        /// 初始化一个<see cref="MaterielTypeApiService"/>类型的新实例
+        /// </summary>
+        public MaterielTypeApiService(IServiceProvider provider)
+            : base(provider)
+        {
+        }
+    }
+}
