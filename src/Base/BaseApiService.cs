@@ -1,8 +1,4 @@
-using JalleLor.Admin.BasicManage.Dtos;
-using JalleLor.BasicManage.Dtos;
-using JalleLor.BasicManage.Entities;
 using JalleLor.Core;
-using JalleLor.Core.Extensions;
 using JalleLor.Framework.Dapper;
 
 using Microsoft.AspNetCore.Mvc;
@@ -14,11 +10,9 @@ using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
-using OSharp.Collections;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;
-using OSharp.Utility.Security;
 
 using System;
 using System.ComponentModel;

@@ -1,7 +1,5 @@
 using JalleLor.BaseModal.Company.Dtos;
 using JalleLor.BaseModal.Company.Entities;
-using JalleLor.Doc.File.Dtos;
-using JalleLor.Doc.File.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using System;
 using System.ComponentModel;
@@ -12,7 +10,6 @@ using OSharp.Entity;
 using OSharp.Data;
 using OSharp.AspNetCore.UI;
 using OSharp.AspNetCore;
-using OSharp.Authorization.Datas;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.Authorization.Modules;
 

@@ -1,5 +1,3 @@
-using JalleLor.Doc.File.Dtos;
-using JalleLor.Doc.File.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using System;
 using System.ComponentModel;
@@ -10,7 +8,6 @@ using OSharp.Entity;
 using OSharp.Data;
 using OSharp.AspNetCore.UI;
 using OSharp.AspNetCore;
-using OSharp.Authorization.Datas;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.Authorization.Modules;
 using JalleLor.Materirels.Entities;

@@ -9,7 +9,6 @@ using OSharp.AspNetCore.UI;
 using OSharp.Data;
 using OSharp.Authorization.Modules;
 using OSharp.Filter;
-using OSharp.Utility.Extensions;
 using JalleLor.Materirels.Entities;
 using JalleLor.Materirels.Dtos;
 using OSharp.Extensions;
