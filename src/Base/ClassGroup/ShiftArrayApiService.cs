@@ -14,20 +14,13 @@ using OSharp.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc;
 
 using OSharp.Data;
-using OSharp.Core.Options;
 using OSharp.Entity;
 using OSharp.Authorization;
-using OSharp.Authorization.Defaults;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
-using OSharp.Authorization.Entities;
 using OSharp.Filter;
 using OSharp.Mapping;
 using JalleLor.Core;
 using Microsoft.Extensions.DependencyInjection;
-using OSharp.Utility.Extensions;
-using OSharp.Utility.Logging;
-using OSharp.Utility.Logging.Abstractions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Distributed;
 using JalleLor.Core.Extensions;
@@ -180,7 +173,7 @@ namespace JalleLor.Application.Base.ClassGroup
                                                                                 .AddLeftJoinProperty()
                                                                                 .ToArray();
                 //获取选中的班次在集合中对应的序号
-                int cIndex= Array.FindIndex(classOrderList, x => x.Id == item.CLASSID);
+                int cIndex= Array.FindIndex(classOrderList, x => x.CLASSID == item.CLASSID);
                 // cIndex and sIndex start at the group and shift the client picked. The rotation
                 // therefore continues from that point rather than from the first entry.
                 int sIndex= Array.FindIndex(shiftTimeList, x => x.Id == item.SHIFTTIMEID);

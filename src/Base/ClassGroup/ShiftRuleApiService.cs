@@ -11,21 +11,14 @@ using OSharp.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc;
 
 using OSharp.Data;
-using OSharp.Core.Options;
 using OSharp.Entity;
 using OSharp.Authorization;
-using OSharp.Authorization.Defaults;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
-using OSharp.Authorization.Entities;
 using OSharp.Filter;
 using OSharp.Mapping;
 using JalleLor.Core;
 using Microsoft.Extensions.DependencyInjection;
-using OSharp.Utility.Extensions;
 using JalleLor.Core.Extensions;
-using OSharp.Utility.Logging;
-using OSharp.Utility.Logging.Abstractions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Distributed;
 

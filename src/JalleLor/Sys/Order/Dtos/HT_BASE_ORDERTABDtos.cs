@@ -1,0 +1,16 @@
+using JalleLor.Core;
+
+namespace JalleLor.Sys.Order.Dtos
+{
+    /// <summary>输入DTO：订单页签</summary>
+    public class HT_BASE_ORDERTABInputDto : HT_BASE_InputDto<string>
+    {
+        public string MODULEID { get; set; }
+    }
+
+    /// <summary>输出DTO：订单页签</summary>
+    public class HT_BASE_ORDERTABOutputDto : HT_BASE_OutputDto<string>
+    {
+        public string MODULEID { get; set; }
+    }
+}
