@@ -11,6 +11,7 @@ builder.Services.AddApiServices()
     .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
 WebApplication app = builder.Build();
+app.UseStaticFiles();
 app.UseOSharp();
 app.UseAuthentication();
 app.UseAuthorization();

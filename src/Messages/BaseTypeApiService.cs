@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Mvc;
 using OSharp.AspNetCore.Mvc;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.Filter;
 

@@ -4,7 +4,6 @@ using JalleLor.Core;
 
 using OSharp.AspNetCore.Mvc;
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 
 namespace JalleLor.Application.Messages

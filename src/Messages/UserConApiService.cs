@@ -17,7 +17,6 @@ using OSharp.Dependency;
 using OSharp.Entity;
 using OSharp.Filter;
 using OSharp.Identity;
-using OSharp.Identity.Entities;
 
 using JalleLor.Identity.Entities;
 using JalleLor.Messages.Dtos;

@@ -1,6 +1,6 @@
 // Sign-in stand-in: the program has no login service of its own. A request that carries
 // "Authorization: Bearer <user name>" is signed in as that user of the User table, with its id,
-// user name and nick name as claims; any other request stays anonymous.
+// user name, nick name and organisation code as claims; any other request stays anonymous.
 using System.Security.Claims;
 using System.Text.Encodings.Web;
 using JalleLor.Identity.Entities;
@@ -38,7 +38,8 @@ namespace JalleLor.Stubs.Identity
             {
                 new Claim(ClaimTypes.NameIdentifier, user.Id.ToString()),
                 new Claim(ClaimTypes.Name, user.UserName),
-                new Claim(ClaimTypes.GivenName, user.NickName ?? user.UserName)
+                new Claim(ClaimTypes.GivenName, user.NickName ?? user.UserName),
+                new Claim(JalleLor.Core.Extensions.IdentityExtensions.OrgCodeClaimType, user.OrgCode ?? string.Empty)
             }, SchemeName);
             return AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName));
         }

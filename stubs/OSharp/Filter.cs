@@ -85,6 +85,16 @@ namespace OSharp.Filter
         public FilterGroup FilterGroup { get; set; } = new FilterGroup();
 
         public PageCondition PageCondition { get; set; } = new PageCondition();
+
+        /// <summary>Sorts by <paramref name="conditions"/> when the request names no sort of its own.</summary>
+        public void AddDefaultSortCondition(params SortCondition[] conditions)
+        {
+            PageCondition ??= new PageCondition();
+            if (PageCondition.SortConditions == null || PageCondition.SortConditions.Length == 0)
+            {
+                PageCondition.SortConditions = conditions;
+            }
+        }
     }
 
     public class PageData<T>

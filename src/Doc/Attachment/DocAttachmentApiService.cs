@@ -13,7 +13,6 @@ using OSharp.Data;
 using OSharp.AspNetCore.UI;
 using OSharp.AspNetCore;
 using OSharp.Authorization;
-using OSharp.Authorization.Datas;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.Authorization.Modules;
 using Microsoft.Extensions.DependencyInjection;
@@ -72,23 +71,23 @@ namespace JalleLor.Application.Doc.Attachment
                 {
                     hostingEnvironment.WebRootPath = DradarelPath.Combine(hostingEnvironment.ContentRootPath, "wwwroot");
                 }
-                string uploadRoot = System.IO.Path.GetFullPath(DradarelPath.Combine(hostingEnvironment.WebRootPath, "UploadFiles"))
-                    .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
-                string path = System.IO.Path.GetFullPath(DradarelPath.Combine(hostingEnvironment.WebRootPath, scopeFolderPath));
-                string trimmedPath = path.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+                string uploadRoot = global::System.IO.Path.GetFullPath(DradarelPath.Combine(hostingEnvironment.WebRootPath, "UploadFiles"))
+                    .TrimEnd(global::System.IO.Path.DirectorySeparatorChar, global::System.IO.Path.AltDirectorySeparatorChar);
+                string path = global::System.IO.Path.GetFullPath(DradarelPath.Combine(hostingEnvironment.WebRootPath, scopeFolderPath));
+                string trimmedPath = path.TrimEnd(global::System.IO.Path.DirectorySeparatorChar, global::System.IO.Path.AltDirectorySeparatorChar);
                 if (!string.Equals(trimmedPath, uploadRoot, StringComparison.Ordinal)
-                    && !path.StartsWith(uploadRoot + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    && !path.StartsWith(uploadRoot + global::System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
                 {
                     ajaxResult.Type = AjaxResultType.Error;
                     ajaxResult.Content = "附件存储相对路径参数无效";
                     return ajaxResult;
                 }
-                if (!System.IO.Directory.Exists(path))
+                if (!global::System.IO.Directory.Exists(path))
                 {
-                    System.IO.Directory.CreateDirectory(path);
+                    global::System.IO.Directory.CreateDirectory(path);
                 }
-                var fileName = System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
-                string fileServerName = System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + System.IO.Path.GetExtension(fileName);
+                var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
+                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
                 using (var stream = new System.IO.FileStream(serverpath, System.IO.FileMode.Create))
                 {
@@ -136,7 +135,7 @@ namespace JalleLor.Application.Doc.Attachment
                 }
 
                 //内容类型检查
-                string postfix = System.IO.Path.GetExtension(uploadFilesInputDto.file.FileName);
+                string postfix = global::System.IO.Path.GetExtension(uploadFilesInputDto.file.FileName);
                 if (!string.IsNullOrEmpty(docAttachmentCon.ALLOW_POSTFIX) && docAttachmentCon.ALLOW_POSTFIX.IndexOf(postfix, StringComparison.OrdinalIgnoreCase) == -1)
                 {
                     ajaxResult.Type = AjaxResultType.Error;
@@ -149,12 +148,12 @@ namespace JalleLor.Application.Doc.Attachment
                     hostingEnvironment.WebRootPath = DradarelPath.Combine(hostingEnvironment.ContentRootPath, "wwwroot");
                 }
                 string path = DradarelPath.Combine(hostingEnvironment.WebRootPath, scopeFolderPath);
-                if (!System.IO.Directory.Exists(path))
+                if (!global::System.IO.Directory.Exists(path))
                 {
-                    System.IO.Directory.CreateDirectory(path);
+                    global::System.IO.Directory.CreateDirectory(path);
                 }
-                var fileName = System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
-                string fileServerName = System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + System.IO.Path.GetExtension(fileName);
+                var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
+                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
                 using (var stream = new System.IO.FileStream(serverpath, System.IO.FileMode.Create))
                 {

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using OSharp.AspNetCore;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Datas;
 using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Entity;

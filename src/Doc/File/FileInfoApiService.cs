@@ -66,7 +66,7 @@ namespace JalleLor.Application.Doc.File
 
             body.request.AddDefaultSortCondition(new SortCondition[]
             {
-                new SortCondition("DOC_DESC", System.ComponentModel.ListSortDirection.Ascending)
+                new SortCondition("DOC_DESC", global::System.ComponentModel.ListSortDirection.Ascending)
             });
             if (body.dto == null)
             {

@@ -156,7 +156,7 @@ namespace JalleLor.Application.Doc.File
                 try
                 {
                     List<HT_DOC_FILE_INFO> insertList = new List<HT_DOC_FILE_INFO>();
-                    if (System.IO.File.Exists(filePath))
+                    if (global::System.IO.File.Exists(filePath))
                     {
                         if (uploadType == "newFile")
                         {
@@ -235,9 +235,9 @@ namespace JalleLor.Application.Doc.File
                             }
                             filehis.DOC_DESC = String.Join(".", fileInfos);
                             var hisSavePath = DradarelPath.Combine(newPath, filehis.DOC_DESC);
-                            if (!System.IO.File.Exists(hisSavePath))
+                            if (!global::System.IO.File.Exists(hisSavePath))
                             {
-                                System.IO.File.Move(oldfilepath, hisSavePath);
+                                global::System.IO.File.Move(oldfilepath, hisSavePath);
 
                                 info.LastUpdatedTime = DateTime.Now;
                                 info.LastUpdatedUser = CurrentUser.GetNickName();
@@ -294,9 +294,9 @@ namespace JalleLor.Application.Doc.File
                 }
                 catch (Exception ex)
                 {
-                    if (System.IO.File.Exists(filePath))
+                    if (global::System.IO.File.Exists(filePath))
                     {
-                        System.IO.File.Delete(filePath);
+                        global::System.IO.File.Delete(filePath);
                     }
 
                     return new AjaxResult("发生异常：" + ex.Message, AjaxResultType.Error);
@@ -323,16 +323,16 @@ namespace JalleLor.Application.Doc.File
             var htmlFile = excelFile.Replace(fileInfo.DOC_POSTFIX, $"{fileInfo.DOC_VERSION}.html");
 
             //逻辑判断文件是否存在
-            if (System.IO.File.Exists(excelFile))
+            if (global::System.IO.File.Exists(excelFile))
             {
-                if (!System.IO.File.Exists(htmlFile))
+                if (!global::System.IO.File.Exists(htmlFile))
                 {
                     var unsafeChars = new[] { '"', '%', '\r', '\n' };
                     if (excelFile.IndexOfAny(unsafeChars) >= 0 || htmlFile.IndexOfAny(unsafeChars) >= 0)
                     {
                         return new AjaxResult("转换预览失败", AjaxResultType.Error);
                     }
-                    var strCmd = new System.Text.StringBuilder();
+                    var strCmd = new global::System.Text.StringBuilder();
                     strCmd.Append($"\"{hostingEnvironment.ContentRootPath}\\controls\\OfficeTools\\OfficeTools.exe\" ");
                     strCmd.Append("\"{0}\" ");
                     strCmd.Append("\"{1}\" ");
@@ -388,7 +388,7 @@ namespace JalleLor.Application.Doc.File
                     if (ids.Length == 1)
                     {
                         var fileInfo = HT_DOC_FILE_INFORepository.QueryAsNoTracking(c => ids[0] == c.Id).Where(a => a.DOC_BELONG_FLAG == 0).FirstOrDefault();
-                        if (System.IO.File.Exists(DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC)))
+                        if (global::System.IO.File.Exists(DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC)))
                         {
                             fileName = DradarelPath.Combine(fileInfo.DOC_PATH, fileInfo.DOC_DESC);
                         }
@@ -520,10 +520,10 @@ namespace JalleLor.Application.Doc.File
                     {
                         var filePath = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC);
 
-                        if (System.IO.File.Exists(filePath))
+                        if (global::System.IO.File.Exists(filePath))
                         {
                             var newPath = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, name + fileInfo.DOC_POSTFIX);
-                            System.IO.File.Move(filePath, newPath);
+                            global::System.IO.File.Move(filePath, newPath);
                             fileInfo.DOC_DESC = name + fileInfo.DOC_POSTFIX;
                             fileInfo.DOC_CATEGORY_CODE = cat;
                             fileInfo.LastUpdatedTime = DateTime.Now;
@@ -623,7 +623,7 @@ namespace JalleLor.Application.Doc.File
                     var oldFilePath = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC);
                     var newPath = DradarelPath.Combine(UploadBase, newFolderInfo.DOC_FOLDER_PATH, fileInfo.DOC_DESC);
                     //先调整物理文件位置
-                    System.IO.File.Move(oldFilePath, newPath);
+                    global::System.IO.File.Move(oldFilePath, newPath);
 
                     fileInfo.DOC_FOLDER_CODE = newFolderInfo.Id;
                     HT_DOC_FILE_INFORepository.Update(fileInfo.MapTo<HT_DOC_FILE_INFO>());
@@ -779,19 +779,19 @@ namespace JalleLor.Application.Doc.File
                     foreach (var file in files)
                     {
                         string savePath = DradarelPath.Combine(UploadBase, file.DOC_PATH, file.DOC_DESC);
-                        if (System.IO.File.Exists(savePath))
+                        if (global::System.IO.File.Exists(savePath))
                         {
-                            System.IO.File.Delete(savePath); //删除物理目录文件及相关历史文件
+                            global::System.IO.File.Delete(savePath); //删除物理目录文件及相关历史文件
                         }
                         deleteList.Add(file.Id);
                     }
                     foreach (var file in hisfiles)
                     {
                         string savePath = DradarelPath.Combine(UploadBase, file.DOC_PATH, file.DOC_DESC);
-                        if (System.IO.File.Exists(savePath))
+                        if (global::System.IO.File.Exists(savePath))
                         {
 
-                            System.IO.File.Delete(savePath); //删除物理目录文件
+                            global::System.IO.File.Delete(savePath); //删除物理目录文件
                         }
                         deleteHisList.Add(file.Id);
                     }
@@ -1024,7 +1024,7 @@ namespace JalleLor.Application.Doc.File
         /// <param name="Level">压缩等级,整数：压缩比率越高，文件越小，但是压缩时间越长。0-9的范围。9时的压缩比是最大的。</param>
         private void ZipFileMain(string[] filenames, string[] fileName, string name, int Level)
         {
-            ZipOutputStream zipstream = new ZipOutputStream(System.IO.File.Create(name));
+            ZipOutputStream zipstream = new ZipOutputStream(global::System.IO.File.Create(name));
             Crc32 crc = new Crc32();
             zipstream.SetLevel(Level);
             try
@@ -1032,7 +1032,7 @@ namespace JalleLor.Application.Doc.File
                 int i = 0;
                 foreach (string filename in filenames)
                 {
-                    FileStream fs = System.IO.File.OpenRead(filename);
+                    FileStream fs = global::System.IO.File.OpenRead(filename);
                     byte[] buffer = new byte[fs.Length];
                     fs.Read(buffer, 0, buffer.Length);
 
@@ -1065,7 +1065,7 @@ namespace JalleLor.Application.Doc.File
             {
                 strFile += Path.DirectorySeparatorChar;
             }
-            ZipOutputStream outstream = new ZipOutputStream(System.IO.File.Create(strZip));
+            ZipOutputStream outstream = new ZipOutputStream(global::System.IO.File.Create(strZip));
             //方法开始
             outstream.SetLevel(6);
             zip(strFile, outstream, strFile);
@@ -1088,7 +1088,7 @@ namespace JalleLor.Application.Doc.File
                 }
                 else // 否则直接压缩文件
                 {
-                    FileStream fs = System.IO.File.OpenRead(file);
+                    FileStream fs = global::System.IO.File.OpenRead(file);
 
                     byte[] buffer = new byte[fs.Length];
                     fs.Read(buffer, 0, buffer.Length);

@@ -10,7 +10,6 @@ using OSharp.Entity;
 using OSharp.Data;
 using OSharp.AspNetCore.UI;
 using OSharp.AspNetCore;
-using OSharp.Authorization.Datas;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.Authorization.Modules;
 using Microsoft.Extensions.DependencyInjection;

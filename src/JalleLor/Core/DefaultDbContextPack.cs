@@ -27,7 +27,7 @@ namespace JalleLor.Core
             context.Database.EnsureCreated();
             if (!context.Set<User>().Any(u => u.UserName == "admin"))
             {
-                context.Set<User>().Add(new User { UserName = "admin", NickName = "管理员" });
+                context.Set<User>().Add(new User { UserName = "admin", NickName = "管理员", IsSystem = true });
                 context.SaveChanges();
             }
             IsEnabled = true;

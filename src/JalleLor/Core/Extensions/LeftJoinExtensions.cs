@@ -18,9 +18,17 @@ namespace JalleLor.Core.Extensions
             ForeignKey = foreignKey;
         }
 
+        /// <summary>Reads the joined row's <paramref name="joinedProperty"/> instead of the property of the same name.</summary>
+        public LeftJoinAttribute(Type entityType, string foreignKey, string joinedProperty) : this(entityType, foreignKey)
+        {
+            JoinedProperty = joinedProperty;
+        }
+
         public Type EntityType { get; }
 
         public string ForeignKey { get; }
+
+        public string JoinedProperty { get; }
     }
 
     public static class LeftJoinExtensions
@@ -41,7 +49,7 @@ namespace JalleLor.Core.Extensions
                     continue;
                 }
                 PropertyInfo foreignKey = typeof(T).GetProperty(join.ForeignKey);
-                PropertyInfo joinedId = join.EntityType.GetProperty("Id"), joinedValue = join.EntityType.GetProperty(property.Name);
+                PropertyInfo joinedId = join.EntityType.GetProperty("Id"), joinedValue = join.EntityType.GetProperty(join.JoinedProperty ?? property.Name);
                 Array keys = rows.Select(r => foreignKey.GetValue(r)).Where(k => k != null).Distinct().Select(k => Convert.ChangeType(k, joinedId.PropertyType)).ToArray();
                 Array typedKeys = Array.CreateInstance(joinedId.PropertyType, keys.Length);
                 Array.Copy(keys, typedKeys, keys.Length);
