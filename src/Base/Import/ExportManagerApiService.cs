@@ -1,28 +1,13 @@
 using Dapper;
 
-using JalleLor.Application.Service.Dtos;
-using JalleLor.Application.Service.Entities;
 using JalleLor.Base.Import.Dtos;
 using JalleLor.Base.Import.Entities;
 using JalleLor.Core.Export;
 using JalleLor.Core.Import;
-using JalleLor.Core.MasterData.Base;
-using JalleLor.Core.MasterData.HTMD;
-using JalleLor.Core.MasterData.TPOC;
-using JalleLor.Core.Message;
 using JalleLor.Core.Service;
 using JalleLor.Framework.Dapper;
 using JalleLor.Framework.Extensions;
 using JalleLor.Framework.Message;
-using JalleLor.Framework.Message.Params;
-using JalleLor.Framework.Message.Service;
-using JalleLor.Framework.Redis;
-using JalleLor.Sys.Core.Devs;
-using JalleLor.Sys.Core.Device;
-using JalleLor.Sys.Core.Devs.DevStations;
-using JalleLor.Sys.Task.Entities;
-using JalleLor.Sys.WorkFlow.Entities;
-using JalleLor.Sys.WorkFlow.Services;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -38,7 +23,6 @@ using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Filter;
 using OSharp.Identity;
-using OSharp.Logging;
 using OSharp.Mapping;
 
 using System.Collections.Concurrent;
@@ -48,47 +32,24 @@ using System.Linq.Expressions;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using JalleLor.Framework.HttpClient;
 using HttpClient = System.Net.Http.HttpClient;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
-using MongoDB.Driver;
-using JalleLor.Framework.Core;
-using JalleLor.App.Warehouse.OpticsMaterial.Dtos.Store;
-using JalleLor.App.Warehouse.OpticsMaterial.Entities.Store;
 using System.Text.Json;
-using JalleLor.Application.Service.Dtos.HTKanban;
-using JalleLor.Core.Iqc;
-using JalleLor.Framework.Core.Converter;
 using System;
-using JalleLor.Core.XMLReport;
-using OSharp.Excel;
-using OSharp.Entity.DataPermissions;
 using NPOI.HSSF.Util;
-using JalleLor.Core.Qus.Dtos;
 using System.IO.Compression;
 using System.Text.Json.Serialization;
-using JalleLor.Application.TPOC;
 using OSharp.Core.Options;
 using Org.BouncyCastle.Asn1.X509;
 using JalleLor.Sys.Order.Entities;
 
-using RedisCaching = JalleLor.Framework.Redis.ICaching;
-using Microsoft.Data.SqlClient;
 using LogOP = Microsoft.Extensions.Logging.LogLevel;
-using JalleLor.Sys.Services.Service;
 using System.Net.Mail;
-using JalleLor.Application.Service.Entities.Eis;
-using JalleLor.Application.Service.Entities.HTGIS;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using Polly;
-using JalleLor.Application.FileUploader;
-using JalleLor.Base.Import.Services;
-using JalleLor.Application.Tpoc.HttpRequest;
-using FreeSql.Internal.Model;
 //导出管理
 namespace JalleLor.Application.Base.Import
 {

@@ -1,26 +1,11 @@
 using Dapper;
 
-using JalleLor.Application.Service.Dtos;
-using JalleLor.Application.Service.Entities;
 using JalleLor.Base.Import.Dtos;
 using JalleLor.Base.Import.Entities;
-using JalleLor.Core.MasterData.Base;
-using JalleLor.Core.MasterData.HTMD;
-using JalleLor.Core.MasterData.TPOC;
-using JalleLor.Core.Message;
 using JalleLor.Core.Service;
 using JalleLor.Framework.Dapper;
 using JalleLor.Framework.Extensions;
 using JalleLor.Framework.Message;
-using JalleLor.Framework.Message.Params;
-using JalleLor.Framework.Message.Service;
-using JalleLor.Framework.Redis;
-using JalleLor.Sys.Core.Devs;
-using JalleLor.Sys.Core.Device;
-using JalleLor.Sys.Core.Devs.DevStations;
-using JalleLor.Sys.Task.Entities;
-using JalleLor.Sys.WorkFlow.Entities;
-using JalleLor.Sys.WorkFlow.Services;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -36,7 +21,6 @@ using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Filter;
 using OSharp.Identity;
-using OSharp.Logging;
 using OSharp.Mapping;
 
 using System.Collections.Concurrent;
@@ -46,17 +30,10 @@ using System.Linq.Expressions;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using JalleLor.Framework.HttpClient;
 using HttpClient = System.Net.Http.HttpClient;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
-using MongoDB.Driver;
-using JalleLor.Framework.Core;
 
-using RedisCaching = JalleLor.Framework.Redis.ICaching;
-using Microsoft.Data.SqlClient;
-using LogOP = Microsoft.Extensions.Logging.LogLevel; using Npgsql.Internal;
-using OSharp.Excel; using System;
 //导入列管理
 namespace JalleLor.Application.Base.Import
 {

@@ -3,7 +3,6 @@ using JalleLor.Base.Import.Entities;
 using JalleLor.Core.Import;
 using JalleLor.Core.Utils;
 using JalleLor.Framework.Dapper;
-using JalleLor.Framework.Extensions.String;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +10,6 @@ using Microsoft.Extensions.Logging;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
-using OSharp.AutoMapper;
 using OSharp.Data;
 using OSharp.Entity;
 using System.Data;
@@ -305,7 +303,7 @@ namespace JalleLor.Application.Base.Import
                                     }
                                     catch (Exception ex)
                                     {
-                                        Logger.LogError(ex.Message, ex);
+                                        Logger.LogError(ex, ex.Message);
                                         return new OperationResult(OperationResultType.Error, "外键条件错误：" + fkTableSql).ToAjaxResult();
                                     }
                                 }
@@ -613,14 +611,14 @@ namespace JalleLor.Application.Base.Import
             {
                 if (!string.IsNullOrEmpty(oldPath))
                 {
-                    System.IO.File.Delete(webRootPath + oldPath);
+                    global::System.IO.File.Delete(ElroTia.Combine(webRootPath, oldPath));
                 }
                 result.Message = "上传成功！";
                 result.ResultType = OperationResultType.Success;
             }
             else
             {
-                System.IO.File.Delete(webRootPath + savePath);
+                global::System.IO.File.Delete(ElroTia.Combine(webRootPath, savePath));
                 result.ResultType = OperationResultType.Error;
             }
 

@@ -12,7 +12,6 @@ using OSharp.AspNetCore.UI;
 using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Filter;
-using JalleLor.Application.Message;
 using JalleLor.Base.Import.Entities;
 using JalleLor.Base.Import.Dtos;
 using JalleLor.Application.Base.Import;
@@ -21,7 +20,6 @@ using OSharp.Authorization;
 using System.Linq.Expressions;
 using System.Text;
 using System.Threading.Tasks;
-using JalleLor.Base.Enum.HT_BASE;
 
 namespace JalleLor.Application.Base.Import
 {
@@ -124,10 +122,10 @@ namespace JalleLor.Application.Base.Import
             foreach (HtBaseImportTableInputDto item in dtos)
             {
                 // A missing Id stops the loop before any write in this pass, leaving the result as
-                // Error with this message in Data.
+                // Error with this message.
                 if (string.IsNullOrEmpty(item.Id))
                 {
-                    result.Data = "数据表配置主表的主键参数不能为空";
+                    result.Message = "数据表配置主表的主键参数不能为空";
                     break;
                 }
                 //更新主表信息

@@ -1,6 +1,5 @@
 using Dapper;
 using JalleLor.Admin.BasicManage.Entities;
-using JalleLor.Application.BasicManage;
 using JalleLor.Base.TagInfos;
 using JalleLor.Base.TagInfos.Dtos;
 using JalleLor.Framework.Extensions;
@@ -26,11 +25,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using OSharp.Data;
 using JalleLor.BasicManage.Entities;
-using JalleLor.Admin.HttpClient.Models;
 using Microsoft.Extensions.Primitives;
-using JalleLor.Framework.Core.Utilities;
-using OSharp.Extensions.Reflection;
-using OSharp.Runtime;
 using OSharp.Linq;
 
 namespace JalleLor.Application.Base.TagInfos

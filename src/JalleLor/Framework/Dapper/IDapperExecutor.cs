@@ -2,6 +2,7 @@ using System.Data;
 using Dapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
+using OSharp.Core.Options;
 using OSharp.Entity;
 
 namespace JalleLor.Framework.Dapper
@@ -10,6 +11,8 @@ namespace JalleLor.Framework.Dapper
     public interface IDapperExecutor
     {
         DatabaseType CurrentDatabaseType { get; }
+
+        OsharpDbContextOptions GetOsharpDbContextOptions();
 
         IEnumerable<T> FromSql<T>(string sql, object param = null);
 
@@ -29,6 +32,8 @@ namespace JalleLor.Framework.Dapper
         }
 
         public DatabaseType CurrentDatabaseType => DatabaseType.Sqlite;
+
+        public OsharpDbContextOptions GetOsharpDbContextOptions() => new OsharpDbContextOptions { DatabaseType = CurrentDatabaseType };
 
         private IDbConnection Connection
         {
