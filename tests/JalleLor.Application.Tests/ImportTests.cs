@@ -83,7 +83,12 @@ namespace JalleLor.Application.Tests
                 new { COLUMN_NAME = "Stop_Flag", COLUMN_VAL = "0", COLUMN_TYPE = "int" },
                 new { COLUMN_NAME = "Memo_Text", COLUMN_VAL = "stopped column", Stop_Flag = 1 },
             };
-            var table = new { IMPORT_CODE = code, IMPORT_DESC = "位号", TABLE_NAME = "HT_BASE_TAGINFO", PRIMARY_KEY = "Id", DISTINCT_FLAG = 1, DISTINCT_OPTYPE = distinctOptype, items = columns };
+            return await CreateConfig(code, "HT_BASE_TAGINFO", distinctOptype, columns);
+        }
+
+        private async Task<string> CreateConfig(string code, string tableName, string distinctOptype, object[] columns)
+        {
+            var table = new { IMPORT_CODE = code, IMPORT_DESC = "位号", TABLE_NAME = tableName, PRIMARY_KEY = "Id", DISTINCT_FLAG = 1, DISTINCT_OPTYPE = distinctOptype, items = columns };
             Assert.Equal(200, (int)(await _client.PostJson(Url + "ImportTable/CreateImportTableLine", new[] { table }))["Type"]);
             return (string)(await GetInfo(code))["Data"]["Id"];
         }
@@ -182,6 +187,26 @@ namespace JalleLor.Application.Tests
             x1 = Assert.Single(await Tags("X1"));
             Assert.Equal("replaced", (string)x1["TAGINFO_DESC"]);
             Assert.NotEqual(id, (string)x1["Id"]);
+        }
+
+        [Fact]
+        public async Task New_keys_come_from_the_tables_numbering_rule_and_else_from_a_sequential_guid()
+        {
+            await _client.PostJson(Url + "TableDict/Create", new[] { new { TABLEDICT_TABLENAME = "HT_BASE_TAGINFO" } });
+            var dict = new { FilterGroup = new { Rules = new[] { new { Field = "TABLEDICT_TABLENAME", Value = "HT_BASE_TAGINFO" } } } };
+            string dictId = (string)(await _client.PostJson(Url + "TableDict/Read", dict))["Rows"][0]["Id"];
+            await _client.PostJson(Url + "TableRule/Create", new object[] { new { TABLEDICT_ID = dictId, TABLERULE_TYPE = "0", TABLERULE_VALUE = "K", Show_Order = 1 }, new { TABLEDICT_ID = dictId, TABLERULE_TYPE = "2", TABLERULE_LENGTH = 3, Show_Order = 2 } });
+            object[] columns = { new { COLUMN_NAME = "Id", COLUMN_LENGTH = 20 }, new { COLUMN_NAME = "Stop_Flag", COLUMN_VAL = "0" }, new { COLUMN_NAME = "CreatedTime", TEMPLATE_COLUMN_NAME = "$NOW$" } };
+            await CreateConfig("KEY", "HT_BASE_TAGINFO", "1", columns.Append(new { COLUMN_NAME = "TAGINFO_NAME", TEMPLATE_COLUMN_NAME = "位号", COLUMN_DISTINCT = 1 }).ToArray());
+            await CreateConfig("GUID", "HT_BASE_BRAND", "1", columns.Append(new { COLUMN_NAME = "Memo_Text", TEMPLATE_COLUMN_NAME = "位号", COLUMN_DISTINCT = 1 }).ToArray());
+
+            await Upload("ImportData", "KEY", Sheet(false, Header, new object[] { "K1" }, new object[] { "K2" }));
+            await Upload("ImportData", "KEY", Sheet(false, Header, new object[] { "K3" }));
+            Assert.Equal(new[] { "K001", "K002", "K003" }, new[] { "K1", "K2", "K3" }.Select(n => (string)Tags(n).Result.Single()["Id"]));
+
+            await Upload("ImportData", "GUID", Sheet(false, Header, new object[] { "G1" }));
+            var brand = new { FilterGroup = new { Rules = new[] { new { Field = "Memo_Text", Value = "G1" } } } };
+            Assert.Matches("^[0-9a-f-]{20}$", (string)(await _client.PostJson("api/BaseModel/MaterielBrand/Read", brand))["Rows"].Single()["Id"]);
         }
 
         [Fact]

@@ -6,20 +6,27 @@ using JalleLor.Framework.Dapper;
 using Microsoft.AspNetCore.Http;
 using NPOI.SS.UserModel;
 using OSharp.Core.Packs;
+using OSharp.Entity;
 using OSharp.Identity;
 
 namespace JalleLor.Core.Import
 {
-    /// <summary>The import handler on NPOI (Excel) and the request's database connection.</summary>
+    /// <summary>
+    /// The import handler on NPOI (Excel) and the request's database connection. Its writes last at
+    /// once, with what the request wrote before them (such as the numbers of new keys), as an import
+    /// is no unit of work.
+    /// </summary>
     public class ImportHandler : IImportHandler
     {
         private readonly IDapperExecutor _dapper;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IUnitOfWork _unitOfWork;
 
-        public ImportHandler(IDapperExecutor dapper, IHttpContextAccessor httpContextAccessor)
+        public ImportHandler(IDapperExecutor dapper, IHttpContextAccessor httpContextAccessor, IUnitOfWork unitOfWork)
         {
             _dapper = dapper;
             _httpContextAccessor = httpContextAccessor;
+            _unitOfWork = unitOfWork;
         }
 
         public DataTable ExcelToDataTable(IFormFile file)
@@ -106,7 +113,12 @@ namespace JalleLor.Core.Import
             return row?.Values.FirstOrDefault()?.ToString() ?? "";
         }
 
-        public int ExecuteSql(string sql) => _dapper.ExecuteSqlCommand(sql);
+        public int ExecuteSql(string sql)
+        {
+            int count = _dapper.ExecuteSqlCommand(sql);
+            _unitOfWork.Commit();
+            return count;
+        }
 
         public DataTable ExecuteQueryTable(string sql) => ToTable(_dapper.FromSql<dynamic>(sql));
 
@@ -162,6 +174,7 @@ namespace JalleLor.Core.Import
                     executeLog = "sql:[" + sql + "]未写入数据";
                     return false;
                 }
+                _unitOfWork.Commit();
                 string key = isInsert ? param.FirstOrDefault(p => string.Equals(p.ParameterName, primaryKey, StringComparison.OrdinalIgnoreCase))?.Value : pidOrSeq;
                 if (!string.IsNullOrEmpty(primaryKey) && key != null)
                 {
