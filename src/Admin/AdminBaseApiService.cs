@@ -7,7 +7,6 @@ using OSharp.AspNetCore.UI;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;
-using OSharp.Authorization.Entities;
 using OSharp.Authorization.Modules;
 
 namespace JalleLor.Application.Admin

@@ -5,13 +5,10 @@ using OSharp.AspNetCore.UI;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;
-using OSharp.Authorization.Entities;
 using OSharp.Authorization.Modules;
 using OSharp.Extensions;
 using OSharp.Mapping;
 using JalleLor.Core;
-using JalleLor.Authentication.Entities;
-using OSharp.Utility.Extensions;
 
 
 namespace JalleLor.Application.Admin

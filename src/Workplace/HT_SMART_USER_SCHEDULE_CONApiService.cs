@@ -1,25 +1,18 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using JalleLor.Framework.Appsettings.Core;
-using JalleLor.Framework.Message.EMailMessage;
-using JalleLor.Framework.Message.Message;
-using JalleLor.Framework.Message.SMSMessage;
 using JalleLor.Workplace.Dtos;
 using JalleLor.Workplace.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
-using OSharp.Claims;
-using OSharp.Core.Services;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;
 using Microsoft.AspNetCore.Mvc;
 using JalleLor.Workplace.Helper;
 using JalleLor.Framework.Dapper;
-using JalleLor.Core.Helper;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using Newtonsoft.Json;
@@ -121,7 +114,7 @@ namespace JalleLor.Application.Workplace
                         }
                         if (oldMinStartDate != null)
                         {
-                            dto.START_DATE = getNewFstStartDateTime(dto.REPEAT_MODE, oldMinStartDate.Value, dto.START_DATE.Value);
+                            dto.START_DATE = getNewFstStartDateTime(dto.REPEAT_MODE, oldMinStartDate.Value.Date + dto.START_DATE.Value.TimeOfDay, dto.START_DATE.Value);
                             if (eventDurationTime != null)
                             {
                                 dto.END_DATE = dto.START_DATE.Value.Add(eventDurationTime.Value);

@@ -1,16 +1,10 @@
 using System.ComponentModel;
-using JalleLor.Framework.Appsettings.Core;
-using JalleLor.Framework.Message.EMailMessage;
-using JalleLor.Framework.Message.Message;
-using JalleLor.Framework.Message.SMSMessage;
 using JalleLor.Workplace.Dtos;
 using JalleLor.Workplace.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
-using OSharp.Claims;
-using OSharp.Core.Services;
 using OSharp.Data;
 using OSharp.Filter;
 using Microsoft.AspNetCore.Mvc;

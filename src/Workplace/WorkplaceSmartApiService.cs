@@ -1,8 +1,6 @@
 using JalleLor.Core;
 using JalleLor.Core.Service;
-using JalleLor.Framework.Cache.Redis;
 using JalleLor.Workplace.Dtos;
-using JalleLor.Workplace.Entity;
 using JalleLor.Workplace.Helper;
 
 using Microsoft.AspNetCore.Mvc;
@@ -17,18 +15,12 @@ using Nancy.Json;
 using OSharp.AspNetCore.Mvc;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Datas;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
-using OSharp.Core.Packages;
 using OSharp.Data;
-using OSharp.EntityFrameworkCore.Datas;
-using OSharp.EntityFrameworkCore.Datas.Entities;
 using OSharp.Entity;
 using OSharp.Extensions;
 using OSharp.Filter;
 using OSharp.Identity;
-using OSharp.Runtime;
 
 using System;
 using System.Collections.Generic;
@@ -613,10 +605,10 @@ namespace JalleLor.Application.Workplace
                     // "200". That matches a numeric 200, but a string "200" serializes with quotes
                     // and does not match. A null response serializes to "null", so that item keeps
                     // its configured values and gets no reading.
-                    if (JsonConvert.SerializeObject(resultData == null ? null : resultData["Type"]) == "200")
+                    if (JsonConvert.SerializeObject(resultData == null ? null : resultData["Type"]) == "200" && resultData["Data"]?.HasValues == true)
                     {
                         // Only the first element of Data is read. Any further readings returned
-                        // for the same KPI name and unit are ignored.
+                        // for the same KPI name and unit are ignored; an item with no reading is skipped.
                         item.RPT_VAL = resultData["Data"][0]["RPT_VAL"].ToString();
                         item.RPT_DATE = resultData["Data"][0]["RPT_DATE"].ToString();
                     }

@@ -10,14 +10,12 @@ using JalleLor.Admin.Authorization.Entities;
 using JalleLor.Authorization;
 using JalleLor.Authorization.Dtos;
 using JalleLor.Authorization.Entities;
-using JalleLor.Framework.Extensions.Extensions;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 
 using OSharp;
 using OSharp.Authorization;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;

@@ -12,7 +12,6 @@ using JalleLor.Authorization.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;

@@ -1,7 +1,6 @@
 namespace JalleLor.Application.Flow.LeaveFlow;
 
 
-using JalleLor.Core.Extensions;
 using JalleLor.Online.LeaveFlow;
 using Newtonsoft.Json.Linq;
 

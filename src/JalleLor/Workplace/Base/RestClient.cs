@@ -76,7 +76,7 @@ namespace JalleLor.Workplace.Base
             writer.Write(arr, 0, arr.Length);
             writer.Close();
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();//返回响应，用StreamReader读取响应流的内容
-            StreamReader sr = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
+            StreamReader sr = new StreamReader(response.GetResponseStream(), global::System.Text.Encoding.UTF8);
             string result = sr.ReadToEnd();
             sr.Close();
             response.Close();

@@ -1,0 +1,7 @@
+namespace JalleLor.Framework.Dapper
+{
+    /// <summary>Parses SQL text.</summary>
+    public interface ISqlService
+    {
+    }
+}

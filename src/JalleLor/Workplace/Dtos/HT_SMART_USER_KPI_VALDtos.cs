@@ -1,0 +1,8 @@
+using JalleLor.Core;
+
+namespace JalleLor.Workplace.Dtos
+{
+    public class HT_SMART_USER_KPI_VALOutputDto : HT_BASE_OutputDto<string>
+    {
+    }
+}
