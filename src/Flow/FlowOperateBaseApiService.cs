@@ -153,7 +153,7 @@ namespace JalleLor.Application.Flow
                         {
                             Flow_NO = dto.WF_FK_FLOW,
                             Executor = executor,
-                            Flow_Title = dto.WF_TITLE ?? dto.WF_FLOWNAME + "[" + workTableNumber + "]",
+                            Flow_Title = dto.WF_TITLE ?? dto.WF_FLOWNAME + "[" + dto.Id + "]",
                             Condition = dto.WF_CONDITION
                         };
                         resultWorkflow = workFlowService.Launch(proc);
@@ -197,7 +197,7 @@ namespace JalleLor.Application.Flow
             }
             catch (Exception ex)
             {
-                if(!string.IsNullOrWhiteSpace(dto.WF_WORK_ID))
+                if(!string.IsNullOrWhiteSpace(dto.WF_WORK_ID) && !Repository.CheckExists(c => c.WF_WORK_ID == dto.WF_WORK_ID))
                 {
                     workFlowService.Delete(User.Identity.GetUserName(), new List<string> { dto.WF_WORK_ID });
 
@@ -293,7 +293,7 @@ namespace JalleLor.Application.Flow
             {
                 if (entity != null)
                 {
-                    workFlowService.Delete(User.Identity.GetUserName(), entity.Where(p => !string.IsNullOrEmpty(p.WF_WORK_ID)).Select(p => p.WF_WORK_ID).ToList());
+                    workFlowService.Delete(User.Identity.GetUserName(), entity.Where(p => !string.IsNullOrEmpty(p.WF_WORK_ID) && !Repository.CheckExists(c => c.WF_WORK_ID == p.WF_WORK_ID)).Select(p => p.WF_WORK_ID).ToList());
                 }
                 return new AjaxResult(ex.Message ?? "", AjaxResultType.Error);
             }

@@ -57,6 +57,10 @@ namespace JalleLor.Application.Tests
             JToken duplicate = await _client.PostJson(Head + "Create", new[] { new { ROLEID = 5, RULE_CODE = "R2", GROUP_CODE = "G2" } });
             Assert.Equal(500, (int)duplicate["Type"]);
 
+            await _client.PostJson(Rule + "Create", new[] { new { Id = "R-none", RULE_DESC = "no filter" } });
+            Assert.Equal(200, (int)(await _client.PostJson(Head + "Create", new[] { new { ROLEID = 6, RULE_CODE = "R-none", GROUP_CODE = "G2" } }))["Type"]);
+            Assert.DoesNotContain(Roles("G2"), r => r.RoleId == 6);
+
             Assert.Equal("数据权限表存在规则为mine的记录，不能删除！", (string)(await _client.PostJson(Rule + "Delete", new[] { "R2" }))["Content"]);
             Assert.Equal(500, (int)(await _client.PostJson(Group + "Delete", new[] { "G2" }))["Type"]);
             Assert.Equal(2, (int)(await _client.PostJson(Group + "ReadConline?group_code=G2", null))["Total"]);
@@ -73,7 +77,7 @@ namespace JalleLor.Application.Tests
             Assert.Equal(500, (int)bad["Type"]);
             Assert.Equal(E1, (string)Assert.Single((await _client.PostJson(Group + "ReadConline?group_code=G2", null))["Rows"])["ENTITYID"]);
 
-            await _client.PostJson(Head + "Delete", new[] { (string)(await _client.PostJson(Head + "Read", new { FilterGroup = new { Rules = new[] { new { Field = "GROUP_CODE", Value = "G2" } } } }))["Rows"][0]["Id"] });
+            await _client.PostJson(Head + "Delete", (await _client.PostJson(Head + "Read", new { FilterGroup = new { Rules = new[] { new { Field = "GROUP_CODE", Value = "G2" } } } }))["Rows"].Select(h => (string)h["Id"]));
             Assert.Equal(200, (int)(await _client.PostJson(Rule + "Delete", new[] { "R2" }))["Type"]);
             Assert.Equal(200, (int)(await _client.PostJson(Group + "Delete", new[] { "G2" }))["Type"]);
             Assert.Equal(0, (int)(await _client.PostJson(Group + "ReadConline?group_code=G2", null))["Total"]);

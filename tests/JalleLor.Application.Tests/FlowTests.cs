@@ -169,6 +169,21 @@ namespace JalleLor.Application.Tests
         }
 
         [Fact]
+        public async Task Launching_again_by_mistake_keeps_the_running_work()
+        {
+            await Post("admin", Leave + "Create", new[] { new { WF_FK_FLOW = "001", WF_FLOWNAME = "请假流程", Memo_Text = "twice" } });
+            JToken row = (await Post("admin", Leave + "Read", new { FilterGroup = new { Rules = new[] { new { Field = "Memo_Text", Value = "twice" } } } }))["Rows"][0];
+            string id = (string)row["Id"];
+            string work = (string)(await Post("admin", Leave + "SaveLaunch", new { Id = id, WF_FK_FLOW = "001", WF_FLOWNAME = "请假流程", Memo_Text = "twice" }))["Data"]["WorkID"];
+            Assert.Equal($"请假流程[{id}]", (string)(await Post("boss", Flow + "GetWorkDoTask"))["Data"].First(t => (string)t["WorkID"] == work)["Title"]);
+
+            Assert.Equal(500, (int)(await Post("admin", Leave + "Launch", new[] { id }))["Type"]);
+            Assert.Equal(500, (int)(await Post("admin", Leave + "SaveLaunch", new { Id = id, WF_FK_FLOW = "001", WF_WORK_ID = work }))["Type"]);
+            Assert.Contains(work, await Works("boss", "GetWorkDoTask"));
+            Assert.Equal(200, (int)(await Post("boss", Leave + "Approval", new { Work_ID = work }))["Type"]);
+        }
+
+        [Fact]
         public async Task Read_marks_deleting_and_failed_launches()
         {
             string work = await SaveLaunch("read");

@@ -180,7 +180,7 @@ namespace JalleLor.Application.Admin.Authorization
                 // does not exist.
                 filterGroupJson = AUTH_ENTITY_RULE_CONRepository.QueryAsNoTracking(p => p.Id == dto.RULE_CODE).Select(p => p.FILTERGROUPJSON).FirstOrDefault();
             }
-            FilterGroup filterGroup = filterGroupJson.FromJsonString<FilterGroup>();
+            FilterGroup filterGroup = filterGroupJson?.FromJsonString<FilterGroup>();
             if (entityIds is null)
             {
                 // The entity ids come from the group's lines when the caller passes none.
