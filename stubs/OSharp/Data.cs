@@ -131,7 +131,7 @@ namespace OSharp.AspNetCore.UI
         public AjaxResult(string content, T data, AjaxResultType type = AjaxResultType.Success)
             : base(content, type, data) { }
 
-        public new T Data { get => (T)base.Data; set => base.Data = value; }
+        public new T Data { get => base.Data is T data ? data : default; set => base.Data = value; }
 
         public static AjaxResult<T> Success(T data) => new AjaxResult<T>("操作成功", data);
 

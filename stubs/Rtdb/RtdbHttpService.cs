@@ -3,7 +3,7 @@
 // program, from stubs/Rtdb/tags.json) and answers the same calls with real filtering and paging.
 using System.Reflection;
 using System.Text.RegularExpressions;
-using JalleLor.Framework.Extensions.Data;
+using TagPage = JalleLor.Framework.Extensions.Data.AjaxResult<System.Collections.Generic.List<JalleLor.Framework.Http.Rtdb.TagProperty>>;
 using Newtonsoft.Json;
 using OSharp.Core.Packs;
 
@@ -22,18 +22,18 @@ namespace JalleLor.Framework.Http.Rtdb
         }
 
         /// <summary>One page of the tags that match <paramref name="filter"/>, without their count.</summary>
-        public Task<AjaxResult<List<TagProperty>>> GetTagPropertyListByPage(string filter, int pageIndex, int pageSize, string serverName)
+        public Task<TagPage> GetTagPropertyListByPage(string filter, int pageIndex, int pageSize, string serverName)
             => Task.FromResult(Query(filter, pageIndex, pageSize, serverName, false));
 
         /// <summary>One page of the tags that match <paramref name="filter"/>, and how many match in all.</summary>
-        public Task<AjaxResult<List<TagProperty>>> GetTagPropertyListByPageAndCount(string filter, int pageIndex, int pageSize, string serverName)
+        public Task<TagPage> GetTagPropertyListByPageAndCount(string filter, int pageIndex, int pageSize, string serverName)
             => Task.FromResult(Query(filter, pageIndex, pageSize, serverName, true));
 
-        private AjaxResult<List<TagProperty>> Query(string filter, int pageIndex, int pageSize, string serverName, bool count)
+        private TagPage Query(string filter, int pageIndex, int pageSize, string serverName, bool count)
         {
             if (pageIndex < 1 || pageSize < 1)
             {
-                return new AjaxResult<List<TagProperty>> { IsError = true, Message = "分页参数错误" };
+                return new TagPage { IsError = true, Message = "分页参数错误" };
             }
             IEnumerable<TagProperty> tags = _tags;
             if (!string.IsNullOrEmpty(serverName))
@@ -41,7 +41,7 @@ namespace JalleLor.Framework.Http.Rtdb
                 tags = tags.Where(t => string.Equals(t.SERVERNAME, serverName, StringComparison.OrdinalIgnoreCase)).ToList();
                 if (!tags.Any())
                 {
-                    return new AjaxResult<List<TagProperty>> { IsError = true, Message = $"服务器{serverName}不存在" };
+                    return new TagPage { IsError = true, Message = $"服务器{serverName}不存在" };
                 }
             }
             // The filter is an SQL-like clause: "field like 'pattern'" terms joined by "or", % and _ as wildcards.
@@ -53,7 +53,7 @@ namespace JalleLor.Framework.Http.Rtdb
                 PropertyInfo field = typeof(TagProperty).GetProperty(match.Groups[1].Value.ToUpperInvariant());
                 if (field == null)
                 {
-                    return new AjaxResult<List<TagProperty>> { IsError = true, Message = $"未知字段{match.Groups[1].Value}" };
+                    return new TagPage { IsError = true, Message = $"未知字段{match.Groups[1].Value}" };
                 }
                 string like = Regex.Escape(match.Groups[2].Value.Replace("''", "'")).Replace("%", ".*").Replace("_", ".");
                 terms.Add((field, new Regex("^" + like + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline)));
@@ -61,11 +61,11 @@ namespace JalleLor.Framework.Http.Rtdb
             }
             if (!string.IsNullOrWhiteSpace(text[at..]))
             {
-                return new AjaxResult<List<TagProperty>> { IsError = true, Message = $"过滤条件错误：{text[at..]}" };
+                return new TagPage { IsError = true, Message = $"过滤条件错误：{text[at..]}" };
             }
             List<TagProperty> found = tags.Where(t => terms.Count == 0 || terms.Any(c => c.Pattern.IsMatch((string)c.Field.GetValue(t) ?? "")))
                 .OrderBy(t => t.NAME, StringComparer.Ordinal).ToList();
-            return new AjaxResult<List<TagProperty>>
+            return new TagPage
             {
                 Data = found.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList(),
                 Total = count ? found.Count : 0

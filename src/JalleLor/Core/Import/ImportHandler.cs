@@ -212,14 +212,13 @@ namespace JalleLor.Core.Import
         }
     }
 
-    /// <summary>Registers the import and export handlers and the table/entity mapping.</summary>
+    /// <summary>Registers the import and export handlers.</summary>
     public class ImportPack : OsharpPack
     {
         public override IServiceCollection AddServices(IServiceCollection services)
         {
             services.AddScoped<IImportHandler, ImportHandler>();
             services.AddScoped<IExportHandler, ExportHandler>();
-            services.AddScoped<IEFConvertService, EFConvertService>();
             return services;
         }
     }

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
+using OSharp.Core.Packs;
 
 namespace JalleLor.Framework.Dapper
 {
@@ -11,6 +12,9 @@ namespace JalleLor.Framework.Dapper
 
         /// <summary>The column that holds <paramref name="propertyName"/> of <paramref name="entityType"/>.</summary>
         string GetColumnName(Type entityType, string propertyName);
+
+        /// <summary>The table of an entity type.</summary>
+        string GetTableName<TEntity>();
     }
 
     public class EFConvertService : IEFConvertService
@@ -33,5 +37,14 @@ namespace JalleLor.Framework.Dapper
             IProperty property = type?.FindProperty(propertyName);
             return property?.GetColumnName(StoreObjectIdentifier.Table(type.GetTableName(), type.GetSchema())) ?? propertyName;
         }
+
+        public string GetTableName<TEntity>() => _context.Model.FindEntityType(typeof(TEntity))?.GetTableName();
+    }
+
+    public class EFConvertServicePack : OsharpPack
+    {
+        public override PackLevel Level => PackLevel.Framework;
+
+        public override IServiceCollection AddServices(IServiceCollection services) => services.AddScoped<IEFConvertService, EFConvertService>();
     }
 }
