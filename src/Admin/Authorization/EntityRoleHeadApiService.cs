@@ -10,14 +10,12 @@ using JalleLor.Admin.Authorization.Entities;
 using JalleLor.Authorization;
 using JalleLor.Authorization.Dtos;
 using JalleLor.Authorization.Entities;
-using JalleLor.Framework.Extensions.Extensions;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 
 using OSharp;
 using OSharp.Authorization;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
@@ -182,7 +180,7 @@ namespace JalleLor.Application.Admin.Authorization
                 // does not exist.
                 filterGroupJson = AUTH_ENTITY_RULE_CONRepository.QueryAsNoTracking(p => p.Id == dto.RULE_CODE).Select(p => p.FILTERGROUPJSON).FirstOrDefault();
             }
-            FilterGroup filterGroup = filterGroupJson.FromJsonString<FilterGroup>();
+            FilterGroup filterGroup = filterGroupJson?.FromJsonString<FilterGroup>();
             if (entityIds is null)
             {
                 // The entity ids come from the group's lines when the caller passes none.
