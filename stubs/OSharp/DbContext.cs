@@ -1,6 +1,7 @@
 // Stand-in for the OSharp library (not served here): the default EF Core context. It maps every
-// entity class of the program (table = class name, column = property name) and stamps who wrote a
+// entity class of the program (table = class name or its [Table] name, column = property name) and stamps who wrote a
 // row and when.
+using System.Reflection;
 using System.Security.Claims;
 using Microsoft.EntityFrameworkCore;
 using OSharp.Identity;
@@ -26,7 +27,7 @@ namespace OSharp.Entity
         {
             foreach (Type type in EntityTypes)
             {
-                modelBuilder.Entity(type).ToTable(type.Name);
+                modelBuilder.Entity(type).ToTable(type.GetCustomAttribute<System.ComponentModel.DataAnnotations.Schema.TableAttribute>()?.Name ?? type.Name);
             }
             foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                 .Where(p => p.ClrType == typeof(decimal) || p.ClrType == typeof(decimal?)))

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization.Modules;
-using OSharp.AutoMapper;
 using OSharp.Data;
 using OSharp.Entity;
 using System.ComponentModel;

@@ -1,11 +1,8 @@
 using JalleLor.Authorization;
-using JalleLor.Authorization.Atrributes;
 using JalleLor.Authorization.Dtos;
 using JalleLor.Authorization.Entities;
 using JalleLor.Core;
-using JalleLor.Identity.Atrributes;
 using JalleLor.Identity.Entities;
-using JalleLor.Sys.SysDataInit.Extensions;
 using JalleLor.Sys.SysModule.Dtos;
 using JalleLor.Sys.SysModule.Entities;
 using Microsoft.AspNetCore.Authorization;
@@ -23,7 +20,6 @@ using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Extensions;
 using OSharp.Filter;
-using OSharp.Json;
 using OSharp.Linq;
 using System.ComponentModel;
 using System.Data.Common;
@@ -676,7 +672,6 @@ namespace JalleLor.Application.Sys.SysModule
             int addCount = 0;
             int removeCount = 0;
 
-            if (FModuleIds.Count > 0)
             {
 
                 Expression<Func<Module, bool>> predicate2 = null;

@@ -138,10 +138,10 @@ namespace JalleLor.Application.Sys.SysPermission
             foreach (var data in dtos)
             {
                 // A header without a key ends the loop with the initial Error result and this
-                // message as its data.
+                // message.
                 if (string.IsNullOrEmpty(data.Id))
                 {
-                    result.Data = "权限配置主表的主键参数不能为空";
+                    result.Message = "权限配置主表的主键参数不能为空";
                     break;
                 }
                 //将部分字段转大写

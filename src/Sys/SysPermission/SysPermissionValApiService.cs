@@ -338,7 +338,7 @@ namespace JalleLor.Application.Sys.SysPermission
                     // correlated "select 1" column.
                     if (string.IsNullOrEmpty(vf)) { vf = " where "; }
                     else { vf += " and "; }
-                    vf += " tt.checked='1' ";
+                    vf += " tt.checked=1 ";
 
                     sql = sql.Replace("{SelectColumns_Outter}", "tt.*");
                     sql = sql.Replace("{SelectColumns_Inner}", fields);
@@ -464,7 +464,7 @@ namespace JalleLor.Application.Sys.SysPermission
                 {
                     P_MASTER = dto.P_MASTER,
                     P_MASTERKEY = dto.P_MASTERKEY,
-                    P_ACCESS = dto.P_ACCESS,
+                    P_ACCESS = SYS_PERMISSION_CONRepository.GetFirst(q => q.Id == dto.P_ACCESS).CON_CAPTION,
                     P_ACCESSKEY = dto.P_ACCESSKEY,
                     P_ACCESSVAL = dto.P_ACCESSVAL,
                 };

@@ -10,21 +10,15 @@ using OSharp.Authorization.Modules;
 using OSharp.AspNetCore;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Functions;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Filter;
-using OSharp.Json;
 using OSharp.Mapping;
-using JalleLor.Core.Extensions;
 using JalleLor.Core.Utils;
-using JalleLor.Framework.HttpClient;
 using JalleLor.Sys.Smart.Dtos;
 using JalleLor.Sys.Smart.Entities;
-using JalleLor.Sys.Smart.Services;
-using JalleLor.Sys.Smart.SysWgtControByProxy;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -285,20 +279,20 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                         }
                     }
                     var targetFileFullPath = ElroTia.Combine(packageFolderFullPath, sourceFileName);
-                    if (File.Exists(targetFileFullPath))
+                    if (global::System.IO.File.Exists(targetFileFullPath))
                     {
-                        File.Delete(targetFileFullPath);
+                        global::System.IO.File.Delete(targetFileFullPath);
                     }
-                    File.Copy(sourceFileFullPath, targetFileFullPath);
+                    global::System.IO.File.Copy(sourceFileFullPath, targetFileFullPath);
 
                     var downloadTemplateFolder = ElroTia.Combine(wwwroot, @"UploadFiles/AppPublish/DownLoadTemplate/");
                     var templateFileFullPath = downloadTemplateFolder + "download.html";
                     var sourceHtmlFileFulPath = packageFolderFullPath + "download.html";
-                    if (File.Exists(sourceHtmlFileFulPath))
+                    if (global::System.IO.File.Exists(sourceHtmlFileFulPath))
                     {
-                        File.Delete(sourceHtmlFileFulPath);
+                        global::System.IO.File.Delete(sourceHtmlFileFulPath);
                     }
-                    File.Copy(templateFileFullPath, sourceHtmlFileFulPath);
+                    global::System.IO.File.Copy(templateFileFullPath, sourceHtmlFileFulPath);
                      
                     // On .NET 6, GB2312 is only available after the code pages provider is
                     // registered; without it GetEncoding throws.
@@ -336,11 +330,11 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                         var sourcePlistFileFulPath = downloadTemplateFolder + "smartapp.plist";
                         var plistFileFullPath = packageFolderFullPath + "smartapp.plist";
 
-                        if (File.Exists(plistFileFullPath))
+                        if (global::System.IO.File.Exists(plistFileFullPath))
                         {
-                            File.Delete(plistFileFullPath);
+                            global::System.IO.File.Delete(plistFileFullPath);
                         }
-                        File.Copy(sourcePlistFileFulPath, plistFileFullPath);
+                        global::System.IO.File.Copy(sourcePlistFileFulPath, plistFileFullPath);
 
                         // The manifest template is read as GB2312 but written back as raw UTF-8
                         // bytes with no byte order mark.

@@ -1,0 +1,10 @@
+using JalleLor.Core;
+
+namespace JalleLor.DataFiled.Entities
+{
+    /// <summary>系统管理-数据字典</summary>
+    public class SYS_DATAFIELD : HT_BASE_ENTITY<string>
+    {
+        public string F_CODE { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using JalleLor.Core;
+
+namespace JalleLor.System.SysFormulas.Entities
+{
+    /// <summary>系统管理-公式变量</summary>
+    public class SYS_FORMULA_VARIABLE_CON : HT_BASE_ENTITY<string>
+    {
+    }
+}
