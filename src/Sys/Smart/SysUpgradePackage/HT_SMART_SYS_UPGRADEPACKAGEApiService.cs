@@ -16,6 +16,7 @@ using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Filter;
 using OSharp.Mapping;
+using JalleLor.Core.Extensions;
 using JalleLor.Core.Utils;
 using JalleLor.Sys.Smart.Dtos;
 using JalleLor.Sys.Smart.Entities;
