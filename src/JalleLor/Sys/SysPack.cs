@@ -3,7 +3,6 @@ using System.Reflection;
 using JalleLor.Authorization;
 using JalleLor.Authorization.Entities;
 using Module = JalleLor.Authorization.Entities.Module;
-using JalleLor.Framework.Dapper;
 using JalleLor.Framework.Http;
 using JalleLor.Identity.Entities;
 using JalleLor.System.SysPermission;
@@ -27,7 +26,6 @@ namespace JalleLor.Sys
         public override IServiceCollection AddServices(IServiceCollection services)
         {
             services.AddScoped<FunctionAuthManager>();
-            services.AddScoped<IEFConvertService, EFConvertService>();
             services.AddHttpClient<IDefaultHttpService, DefaultHttpService>();
             services.AddScoped<IEventHandler<BusinessAuthCacheRefreshEventData>, BusinessAuthCacheRefreshEventHandler>();
             return services;

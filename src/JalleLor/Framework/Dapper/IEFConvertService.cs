@@ -1,14 +1,15 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace JalleLor.Framework.Dapper
 {
-    /// <summary>Turns database names into the entity model's names and back, for SQL that the code builds.</summary>
+    /// <summary>Maps between the tables and columns of the database and the entity classes of the program.</summary>
     public interface IEFConvertService
     {
-        /// <summary>The entity type stored in table <paramref name="tableName"/> (any case), or null.</summary>
+        /// <summary>The entity class stored in <paramref name="tableName"/>, or null when no entity is.</summary>
         Type GetEntityType(string tableName);
 
-        /// <summary>The column of property <paramref name="propertyName"/> of an entity type.</summary>
+        /// <summary>The column that holds <paramref name="propertyName"/> of <paramref name="entityType"/>.</summary>
         string GetColumnName(Type entityType, string propertyName);
     }
 
@@ -22,9 +23,15 @@ namespace JalleLor.Framework.Dapper
         }
 
         public Type GetEntityType(string tableName)
-            => _context.Model.GetEntityTypes().FirstOrDefault(t => string.Equals(t.GetTableName(), tableName, StringComparison.OrdinalIgnoreCase))?.ClrType;
+        {
+            return _context.Model.GetEntityTypes().FirstOrDefault(t => string.Equals(t.GetTableName(), tableName, StringComparison.OrdinalIgnoreCase))?.ClrType;
+        }
 
         public string GetColumnName(Type entityType, string propertyName)
-            => _context.Model.FindEntityType(entityType)?.FindProperty(propertyName)?.GetColumnName() ?? propertyName;
+        {
+            IEntityType type = _context.Model.FindEntityType(entityType);
+            IProperty property = type?.FindProperty(propertyName);
+            return property?.GetColumnName(StoreObjectIdentifier.Table(type.GetTableName(), type.GetSchema())) ?? propertyName;
+        }
     }
 }
