@@ -9,5 +9,8 @@ namespace JalleLor.Framework.Extensions
         {
             return decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal result) ? result : null;
         }
+
+        /// <summary>The text as a quoted SQL identifier or alias, e.g. "名称".</summary>
+        public static string Encapsulate(this string name) => "\"" + name?.Replace("\"", "\"\"") + "\"";
     }
 }
