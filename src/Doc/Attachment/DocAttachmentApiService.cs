@@ -89,7 +89,7 @@ namespace JalleLor.Application.Doc.Attachment
                 var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
                 string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
-                using (var stream = new System.IO.FileStream(serverpath, System.IO.FileMode.Create))
+                using (var stream = new global::System.IO.FileStream(serverpath, global::System.IO.FileMode.Create))
                 {
                     await uploadFilesInputDto.file.CopyToAsync(stream);
                 }
@@ -155,7 +155,7 @@ namespace JalleLor.Application.Doc.Attachment
                 var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
                 string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
-                using (var stream = new System.IO.FileStream(serverpath, System.IO.FileMode.Create))
+                using (var stream = new global::System.IO.FileStream(serverpath, global::System.IO.FileMode.Create))
                 {
                     await uploadFilesInputDto.file.CopyToAsync(stream);
                 }
