@@ -1,7 +1,6 @@
 using JalleLor.Admin.BasicManage.Entities;
 using JalleLor.Admin.BasicManage.Dtos;
 
-using JalleLor.BasicManage.Contracts;
 using JalleLor.BasicManage.Dtos;
 using JalleLor.BasicManage.Entities;
 using JalleLor.Core;
@@ -15,12 +14,9 @@ using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
-using OSharp.Collections;
 using OSharp.Data;
 using OSharp.Entity;
-using OSharp.Exceptions;
 using OSharp.Filter;
-using OSharp.Utility.Data;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -119,6 +115,7 @@ namespace JalleLor.Application.Base
             int xx = 1;
             List<HT_BASE_ORGANIZATION_FLOWCHARTInputDto> orgFlowCharts = new List<HT_BASE_ORGANIZATION_FLOWCHARTInputDto>();
 
+            OperationResult result = new OperationResult(OperationResultType.NoChanged);
             foreach (OrganizationInputDto dto in dtos)
             {
                 //自动生成编码
@@ -156,9 +153,15 @@ namespace JalleLor.Application.Base
                         dto.Show_Order = xx;
                     }
                 }
-            }
 
-            var result = await Repository.InsertAsync(dtos);
+                // Each org is inserted before the next is numbered, so the orgs of one batch under one parent get
+                // consecutive OrgChild and Show_Order values.
+                result = await Repository.InsertAsync(new[] { dto });
+                if (!result.Succeeded)
+                {
+                    return result;
+                }
+            }
 
             //过滤掉组织机构流程图相关属性
             orgFlowCharts = dtos.Select(dto => new HT_BASE_ORGANIZATION_FLOWCHARTInputDto()

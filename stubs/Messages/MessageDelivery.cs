@@ -6,7 +6,7 @@ using OSharp.EventBuses;
 
 namespace JalleLor.Stubs.Messages
 {
-    public class MessageDelivery : IEventHandler<MessageQueueEventData>
+    public class MessageDelivery : IEventHandler<MessageQueueEventData>, IEventHandler<MessageSendEventData>
     {
         private readonly List<object> _delivered = new List<object>();
 
@@ -23,6 +23,8 @@ namespace JalleLor.Stubs.Messages
         }
 
         public Task HandleAsync(MessageQueueEventData eventData) => Record(eventData);
+
+        public Task HandleAsync(MessageSendEventData eventData) => Record(eventData);
 
         private Task Record(object message)
         {
@@ -42,6 +44,7 @@ namespace JalleLor.Stubs.Messages
         {
             services.AddSingleton<MessageDelivery>();
             services.AddSingleton<IEventHandler<MessageQueueEventData>>(provider => provider.GetRequiredService<MessageDelivery>());
+            services.AddSingleton<IEventHandler<MessageSendEventData>>(provider => provider.GetRequiredService<MessageDelivery>());
             return services;
         }
     }

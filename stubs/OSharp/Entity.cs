@@ -297,7 +297,7 @@ namespace OSharp.Entity
                 }
                 TEntity entity = dto.Adapt<TEntity>();
                 SetNewKey(entity);
-                if (pairs.Any(p => p.Entity.Id.Equals(entity.Id)) || await _set.AnyAsync(KeyIs(entity.Id)))
+                if (!entity.Id.Equals(default(TKey)) && (pairs.Any(p => p.Entity.Id.Equals(entity.Id)) || await _set.AnyAsync(KeyIs(entity.Id))))
                 {
                     return new OperationResult(OperationResultType.Error, $"编号为“{entity.Id}”的数据已存在");
                 }

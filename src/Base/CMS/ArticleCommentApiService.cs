@@ -17,8 +17,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using OSharp.Core.SensitiveWord;
-using OSharp.Core.Text;
 using Microsoft.Extensions.DependencyInjection;
 
 
@@ -44,8 +42,8 @@ namespace JalleLor.Application.Base.CMS
     {
     }
 #region Service
-        protected IRepository<User,System.Int32> UserRepository => ServiceProvider.GetService<IRepository<User,System.Int32>>();
-        protected IRepository<HT_CMS_ARTICLE_LIST,System.Int32> HT_CMS_ARTICLE_LISTRepository => ServiceProvider.GetService<IRepository<HT_CMS_ARTICLE_LIST,System.Int32>>();
+        protected IRepository<User,global::System.Int32> UserRepository => ServiceProvider.GetService<IRepository<User,global::System.Int32>>();
+        protected IRepository<HT_CMS_ARTICLE_LIST,global::System.Int32> HT_CMS_ARTICLE_LISTRepository => ServiceProvider.GetService<IRepository<HT_CMS_ARTICLE_LIST,global::System.Int32>>();
         protected IRepository<SYS_DATAFIELD,string> SYS_DATAFIELDRepository => ServiceProvider.GetService<IRepository<SYS_DATAFIELD,string>>();
 #endregion
 

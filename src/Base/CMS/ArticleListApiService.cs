@@ -58,7 +58,7 @@ namespace JalleLor.Application.Base.CMS
             if (!request.PageCondition.SortConditions.Any(p => p.SortField == "ART_TOPPING_FLAG"))
             {
                 List<SortCondition> list = new List<SortCondition>();
-                list.Add(new SortCondition("ART_TOPPING_FLAG", System.ComponentModel.ListSortDirection.Descending));
+                list.Add(new SortCondition("ART_TOPPING_FLAG", global::System.ComponentModel.ListSortDirection.Descending));
                 list.AddRange(request.PageCondition.SortConditions);
                 request.PageCondition.SortConditions = list.ToArray();
             }
@@ -140,7 +140,7 @@ namespace JalleLor.Application.Base.CMS
             if (!request.PageCondition.SortConditions.Any(p => p.SortField == "ART_TOPPING_FLAG"))
             {
                 List<SortCondition> list = new List<SortCondition>();
-                list.Add(new SortCondition("ART_TOPPING_FLAG", System.ComponentModel.ListSortDirection.Descending));
+                list.Add(new SortCondition("ART_TOPPING_FLAG", global::System.ComponentModel.ListSortDirection.Descending));
                 list.AddRange(request.PageCondition.SortConditions);
                 request.PageCondition.SortConditions = list.ToArray();
             }
@@ -187,7 +187,7 @@ namespace JalleLor.Application.Base.CMS
                     LastUpdaterId = p.a.LastUpdaterId, LastUpdatedTime = p.a.LastUpdatedTime,
                 });
 
-            return new OperationResult(OperationResultType.Success, "查询完成！", query2.ToOutput<HT_CMS_ARTICLE_LIST, HT_CMS_ARTICLE_LISTOutputDto>().ToList()).ToAjaxResult();
+            return new OperationResult(OperationResultType.Success, "查询完成！", query2.ToOutput<HT_CMS_ARTICLE_LIST, HT_CMS_ARTICLE_LISTOutputDto>().ToList()).ToAjaxResult(true);
         }
 
         /// <summary>
@@ -236,7 +236,10 @@ namespace JalleLor.Application.Base.CMS
             IQueryable<SYS_DATAFIELD> query = SYS_DATAFIELDRepository.QueryAsNoTracking(a => a.F_CODE.ToLower() == "approve_title");
             if (query.Count() >= 1 && query.First().F_CURRENT_VALUE.ToLower() == "false")
             {
-                dtos[0].APPROVE_FLAG = 1;
+                foreach (HT_CMS_ARTICLE_LISTInputDto dto in dtos)
+                {
+                    dto.APPROVE_FLAG = 1;
+                }
             }
             return (await Repository.InsertAsync(dtos)).ToAjaxResult();
         }

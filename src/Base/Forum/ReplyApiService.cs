@@ -1,7 +1,6 @@
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Entity;
@@ -126,14 +125,16 @@ namespace JalleLor.Application.Base.Forum
         [Description("删除回复信息")]
         public override async Task<AjaxResult> Delete(int[] ids)
         {
-            // Topic data is refreshed before the delete, using the reply ids exactly as they were
-            // passed in.
+            // The issues of the replies are refreshed after the delete, so their counts leave the
+            // deleted replies out.
             Check.NotNull(ids, nameof(ids));
-            for (int i = 0; i < ids.Length; i++)
+            int[] issueIds = Repository.QueryAsNoTracking(r => ids.Contains(r.Id)).Select(r => r.IssueId).Distinct().ToArray();
+            OperationResult result = await Repository.DeleteAsync(ids);
+            for (int i = 0; i < issueIds.Length; i++)
             {
-                IssueApiService.UpdateIssueAttach(ids[i]);
+                IssueApiService.UpdateIssueAttach(issueIds[i]);
             }
-            return (await Repository.DeleteAsync(ids)).ToAjaxResult();
+            return result.ToAjaxResult();
         }
 
         /// <summary>
@@ -165,8 +166,8 @@ namespace JalleLor.Application.Base.Forum
             }
 
             // IssueTitle is resolved in two steps: matching topic ids are loaded first, then
-            // replies are limited to those ids. The match checks whether the search text contains
-            // the title, not whether the title contains the text.
+            // replies are limited to those ids. The match checks whether the title contains the
+            // search text.
             FilterRule issueTitle = group.Rules.FirstOrDefault(r => r.Field == "IssueTitle");
             if (issueTitle != null)
             {
@@ -174,7 +175,7 @@ namespace JalleLor.Application.Base.Forum
                 if (issueTitle.Value != null)
                 {
                     string schText = issueTitle.Value.ToString();
-                    var issusids = IssueRepository.QueryAsNoTracking(i => schText.Contains(i.Title)).Select(i => i.Id).ToList();
+                    var issusids = IssueRepository.QueryAsNoTracking(i => i.Title.Contains(schText)).Select(i => i.Id).ToList();
                     query = query.Where(i => issusids.Contains(i.IssueId));
                 }
             }

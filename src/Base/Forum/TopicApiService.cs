@@ -22,7 +22,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using JalleLor.Framework.Core.Helper;
 
 namespace JalleLor.Application.Base.Forum
 {
@@ -165,8 +164,8 @@ namespace JalleLor.Application.Base.Forum
         {
             if (topic != null)
             {
-                // Contains compares references, so two separate query results for the same row
-                // both count as new.
+                // Contains compares topics by id, so a row that is already collected is not added
+                // again.
                 if (!topics.Contains(topic))
                     topics.Add(topic);
                 if (topic.ParentId != null)

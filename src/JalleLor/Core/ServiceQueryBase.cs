@@ -71,6 +71,16 @@ namespace JalleLor.Core
             request.PageCondition ??= new PageCondition();
         }
 
+        /// <summary>Fills what a request left out; with <paramref name="sortByShowOrder"/>, a request without sort conditions is sorted by Show_Order.</summary>
+        protected void CheckPageRequest(ref PageRequest request, bool sortByShowOrder)
+        {
+            CheckPageRequest(ref request);
+            if (sortByShowOrder && (request.PageCondition.SortConditions == null || request.PageCondition.SortConditions.Length == 0))
+            {
+                request.PageCondition.SortConditions = new[] { new SortCondition("Show_Order") };
+            }
+        }
+
         /// <summary>Limits a request to the rows that the signed-in user created.</summary>
         protected void CheckRequestForMine(ref PageRequest request)
         {

@@ -10,5 +10,12 @@ namespace JalleLor.Identity.Entities
         public string UserName { get; set; }
 
         public string NickName { get; set; }
+
+        public string Email { get; set; }
+
+        /// <summary>头像</summary>
+        public string HeadImg { get; set; }
+
+        public UserDetail UserDetail { get; set; }
     }
 }
