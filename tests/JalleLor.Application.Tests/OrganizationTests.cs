@@ -38,6 +38,18 @@ namespace JalleLor.Application.Tests
         }
 
         [Fact]
+        public async Task Blank_and_placeholder_codes_are_numbered_by_the_tables_rule()
+        {
+            await _client.PostJson("api/Base/TableDict/Create", new[] { new { TABLEDICT_TABLENAME = "HT_BASE_ORGANIZATION" } });
+            string dict = (string)(await _client.PostJson("api/Base/TableDict/Read", null))["Rows"][0]["Id"];
+            await _client.PostJson("api/Base/TableRule/Create", new object[] { new { TABLEDICT_ID = dict, TABLERULE_TYPE = "0", TABLERULE_VALUE = "ORG", Show_Order = 1 }, new { TABLEDICT_ID = dict, TABLERULE_TYPE = "2", TABLERULE_LENGTH = 3, Show_Order = 2 } });
+
+            await _client.PostJson(Org + "Create", new[] { new { OrgCode = "", OrgDesc = "G1" }, new { OrgCode = "1-undefined", OrgDesc = "G2" }, new { OrgCode = "X-1", OrgDesc = "G3" } });
+            JArray all = JArray.Parse(await _client.GetStringAsync(Org + "ReadAll"));
+            Assert.Equal(new[] { "ORG001", "ORG002", "X-1" }, new[] { "G1", "G2", "G3" }.Select(d => (string)all.Single(o => (string)o["OrgDesc"] == d)["OrgCode"]));
+        }
+
+        [Fact]
         public async Task ReadAll_runs_the_callers_sql()
         {
             await _client.PostJson(Org + "Create", new[] { new { OrgCode = "SQL1", OrgDesc = "By sql" }, new { OrgCode = "SQL2", OrgDesc = "Other" } });
