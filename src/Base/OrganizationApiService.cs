@@ -16,6 +16,7 @@ using OSharp.Authorization;
 using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Entity;
+using OSharp.Exceptions;
 using OSharp.Filter;
 using System;
 using System.Collections.Generic;
