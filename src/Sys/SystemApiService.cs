@@ -2,15 +2,11 @@ using System;
 
 using OSharp.AspNetCore;
 using OSharp.AspNetCore.Mvc;
-using OSharp.Authorization.Roles;
-using OSharp.Authorization.Security;
 using OSharp.Filter;
 using OSharp.Identity;
-using OSharp.Secutiry;
 
 using JalleLor.Core;
 using OSharp.Authorization.Modules;
-using OSharp.AspNetCore.Auditing;
 using OSharp.Exceptions;
 
 namespace JalleLor.Application.Sys

@@ -297,7 +297,9 @@ namespace OSharp.Entity
                 }
                 TEntity entity = dto.Adapt<TEntity>();
                 SetNewKey(entity);
-                if (pairs.Any(p => p.Entity.Id.Equals(entity.Id)) || await _set.AnyAsync(KeyIs(entity.Id)))
+                // An empty number key is made by the database, so it clashes with nothing.
+                if (!EqualityComparer<TKey>.Default.Equals(entity.Id, default)
+                    && (pairs.Any(p => p.Entity.Id.Equals(entity.Id)) || await _set.AnyAsync(KeyIs(entity.Id))))
                 {
                     return new OperationResult(OperationResultType.Error, $"编号为“{entity.Id}”的数据已存在");
                 }

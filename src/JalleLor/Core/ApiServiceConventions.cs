@@ -74,7 +74,7 @@ namespace JalleLor.Core
                 }
             }
 
-            private static bool IsSimple(Type type) => System.ComponentModel.TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).CanConvertFrom(typeof(string));
+            private static bool IsSimple(Type type) => global::System.ComponentModel.TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).CanConvertFrom(typeof(string));
         }
     }
 }

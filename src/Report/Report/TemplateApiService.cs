@@ -17,7 +17,6 @@ using OSharp.Entity;
 using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Identity;
-using OSharp.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

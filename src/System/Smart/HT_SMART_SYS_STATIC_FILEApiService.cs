@@ -90,7 +90,12 @@ namespace JalleLor.Application.System.Smart
                             // The display name drops the "DradarelMenu_" marker and the extension.
                             // Both replacements remove every occurrence, not only the prefix or
                             // the suffix. For example, "DradarelMenu_home.png" becomes "home".
-                            menu.DisPlayName = file.Name.Replace(menu.SpecificMarkers, "").Replace(file.Extension, "");
+                            menu.DisPlayName = file.Name.Replace(menu.SpecificMarkers, "");
+                            // A file without an extension has none to drop.
+                            if (file.Extension.Length > 0)
+                            {
+                                menu.DisPlayName = menu.DisPlayName.Replace(file.Extension, "");
+                            }
                             menu.ParentFolderName = dir.Name;
                             menu.Extension = file.Extension;
                             fileInfos.Add(menu);

@@ -3,7 +3,6 @@ using JalleLor.Core.Service;
 using JalleLor.Framework.Extensions;
 using JalleLor.Framework.Http;
 using JalleLor.System.SysSettingExtend.Entities;
-using JalleLor.System.SysSettingExtend.Enums;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

@@ -157,8 +157,9 @@ namespace JalleLor.Application.System.SysSettingExtend
             string[] paths = new string[] { "OSharp.Redis" };
             ConfigurationOptions redisConfiguration = new ConfigurationOptions();
             // SelectToken returns null when "OSharp.Redis.Configuration" is missing, so a body
-            // without it throws on ToString before anything is saved.
-            redisConfiguration.EndPoints.Add(config.SelectToken("OSharp.Redis.Configuration").ToString());
+            // without it throws on ToString before anything is saved. Only the "host:port" before
+            // the first comma is the endpoint: a saved Configuration carries its options after it.
+            redisConfiguration.EndPoints.Add(config.SelectToken("OSharp.Redis.Configuration").ToString().Split(',')[0]);
             if (!(string.IsNullOrEmpty(config.SelectToken("OSharp.Redis.PassWord")?.ToString())))
             {
                 redisConfiguration.Password = config.SelectToken("OSharp.Redis.PassWord")?.ToString();
@@ -460,9 +461,8 @@ namespace JalleLor.Application.System.SysSettingExtend
                 {
                     var labelSource = obj.SelectToken(path);
                     // Splits "host:port" on ':' and reads both halves, so a Configuration value
-                    // with no colon throws here. Any extra option text after the port ends up in
-                    // RedisPort.
-                    var Configuration = ((string)labelSource.SelectToken("Configuration")).Split(":");
+                    // with no colon throws here. The options after the first comma are left out.
+                    var Configuration = ((string)labelSource.SelectToken("Configuration")).Split(',')[0].Split(":");
                     labelSource["RedisHost"] = Configuration[0];
                     labelSource["RedisPort"] = Configuration[1];
 

@@ -10,5 +10,11 @@ namespace JalleLor.Identity.Entities
         public string UserName { get; set; }
 
         public string NickName { get; set; }
+
+        /// <summary>所属机构编码</summary>
+        public string OrgCode { get; set; }
+
+        /// <summary>所属机构名称</summary>
+        public string OrgDesc { get; set; }
     }
 }
