@@ -297,7 +297,7 @@ namespace OSharp.Entity
                 }
                 TEntity entity = dto.Adapt<TEntity>();
                 SetNewKey(entity);
-                // An empty number key is made by the database, so it clashes with nothing.
+                // A number key left at 0 is made by the database, so only a given key can be taken already.
                 if (!EqualityComparer<TKey>.Default.Equals(entity.Id, default)
                     && (pairs.Any(p => p.Entity.Id.Equals(entity.Id)) || await _set.AnyAsync(KeyIs(entity.Id))))
                 {
