@@ -17,5 +17,11 @@ namespace JalleLor.Identity.Entities
         public string HeadImg { get; set; }
 
         public UserDetail UserDetail { get; set; }
+
+        /// <summary>所属机构编码</summary>
+        public string OrgCode { get; set; }
+
+        /// <summary>所属机构名称</summary>
+        public string OrgDesc { get; set; }
     }
 }

@@ -1,4 +1,7 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using JalleLor.Core;
+using JalleLor.Core.Extensions;
+using JalleLor.Sys.SysApplication.Entities;
 
 namespace JalleLor.Sys.SysModule.Entities
 {
@@ -6,6 +9,11 @@ namespace JalleLor.Sys.SysModule.Entities
     public class SYS_MODULE : HT_BASE_ENTITY<string>
     {
         public string APPLICATIONID { get; set; }
+
+        /// <summary>所属应用名称，由 APPLICATIONID 左连接应用信息读出</summary>
+        [NotMapped]
+        [LeftJoin(typeof(SYS_APPLICATIONS), nameof(APPLICATIONID))]
+        public string APPLICATION_NAME { get; set; }
 
         public string F_MODULEID { get; set; }
 
