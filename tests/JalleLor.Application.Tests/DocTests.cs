@@ -29,7 +29,10 @@ namespace JalleLor.Application.Tests
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            Directory.Delete(WebRoot, true);
+            if (Directory.Exists(WebRoot))
+            {
+                Directory.Delete(WebRoot, true);
+            }
         }
     }
 

@@ -19,7 +19,6 @@ using System.IO;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using JalleLor.Core.Utils;
-using OSharp.AspNetCore.Security;
 using System.Collections.Generic;
 using OSharp.Data;
 using OSharp.Identity;
@@ -28,7 +27,6 @@ using JalleLor.Application.Base;
 using System.Security.Claims;
 using System.Diagnostics;
 using OSharp.Filter;
-using OSharp.Authorization.Datas;
 using System.Security.Principal;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Checksum;
@@ -387,7 +385,7 @@ namespace JalleLor.Application.Doc.File
                     //只有一个文件
                     if (ids.Length == 1)
                     {
-                        var fileInfo = HT_DOC_FILE_INFORepository.QueryAsNoTracking(c => ids[0] == c.Id).Where(a => a.DOC_BELONG_FLAG == 0).FirstOrDefault();
+                        var fileInfo = HT_DOC_FILE_INFORepository.QueryAsNoTracking(c => ids[0] == c.Id).Where(a => a.DOC_BELONG_FLAG == 0).AddLeftJoinProperty().FirstOrDefault();
                         if (global::System.IO.File.Exists(DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC)))
                         {
                             fileName = DradarelPath.Combine(fileInfo.DOC_PATH, fileInfo.DOC_DESC);
@@ -549,7 +547,7 @@ namespace JalleLor.Application.Doc.File
                         {
                             //文件夹改名
                             string targetPath = DradarelPath.Combine(Path.GetDirectoryName(path), name);
-                            var parentFolderPath = Path.GetDirectoryName(folder.DOC_FOLDER_PATH);
+                            var parentFolderPath = Path.GetDirectoryName(DradarelPath.Combine(folder.DOC_FOLDER_PATH));
                             newFolderPath = DradarelPath.Combine(parentFolderPath, name);
 
                             folder.DOC_FOLDER_DESC = name;
@@ -699,7 +697,9 @@ namespace JalleLor.Application.Doc.File
                 folderInfo.DOC_FOLDER_PATH = folderInfo.DOC_FOLDER_PATH.Replace("@#$&*", upStr);//$#&*每一层用父级路径拼接过来，MSSQL中层级路径使用字符串会导致查找异常，因此修改为特殊字符。查询时转化回来。
                 Directory.CreateDirectory(DradarelPath.Combine(UploadBase, folderInfo.DOC_FOLDER_PATH)); //创建这个目录
 
-                HT_DOC_FILE_FOLDERRepository.Insert(folderInfo.MapTo<HT_DOC_FILE_FOLDER>());
+                var newFolder = folderInfo.MapTo<HT_DOC_FILE_FOLDER>();
+                _generateService.GenerateChild(new[] { newFolder }, "DOC_CHILD", "DOC_PARENT_CODE");
+                HT_DOC_FILE_FOLDERRepository.Insert(newFolder);
             }
             catch (Exception ex)
             {
@@ -850,7 +850,7 @@ namespace JalleLor.Application.Doc.File
                 ids.Add(file);
                 if (!cancel)
                 {
-                    var file2 = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == fileInfo.DOC_FOLDER_CODE && a.INDEX_FLAG == 1).FirstOrDefault();
+                    var file2 = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == fileInfo.DOC_FOLDER_CODE && a.INDEX_FLAG == 1 && a.Id != fileInfo.Id).FirstOrDefault();
                     //移除当前的
                     if (file2 != null)
                     {
@@ -888,6 +888,7 @@ namespace JalleLor.Application.Doc.File
             Recursion(flowFolder, null, allOrgInfo, ref folders);
             if (folders.Count > 0)
             {
+                _generateService.GenerateChild(folders, "DOC_CHILD", "DOC_PARENT_CODE");
                 var result = HT_DOC_FILE_FOLDERRepository.Insert(folders.ToArray());
                 return new AjaxResult($"生成{result}条", AjaxResultType.Success);
             }
@@ -1093,7 +1094,7 @@ namespace JalleLor.Application.Doc.File
                     byte[] buffer = new byte[fs.Length];
                     fs.Read(buffer, 0, buffer.Length);
 
-                    string tempFile = file.Substring(staticFile.LastIndexOf("\\") + 1);
+                    string tempFile = file.Substring(staticFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     ZipEntry entry = new ZipEntry(tempFile);
 
                     entry.DateTime = DateTime.Now;

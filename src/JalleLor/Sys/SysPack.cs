@@ -16,8 +16,7 @@ using OSharp.EventBuses;
 namespace JalleLor.Sys
 {
     /// <summary>
-    /// The system area's services: function permissions, the outside HTTP services, the entity names
-    /// for SQL and the business permission cache. At start it writes the function modules of the
+    /// The system area's services: function permissions and the business permission cache. At start it writes the function modules of the
     /// services (root, area, position, service, function, from their [ModuleInfo]) and, in a new
     /// database, the role 系统管理员 held by admin.
     /// </summary>
@@ -26,7 +25,6 @@ namespace JalleLor.Sys
         public override IServiceCollection AddServices(IServiceCollection services)
         {
             services.AddScoped<FunctionAuthManager>();
-            services.AddHttpClient<IDefaultHttpService, DefaultHttpService>();
             services.AddScoped<IEventHandler<BusinessAuthCacheRefreshEventData>, BusinessAuthCacheRefreshEventHandler>();
             return services;
         }

@@ -6,5 +6,7 @@ namespace JalleLor.DataFiled.Entities
     public class SYS_DATAFIELD : HT_BASE_ENTITY<string>
     {
         public string F_CODE { get; set; }
+
+        public string F_CURRENT_VALUE { get; set; }
     }
 }

@@ -15,10 +15,9 @@ namespace JalleLor.Doc.File.Services
     {
         public override IServiceCollection AddServices(IServiceCollection services)
         {
-            TypeAdapterConfig config = TypeAdapterConfig.GlobalSettings;
-            config.ForType<HT_DOC_FILE_INFO, FolderFileOutputDto>().Map(d => d.TYPE_FLAG, s => "file");
-            config.ForType<HT_DOC_FILE_FOLDER, FolderFileOutputDto>().Map(d => d.TYPE_FLAG, s => "folder").Map(d => d.DOC_DESC, s => s.DOC_FOLDER_DESC);
-            config.ForType<HT_DOC_FILE_INFO, HT_DOC_FILE_HISTORY>().Map(d => d.DOC_CODE, s => s.Id);
+            TypeAdapterConfig<HT_DOC_FILE_INFO, FolderFileOutputDto>.NewConfig().Map(d => d.TYPE_FLAG, s => "file");
+            TypeAdapterConfig<HT_DOC_FILE_FOLDER, FolderFileOutputDto>.NewConfig().Map(d => d.TYPE_FLAG, s => "folder").Map(d => d.DOC_DESC, s => s.DOC_FOLDER_DESC);
+            TypeAdapterConfig<HT_DOC_FILE_INFO, HT_DOC_FILE_HISTORY>.NewConfig().Map(d => d.DOC_CODE, s => s.Id);
             return services;
         }
 
