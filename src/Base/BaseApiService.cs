@@ -1,4 +1,8 @@
+using JalleLor.Admin.BasicManage.Dtos;
+using JalleLor.BasicManage.Dtos;
+using JalleLor.BasicManage.Entities;
 using JalleLor.Core;
+using JalleLor.Core.Extensions;
 using JalleLor.Framework.Dapper;
 
 using Microsoft.AspNetCore.Mvc;
@@ -10,6 +14,7 @@ using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
+using OSharp.Collections;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;

@@ -15,6 +15,7 @@ using OSharp.AspNetCore.Mvc;
 using System.Linq.Expressions;
 using JalleLor.BaseModal.Company.Entities;
 using JalleLor.BaseModal.Company.Dtos;
+using JalleLor.Doc.File.Entities;
 using OSharp.Data;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.Authorization.Modules;

@@ -1,3 +1,5 @@
+using JalleLor.Doc.File.Dtos;
+using JalleLor.Doc.File.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using System;
 using System.ComponentModel;

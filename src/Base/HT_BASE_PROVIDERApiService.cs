@@ -1,5 +1,7 @@
 using JalleLor.BaseModal.Company.Dtos;
 using JalleLor.BaseModal.Company.Entities;
+using JalleLor.Doc.File.Dtos;
+using JalleLor.Doc.File.Entities;
 using OSharp.AspNetCore.Mvc.Filters;
 using System;
 using System.ComponentModel;

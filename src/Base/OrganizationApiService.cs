@@ -14,6 +14,7 @@ using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
+using OSharp.Collections;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Exceptions;

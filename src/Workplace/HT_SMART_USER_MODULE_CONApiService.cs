@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using JalleLor.Framework.Appsettings.Core;
 using JalleLor.Workplace.Dtos;
 using JalleLor.Workplace.Entities;
 using OSharp.AspNetCore.Mvc.Filters;

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using JalleLor.Framework.Appsettings.Core;
 using JalleLor.Workplace.Dtos;
 using JalleLor.Workplace.Entities;
 using OSharp.AspNetCore.Mvc.Filters;

@@ -15,6 +15,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 using OSharp.AspNetCore.UI;
+using OSharp.Core.Options;
 using OSharp.Core.Packs;
 using OSharp.Data;
 using OSharp.Entity;

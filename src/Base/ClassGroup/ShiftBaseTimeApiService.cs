@@ -11,6 +11,7 @@ using OSharp.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc;
 
 using OSharp.Data;
+using OSharp.Core.Options;
 using OSharp.Entity;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;

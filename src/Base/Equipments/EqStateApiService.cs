@@ -11,6 +11,7 @@ using OSharp.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc;
 
 using OSharp.Data;
+using OSharp.Core.Options;
 using OSharp.Entity;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
@@ -18,6 +19,7 @@ using OSharp.Filter;
 using OSharp.Mapping;
 using JalleLor.Core;
 using Microsoft.Extensions.DependencyInjection;
+using JalleLor.Core.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Caching.Distributed;
 

@@ -2,6 +2,7 @@ using Dapper;
 
 using JalleLor.Core.Service;
 using JalleLor.Framework.Dapper;
+using JalleLor.Framework.Extensions;
 using JalleLor.Framework.Message;
 
 using Newtonsoft.Json.Linq;
@@ -11,8 +12,10 @@ using OSharp.AspNetCore;
 using OSharp.AspNetCore.UI;
 using OSharp.Authorization;
 using OSharp.Authorization.Modules;
+using OSharp.Caching;
 using OSharp.Data;
 using OSharp.Entity;
+using OSharp.Exceptions;
 using OSharp.Extensions;
 using OSharp.Filter;
 using OSharp.Identity;
@@ -23,6 +26,7 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Linq.Expressions;
 
+using ICSharpCode.SharpZipLib.Zip;
 
 using HttpClient = System.Net.Http.HttpClient;
 using Microsoft.AspNetCore.Hosting;
@@ -30,6 +34,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using System.Text.Json;
 using System;
+using NPOI.HSSF.Util;
 using JalleLor.Sys.Order.Dtos;
 using JalleLor.Sys.Order.Entities;
 using JalleLor.Sys.SysModule.Entities;

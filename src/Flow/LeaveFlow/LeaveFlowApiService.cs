@@ -1,6 +1,7 @@
 namespace JalleLor.Application.Flow.LeaveFlow;
 
 
+using JalleLor.Core.Extensions;
 using JalleLor.Online.LeaveFlow;
 using Newtonsoft.Json.Linq;
 
