@@ -22,7 +22,6 @@ using Newtonsoft.Json.Linq;
 using OSharp.AspNetCore.Mvc;
 using OSharp.AspNetCore.Mvc.Filters;
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Entity;
@@ -125,7 +124,7 @@ namespace JalleLor.Application.Online.Chart
             {
                 if (string.IsNullOrEmpty(dto.Id))
                 {
-                    result.Data = "在线图表数据配置表主键不能为空";
+                    result = new OperationResult(OperationResultType.Error, "在线图表数据配置表主键不能为空");
                     break;
                 }
                 result = Repository.Update(new[] { dto });

@@ -10,7 +10,6 @@ using JalleLor.Online.Chart.Entities;
 using Microsoft.AspNetCore.Mvc;
 
 using OSharp.AspNetCore.UI;
-using OSharp.Authorization.Functions;
 using OSharp.Authorization.Modules;
 using OSharp.Filter;
 

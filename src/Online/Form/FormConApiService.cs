@@ -148,7 +148,7 @@ namespace JalleLor.Application.Online.Form
                 // unless the unit of work rolls back later.
                 if (string.IsNullOrEmpty(item.Id))
                 {
-                    result.Data = "在线表单数据配置表的主键不能为空";
+                    result = new OperationResult(OperationResultType.Error, "在线表单数据配置表的主键不能为空");
                     break;
                 }
                 HT_ONLINE_FORM_CONInputDto[] dtoItems = new HT_ONLINE_FORM_CONInputDto[] { item };
@@ -216,7 +216,7 @@ namespace JalleLor.Application.Online.Form
             {
                 if (string.IsNullOrEmpty(item.Id))
                 {
-                    result.Data = "在线表单数据配置表的主键不能为空";
+                    result = new OperationResult(OperationResultType.Error, "在线表单数据配置表的主键不能为空");
                     break;
                 }
                 // Only FROM_JSON is copied, so the other header fields and child lines stay as

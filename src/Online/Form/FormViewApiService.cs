@@ -18,7 +18,6 @@ using JalleLor.Framework.Dapper.Executor;
 using JalleLor.Framework.Dapper.View;
 using JalleLor.Framework.Message.Data;
 using JalleLor.Framework.Message.Events;
-using JalleLor.Framework.Universal;
 using JalleLor.Framework.WorkFlow;
 using JalleLor.Identity.Entities;
 using JalleLor.Online;
@@ -171,11 +170,11 @@ namespace JalleLor.Application.Online.Form
             }
 
             HT_ONLINE_FORM_CON formcon = await Repository.GetAsync(dto.Id);
+            formcon.NotNull("formcon");
 
             List<HT_ONLINE_FORM_CONPARAMLINE> conparams = HT_ONLINE_FORM_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
 
             JObject param = dto.Params;
-            formcon.NotNull("formcon");
             // When the form has configured parameters, the request may only supply those codes.
             // Unknown keys are dropped and missing keys take the configured PARAMETER_VAL. For
             // example, if {A:1, X:2} is sent and A and B are configured, the result is {A:1,
@@ -208,7 +207,7 @@ namespace JalleLor.Application.Online.Form
 
             // Each remaining parameter becomes a SQL parameter with the same name, so GRID_DATASQL
             // must refer to it by that name.
-            param.Properties().ToList().ForEach(p =>
+            param?.Properties().ToList().ForEach(p =>
             {
                 dynamicParam.Add(p.Name, p.Value.ToCSharpValue());
             });
@@ -505,7 +504,7 @@ namespace JalleLor.Application.Online.Form
         {
             if (string.IsNullOrEmpty(dto.Id))
             {
-                throw new OsharpException(String.Format("更新表单数据时在线表单配置Id参数不能为空"));
+                throw new OsharpException(String.Format("删除表单数据时在线表单配置Id参数不能为空"));
             }
 
             try
@@ -561,6 +560,7 @@ namespace JalleLor.Application.Online.Form
             // The flow step is carried out first. The form row is then brought in line with the
             // new node, and if that update fails the step is revoked and the error rethrown.
             AjaxResult<WorkFlowNode> result = workFlowService.Approval(input);
+            if (!result.Succeeded()) { return result; } // a refused step leaves the row as it is
             try
             {
 
@@ -631,6 +631,7 @@ namespace JalleLor.Application.Online.Form
             // A return is stored like an approval step, but with WF_APPROVAL_STATE -1 and the node
             // it was sent back to.
             AjaxResult<WorkFlowNode> result = workFlowService.Return(input);
+            if (!result.Succeeded()) { return result; } // a refused step leaves the row as it is
             try
             {
                 var formCon = Repository.QueryAsNoTracking(p => p.FORM_CLASS == "WorkFlow" && p.FORM_FLOW_ID == input.Flow_NO).SingleOrDefault();
@@ -675,6 +676,7 @@ namespace JalleLor.Application.Online.Form
             // A cancel ends the flow, so it fills the WF_FINISH_* columns with a state of -1,
             // against 1 for a normal finish.
             AjaxResult<WorkFlowNode> result = workFlowService.Cancel(input);
+            if (!result.Succeeded()) { return result; } // a refused step leaves the row as it is
             try
             {
 
@@ -722,6 +724,7 @@ namespace JalleLor.Application.Online.Form
             // Only the node name changes on revoke. Unlike the other steps, a failed row update
             // here only changes the opinion and does not revoke again.
             AjaxResult<WorkFlowNode> result = workFlowService.Revoke(input);
+            if (!result.Succeeded()) { return result; } // a refused step leaves the row as it is
             try
             {
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using OSharp.Data;
 using OSharp.AspNetCore.UI;
-using OSharp.Core.Packaging;
-using OSharp.EntityFrameworkCore;
 using OSharp.Filter;
 using OSharp.Mapping;
 using OSharp.Authorization.Modules;
@@ -19,7 +17,6 @@ using JalleLor.Online.Chart.Dtos;
 using JalleLor.Application.Online.Chart;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
-using OSharp.Core.Security;
 
 namespace JalleLor.Application.Online.Group
 {
@@ -128,11 +125,10 @@ namespace JalleLor.Application.Online.Group
             OperationResult result = new OperationResult(OperationResultType.Error);
             foreach (HtOnlineChartGroupConInputDto dto in dtos)
             {
-                // A missing key stops the loop; the message goes into Data of the Error result, or
-                // of whatever result the previous item produced.
+                // A missing key stops the loop with an Error result that carries the message.
                 if (string.IsNullOrEmpty(dto.Id))
                 {
-                    result.Data = "在线组合报表数据配置表主键不能为空";
+                    result = new OperationResult(OperationResultType.Error, "在线组合报表数据配置表主键不能为空");
                     break;
                 }
                 var conDto = new[] { dto };

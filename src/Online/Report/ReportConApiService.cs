@@ -2,7 +2,6 @@ using Dapper;
 using JalleLor.Core;
 using JalleLor.Framework.Dapper;
 using JalleLor.Framework.Dapper.Executor;
-using JalleLor.Framework.Dapper.Extensions;
 using JalleLor.Online;
 using JalleLor.Online.Report;
 using JalleLor.Online.Report.Dtos;
@@ -22,7 +21,6 @@ using OSharp.Mapping;
 using System.ComponentModel;
 using System.Data;
 using System.Text.RegularExpressions;
-using JalleLor.Application.Online.HT_Online.Services;
 namespace JalleLor.Application.Online.Report;
 
 [ModuleInfo(Position = "Reports", PositionName = "在线报表管理")]
@@ -127,11 +125,10 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
         foreach (HtOnlineReportConInputDto dto in dtos)
         {
 
-            // A report without a key stops the loop. The result stays Error, and the message is
-            // carried in Data.
+            // A report without a key stops the loop with an Error result that carries the message.
             if (string.IsNullOrEmpty(dto.Id))
             {
-                result.Data = "在线报表数据配置表的主键不能为空";
+                result = new OperationResult(OperationResultType.Error, "在线报表数据配置表的主键不能为空");
                 break;
             }
 
@@ -364,9 +361,9 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
         }
 
         HT_ONLINE_REPORT_CON reportcon = (await Get(dto.Id))!;
+        Check.NotNull(reportcon, nameof(reportcon));
         //获取需要进行参数替换的参数
         var conparams = HT_ONLINE_REPORT_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.REPORT_CODE == reportcon.Id).ToList();
-        Check.NotNull(reportcon, nameof(reportcon));
         var param = dto.Params;
 
         //手动添加为空的树参数

@@ -10,7 +10,6 @@ using OSharp.Filter;
 using OSharp.Authorization.Modules;
 using Microsoft.AspNetCore.Mvc;
 using OSharp.AspNetCore.Mvc.Filters;
-using OSharp.AspNetCore.Mvc.Extensions;
 
 namespace JalleLor.Application.Online.Report
 {
