@@ -186,9 +186,11 @@ namespace JalleLor.Application.Tests
             Assert.Equal(form, (string)flowForm["FormCon"]["Id"]);
 
             // A step the engine refuses answers its message and leaves the row as it is.
-            JToken cancel = await Post("FormView/Cancel", step);
-            Assert.Equal($"工作“{work}”已结束", (string)cancel["Content"]);
-            Assert.Equal("流程结束", (string)(await Row(form, "wf-1"))["WF_NODENAME"]);
+            foreach (string refused in new[] { "Cancel", "Revoke" })
+            {
+                Assert.Equal($"工作“{work}”已结束", (string)(await Post("FormView/" + refused, step))["Content"]);
+                Assert.Equal("流程结束", (string)(await Row(form, "wf-1"))["WF_NODENAME"]);
+            }
             Assert.Equal("工作“999”不存在", (string)(await Post("FormView/Approval", new { Flow_NO = "001", Work_ID = "999" }))["Content"]);
         }
 
