@@ -36,6 +36,7 @@ using HttpClient = System.Net.Http.HttpClient;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
+using JalleLor.Framework.Core;
 using System.Text.Json;
 using System;
 using NPOI.HSSF.Util;

@@ -33,6 +33,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using HttpClient = System.Net.Http.HttpClient;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
+using JalleLor.Framework.Core;
 
 //导入列管理
 namespace JalleLor.Application.Base.Import
