@@ -163,6 +163,7 @@ namespace JalleLor.Application.Base
                 {
                     return result;
                 }
+                result.Message = $"{dtos.Length}个信息添加成功";
             }
 
             //过滤掉组织机构流程图相关属性
