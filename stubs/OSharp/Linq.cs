@@ -7,23 +7,27 @@ namespace OSharp.Linq
     {
         /// <summary>The predicate that holds where <paramref name="left"/> or <paramref name="right"/> holds.</summary>
         public static Expression<Func<T, bool>> Or<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
+            => left.Compose(right, Expression.OrElse);
+
+        /// <summary>One lambda whose body is <paramref name="merge"/> of both bodies, on the first one's parameters.</summary>
+        public static Expression<T> Compose<T>(this Expression<T> first, Expression<T> second, Func<Expression, Expression, Expression> merge)
         {
-            Expression body = new ParameterReplacer(right.Parameters[0], left.Parameters[0]).Visit(right.Body);
-            return Expression.Lambda<Func<T, bool>>(Expression.OrElse(left.Body, body), left.Parameters);
+            Dictionary<ParameterExpression, ParameterExpression> map = first.Parameters.Zip(second.Parameters).ToDictionary(p => p.Second, p => p.First);
+            Expression secondBody = new ParameterRebinder(map).Visit(second.Body);
+            return Expression.Lambda<T>(merge(first.Body, secondBody), first.Parameters);
         }
 
-        private class ParameterReplacer : ExpressionVisitor
+        private class ParameterRebinder : ExpressionVisitor
         {
-            private readonly ParameterExpression _from;
-            private readonly ParameterExpression _to;
+            private readonly Dictionary<ParameterExpression, ParameterExpression> _map;
 
-            public ParameterReplacer(ParameterExpression from, ParameterExpression to)
+            public ParameterRebinder(Dictionary<ParameterExpression, ParameterExpression> map)
             {
-                _from = from;
-                _to = to;
+                _map = map;
             }
 
-            protected override Expression VisitParameter(ParameterExpression node) => node == _from ? _to : node;
+            protected override Expression VisitParameter(ParameterExpression node)
+                => _map.TryGetValue(node, out ParameterExpression replacement) ? replacement : node;
         }
     }
 }
