@@ -71,6 +71,8 @@ namespace JalleLor.Application.Tests
         {
             int column = await NewClass("Unchecked");
             _app.Setting("approve_title", "false");
+            JToken setting = (await _admin.PostJson("api/System/DataField/ReadAll", new { FilterGroup = new { Rules = new[] { new { Field = "F_CODE", Value = "approve_title" } } } }))["Data"];
+            Assert.Equal("false", (string)Assert.Single(setting)["F_CURRENT_VALUE"]);
             await _carol.PostJson(Article + "Create", new[] { new { ART_TITLE = "a", ART_CLOUMN_ID = column }, new { ART_TITLE = "b", ART_CLOUMN_ID = column } });
             _app.Setting("approve_title", null);
             Assert.All(await CarolsArticles(column), r => Assert.Equal(1, (int)r["APPROVE_FLAG"]));

@@ -1,4 +1,3 @@
-using JalleLor.DataFiled.Entities;
 using JalleLor.Framework.Message.Events;
 using JalleLor.Identity.Entities;
 using JalleLor.Stubs.Messages;
@@ -176,17 +175,15 @@ namespace JalleLor.Application.Tests
             return user;
         }
 
-        /// <summary>Sets the system setting <paramref name="code"/> to <paramref name="value"/>, or removes it for null.</summary>
+        /// <summary>Sets the system setting <paramref name="code"/> to <paramref name="value"/> through its screen (api/System/DataField), or removes it for null.</summary>
         public static void Setting(this AppFactory app, string code, string value)
         {
-            using IServiceScope scope = app.Services.CreateScope();
-            DefaultDbContext context = scope.ServiceProvider.GetRequiredService<DefaultDbContext>();
-            context.RemoveRange(context.Set<SYS_DATAFIELD>().Where(f => f.F_CODE == code));
+            HttpClient admin = app.Client();
+            admin.PostJson("api/System/DataField/Delete", new[] { code }).Wait();
             if (value != null)
             {
-                context.Add(new SYS_DATAFIELD { Id = code, F_CODE = code, F_CURRENT_VALUE = value });
+                admin.PostJson("api/System/DataField/Create", new[] { new { Id = code, F_CODE = code, F_CURRENT_VALUE = value } }).Wait();
             }
-            context.SaveChanges();
         }
 
         public static IEnumerable<T> Messages<T>(this AppFactory app) => app.Services.GetRequiredService<MessageDelivery>().Delivered.OfType<T>();

@@ -157,13 +157,13 @@ namespace JalleLor.Application.Tests
                 new { FIELDID = "df1", F_CODE = "sex", Memo_Text = "女", Show_Order = 1, Stop_Flag = 0 },
                 new { FIELDID = "df1", F_CODE = "sex", Memo_Text = "停", Show_Order = 3, Stop_Flag = 1 },
             });
-            Assert.Equal(200, (int)(await Post("DataField/Update", new[] { new { Id = "df1", F_CODE = "gender" } }))["Type"]);
+            Assert.Equal(200, (int)(await Post("DataField/Update", new[] { new { Id = "df1", F_CODE = "gender", F_CURRENT_VALUE = "女" } }))["Type"]);
             Assert.Equal(500, (int)(await Post("DataField/Update", new[] { new { Id = "df1", F_CODE = "lost" }, new { Id = "nope", F_CODE = "x" } }))["Type"]);
 
             HttpClient anonymous = _app.Client(null);
             JToken all = await anonymous.PostJson(Api + "DataField/ReadAll", new { });
             JToken sex = all["Data"].Single(d => (string)d["Id"] == "df1");
-            Assert.Equal("gender", (string)sex["F_CODE"]);
+            Assert.Equal(("gender", "女"), ((string)sex["F_CODE"], (string)sex["F_CURRENT_VALUE"]));
             Assert.Equal(new[] { "女", "男" }, sex["Values"].Select(v => (string)v["Memo_Text"]));
             Assert.All(sex["Values"], v => Assert.Equal("gender", (string)v["F_CODE"]));
             await Post("DataField/Update", new[] { new { Id = "df2", F_CODE = "color", Stop_Flag = 1 } });

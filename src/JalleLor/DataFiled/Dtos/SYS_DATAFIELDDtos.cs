@@ -9,12 +9,16 @@ namespace JalleLor.DataFiled.Dtos
     public class SYS_DATAFIELDInputDto : HT_BASE_InputDto<string>
     {
         public string F_CODE { get; set; }
+
+        public string F_CURRENT_VALUE { get; set; }
     }
 
     /// <summary>输出DTO：数据字典</summary>
     public class SYS_DATAFIELDOutputDto : HT_BASE_OutputDto<string>
     {
         public string F_CODE { get; set; }
+
+        public string F_CURRENT_VALUE { get; set; }
     }
 
     /// <summary>输出DTO：数据字典及其值（按显示顺序）</summary>
