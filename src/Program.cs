@@ -1,5 +1,6 @@
 using JalleLor.Core;
 using JalleLor.Stubs.Identity;
+using Microsoft.AspNetCore.StaticFiles;
 using Newtonsoft.Json.Serialization;
 using OSharp.AspNetCore;
 
@@ -11,7 +12,20 @@ builder.Services.AddApiServices()
     .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 
 WebApplication app = builder.Build();
-app.UseStaticFiles();
+// Upgrade packages (api/System/HT_SMART_SYS_UPGRADEPACKAGE/Publish) and the iOS install manifest.
+app.UseStaticFiles(new StaticFileOptions
+{
+    ContentTypeProvider = new FileExtensionContentTypeProvider
+    {
+        Mappings =
+        {
+            [".apk"] = "application/vnd.android.package-archive",
+            [".ipa"] = "application/octet-stream",
+            [".wgt"] = "application/widget",
+            [".plist"] = "application/xml"
+        }
+    }
+});
 app.UseOSharp();
 app.UseAuthentication();
 app.UseAuthorization();

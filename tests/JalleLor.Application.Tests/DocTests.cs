@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using JalleLor.Identity.Entities;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using OSharp.Entity;
 
@@ -201,6 +202,29 @@ namespace JalleLor.Application.Tests
             // Without a config the file goes under UploadFiles/SCOPE.
             JToken scoped = await Upload("b.txt", 5, ("SCOPE", "notes/x"));
             Assert.True(File.Exists(_app.WebRoot + (string)scoped["Data"]["DOC_PATH"]));
+        }
+
+        [Fact]
+        public async Task Published_app_packages_download_from_the_address_that_publishing_writes()
+        {
+            string templates = Path.Combine(_app.WebRoot, "UploadFiles", "AppPublish", "DownLoadTemplate");
+            Directory.CreateDirectory(templates);
+            foreach (string file in Directory.GetFiles(Path.Combine(_app.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath, "wwwroot", "UploadFiles", "AppPublish", "DownLoadTemplate")))
+            {
+                File.Copy(file, Path.Combine(templates, Path.GetFileName(file)), true);
+            }
+            foreach (var (platform, name) in new[] { ("android", "dl.apk"), ("ios", "dl.ipa") })
+            {
+                string uploaded = (string)(await Upload(name, 300, ("SCOPE", "Temp/App")))["Data"]["DOC_PATH"];
+                await _client.PostJson("api/System/HT_SMART_SYS_UPGRADEPACKAGE/Create", new[] { new { Id = platform, APP_ID = "com.dl", APP_NAME = "DL", PACKAGE_PLATFORM = platform, PACKAGE_VERSION = "1", PACKAGE_TYPE = "app", SERVER_DOMAIN = "dl.test", DOWNLOAD_URL = uploaded } });
+                Assert.Equal("发布成功", (string)(await _client.PostJson("api/System/HT_SMART_SYS_UPGRADEPACKAGE/Publish", new { Id = platform, APP_ID = "com.dl" }))["Content"]);
+            }
+
+            HttpClient anonymous = _app.Client(null);
+            JToken rows = (await anonymous.PostJson("api/System/HT_SMART_SYS_UPGRADEPACKAGE/ReadUpgadepack", new { }))["Rows"];
+            Assert.Equal(new byte[300], await anonymous.GetByteArrayAsync((string)rows.Single(r => (string)r["Id"] == "android")["DOWNLOAD_URL"]));
+            const string plist = "UploadFiles/AppPublish/Publish/com.dl/ios/1/smartapp.plist";
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_app.WebRoot, plist)), await anonymous.GetByteArrayAsync(plist));
         }
 
         [Theory]
