@@ -1,14 +1,18 @@
 // Stand-in for the OSharp library (not served here): entity and DTO contracts, the repository on
-// EF Core, the request's unit of work and the query helpers for paging and output.
+// EF Core (which applies the signed-in user's data permissions), the request's unit of work and
+// the query helpers for paging and output.
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reflection;
 using Mapster;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
+using OSharp.Authorization;
 using OSharp.Core.Packs;
 using OSharp.Data;
+using OSharp.Exceptions;
 using OSharp.Filter;
+using OSharp.Linq;
 
 namespace OSharp.Entity
 {
@@ -156,30 +160,64 @@ namespace OSharp.Entity
         Task<OperationResult> DeleteAsync(ICollection<TKey> ids, Func<TEntity, Task> checkAction = null, Func<TEntity, Task<TEntity>> deleteFunc = null);
     }
 
-    /// <summary>The repository of one entity type on the request's EF Core context.</summary>
+    /// <summary>
+    /// The repository of one entity type on the request's EF Core context. It reads only the rows
+    /// that the signed-in user's data permissions let through, and refuses to change or delete
+    /// rows outside them.
+    /// </summary>
     public class Repository<TEntity, TKey> : IRepository<TEntity, TKey>
         where TEntity : class, IEntity<TKey>
     {
         private readonly UnitOfWork _unitOfWork;
         private readonly DbSet<TEntity> _set;
+        private readonly IServiceProvider _provider;
 
-        public Repository(IUnitOfWork unitOfWork)
+        public Repository(IUnitOfWork unitOfWork, IServiceProvider provider)
         {
             _unitOfWork = (UnitOfWork)unitOfWork;
             _set = _unitOfWork.Context.Set<TEntity>();
+            _provider = provider;
         }
 
         public IUnitOfWork UnitOfWork => _unitOfWork;
 
         private static bool SoftDeletable => typeof(ISoftDeletable).IsAssignableFrom(typeof(TEntity));
 
-        private static IQueryable<TEntity> Filter(IQueryable<TEntity> query, Expression<Func<TEntity, bool>> predicate)
+        private IQueryable<TEntity> Filter(IQueryable<TEntity> query, Expression<Func<TEntity, bool>> predicate, bool byDataAuth = true)
         {
             if (SoftDeletable)
             {
                 query = query.Where(m => ((ISoftDeletable)m).DeletedTime == null);
             }
+            Expression<Func<TEntity, bool>> dataFilter = byDataAuth ? DataFilter(DataAuthOperation.Read) : null;
+            if (dataFilter != null)
+            {
+                query = query.Where(dataFilter);
+            }
             return predicate == null ? query : query.Where(predicate);
+        }
+
+        /// <summary>The rows that the signed-in user's rules for <paramref name="operation"/> let through (any rule will do), or null where no rule limits the user.</summary>
+        private Expression<Func<TEntity, bool>> DataFilter(DataAuthOperation operation)
+        {
+            FilterGroup[] groups = _provider.GetService<IDataAuthFilterProvider>()?.GetFilterGroups(typeof(TEntity), operation);
+            if (groups == null || groups.Length == 0)
+            {
+                return null;
+            }
+            IFilterService filterService = _provider.GetRequiredService<IFilterService>();
+            return groups.Select(filterService.GetExpression<TEntity>).Aggregate((all, group) => all.Or(group));
+        }
+
+        /// <summary>Refuses, before anything is written, entities whose stored rows lie outside the signed-in user's rules for <paramref name="operation"/>.</summary>
+        private void CheckDataAuth(DataAuthOperation operation, IEnumerable<TEntity> entities)
+        {
+            Expression<Func<TEntity, bool>> dataFilter = DataFilter(operation);
+            TEntity refused = dataFilter == null ? null : entities.FirstOrDefault(e => !_set.AsNoTracking().Where(KeyIs(e.Id)).Any(dataFilter));
+            if (refused != null)
+            {
+                throw new OsharpException($"没有对编号为“{refused.Id}”的数据进行{(operation == DataAuthOperation.Update ? "更新" : "删除")}操作的数据权限");
+            }
         }
 
         private static Expression<Func<TEntity, bool>> KeyIs(TKey key)
@@ -217,6 +255,7 @@ namespace OSharp.Entity
 
         public int Update(params TEntity[] entities)
         {
+            CheckDataAuth(DataAuthOperation.Update, entities);
             foreach (TEntity entity in entities)
             {
                 Track(entity).State = EntityState.Modified;
@@ -228,6 +267,7 @@ namespace OSharp.Entity
 
         public int Delete(params TEntity[] entities)
         {
+            CheckDataAuth(DataAuthOperation.Delete, entities);
             foreach (TEntity entity in entities)
             {
                 if (entity is ISoftDeletable soft)
@@ -255,6 +295,7 @@ namespace OSharp.Entity
             IEnumerable<PropertyInfo> members = ((MemberInitExpression)updateExpression.Body).Bindings.Select(b => (PropertyInfo)b.Member);
             Func<TEntity, TEntity> update = updateExpression.Compile();
             TEntity[] entities = Query(predicate).ToArray();
+            CheckDataAuth(DataAuthOperation.Update, entities);
             foreach (TEntity entity in entities)
             {
                 TEntity values = update(entity);
@@ -334,11 +375,12 @@ namespace OSharp.Entity
             }
             foreach (TInputDto dto in dtos)
             {
-                TEntity entity = await GetAsync(dto.Id);
+                TEntity entity = await Filter(_set, KeyIs(dto.Id), false).FirstOrDefaultAsync();
                 if (entity == null)
                 {
                     return new OperationResult(OperationResultType.Error, $"编号为“{dto.Id}”的数据不存在");
                 }
+                CheckDataAuth(DataAuthOperation.Update, new[] { entity });
                 if (checkAction != null)
                 {
                     await checkAction(dto, entity);
@@ -368,7 +410,7 @@ namespace OSharp.Entity
             var entities = new List<TEntity>();
             foreach (TKey id in ids)
             {
-                TEntity entity = await GetAsync(id);
+                TEntity entity = await Filter(_set, KeyIs(id), false).FirstOrDefaultAsync();
                 if (entity == null)
                 {
                     return new OperationResult(OperationResultType.Error, $"编号为“{id}”的数据不存在");

@@ -1,10 +1,12 @@
 using JalleLor.Authorization.Entities;
+using JalleLor.Materirels.Entities;
+using JalleLor.Identity.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using OSharp.Entity;
 
 namespace JalleLor.Application.Tests
 {
-    /// <summary>Data permissions (api/Admin/EntityRuleCon, EntityGroupCon, EntityRoleHead) and the EntityRole rows they keep.</summary>
+    /// <summary>Data permissions (api/Admin/EntityRuleCon, EntityGroupCon, EntityRoleHead), the EntityRole rows they keep, and the rows they let users read, change and delete.</summary>
     public class DataPermissionTests : IClassFixture<AppFactory>
     {
         private const string Rule = "api/Admin/EntityRuleCon/", Group = "api/Admin/EntityGroupCon/", Head = "api/Admin/EntityRoleHead/";
@@ -81,6 +83,45 @@ namespace JalleLor.Application.Tests
             Assert.Equal(200, (int)(await _client.PostJson(Rule + "Delete", new[] { "R2" }))["Type"]);
             Assert.Equal(200, (int)(await _client.PostJson(Group + "Delete", new[] { "G2" }))["Type"]);
             Assert.Equal(0, (int)(await _client.PostJson(Group + "ReadConline?group_code=G2", null))["Total"]);
+        }
+
+        [Fact]
+        public async Task A_role_rule_limits_what_its_users_read_change_and_delete()
+        {
+            const string brand = "api/BaseModel/MaterielBrand/";
+            string entityId;
+            using (IServiceScope scope = _app.Services.CreateScope())
+            {
+                DefaultDbContext db = scope.ServiceProvider.GetRequiredService<DefaultDbContext>();
+                entityId = db.Set<EntityInfo>().Single(e => e.TypeName == typeof(HT_BASE_BRAND).FullName).Id.ToString();
+                db.AddRange(new[] { 2, 3 }.Select(role => new UserRole { Id = Guid.NewGuid(), UserId = _app.User("bob").Id, RoleId = role }));
+                db.SaveChanges();
+            }
+            await _client.PostJson(Rule + "Create", new[] { new { Id = "R3", RULE_DESC = "admin's", FILTERGROUPJSON = "{\"Rules\":[{\"Field\":\"CreatedId\",\"Value\":1}]}" } });
+            await _client.PostJson(Group + "Create", new[] { new { Id = "G3", GROUP_DESC = "brands" } });
+            await _client.PostJson(Group + "SaveConline", new { GROUP_CODE = "G3", GROUP_DESC = "brands", ENTITYID = entityId });
+            await _client.PostJson(Head + "Create", new[] { new { Id = "H3", ROLEID = 2, RULE_CODE = "R3", GROUP_CODE = "G3" } });
+
+            HttpClient bob = _app.Client("bob");
+            await _client.PostJson(brand + "Create", new[] { new { Id = "b-admin", Memo_Text = "admin's" } });
+            await bob.PostJson(brand + "Create", new[] { new { Id = "b-bob", Memo_Text = "bob's" } });
+            async Task<string[]> Brands(HttpClient client) => (await client.PostJson(brand + "Read", new { }))["Rows"].Select(r => (string)r["Id"]).Order().ToArray();
+            Assert.Equal(new[] { "b-admin" }, await Brands(bob));
+            Assert.Equal(new[] { "b-admin", "b-bob" }, await Brands(_client));
+
+            Assert.Equal(500, (int)(await bob.PostJson(brand + "Update", new[] { new { Id = "b-bob", Memo_Text = "changed" } }))["Type"]);
+            Assert.Equal(500, (int)(await bob.PostJson(brand + "Delete", new[] { "b-bob" }))["Type"]);
+            Assert.Equal(200, (int)(await bob.PostJson(brand + "Update", new[] { new { Id = "b-admin", Memo_Text = "by bob" } }))["Type"]);
+            Assert.Equal("bob's", (string)(await _client.PostJson(brand + "Read", new { }))["Rows"].Single(r => (string)r["Id"] == "b-bob")["Memo_Text"]);
+
+            // The rules of bob's two roles let a row through when either does; each removal counts at once.
+            await _client.PostJson(Rule + "Create", new[] { new { Id = "R4", RULE_DESC = "bob's", FILTERGROUPJSON = "{\"Rules\":[{\"Field\":\"Memo_Text\",\"Value\":\"bob's\"}]}" } });
+            await _client.PostJson(Head + "Create", new[] { new { Id = "H4", ROLEID = 3, RULE_CODE = "R4", GROUP_CODE = "G3" } });
+            Assert.Equal(new[] { "b-admin", "b-bob" }, await Brands(bob));
+            await _client.PostJson(Head + "Delete", new[] { "H3" });
+            Assert.Equal(new[] { "b-bob" }, await Brands(bob));
+            await _client.PostJson(Head + "Delete", new[] { "H4" });
+            Assert.Equal(new[] { "b-admin", "b-bob" }, await Brands(bob));
         }
     }
 }
