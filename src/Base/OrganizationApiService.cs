@@ -7,6 +7,7 @@ using JalleLor.Core;
 using JalleLor.Core.Extensions;
 using JalleLor.Framework.Dapper;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.DependencyInjection;
 using OSharp.AspNetCore;
 using OSharp.AspNetCore.Mvc;
@@ -64,7 +65,7 @@ namespace JalleLor.Application.Base
         [DependOnFunction("Read", Controller = "ShiftRule", Area = "BaseModel")]
         [DependOnFunction("Read", Controller = "ShiftTime", Area = "BaseModel")]
         [Description("读取组织机构信息表列表信息")]
-        public virtual List<OrganizationOutputDto> ReadAll(string subjectSql)
+        public virtual List<OrganizationOutputDto> ReadAll([BindNever] string subjectSql)
         {
             if (string.IsNullOrEmpty(subjectSql))
             {

@@ -64,6 +64,15 @@ namespace OSharp.Data
             }
         }
 
+        public static void NotNullOrEmpty<T>(IEnumerable<T> collection, string paramName)
+        {
+            NotNull(collection, paramName);
+            if (!collection.Any())
+            {
+                throw new ArgumentException($"参数“{paramName}”不能为空", paramName);
+            }
+        }
+
         public static void GreaterThan<T>(T value, string paramName, T target) where T : IComparable<T>
         {
             if (value.CompareTo(target) <= 0)

@@ -63,6 +63,25 @@ namespace JalleLor.Application.Tests
         }
 
         [Fact]
+        public async Task Issues_of_a_removed_user_are_still_approved()
+        {
+            int topic = await NewTopic("removed user");
+            User dave = _app.User("dave");
+            HttpClient client = _app.Client("dave");
+            await client.PostJson(Issue + "Create", new[] { new { TopicId = topic, Title = "left behind" } });
+            int id = (int)(await client.PostJson(Issue + "Read", new { FilterGroup = new { Rules = new[] { new { Field = "TopicId", Value = topic } } } }))["Rows"][0]["Id"];
+            using (IServiceScope scope = _app.Services.CreateScope())
+            {
+                DefaultDbContext db = scope.ServiceProvider.GetRequiredService<DefaultDbContext>();
+                db.Remove(db.Set<User>().Single(u => u.Id == dave.Id));
+                db.SaveChanges();
+            }
+
+            Assert.Equal(200, (int)(await _admin.PostJson(Issue + "ChangeStatus", new { Ids = new[] { id }, Status = 0 }))["Type"]);
+            Assert.Equal(1, (int)(await TreeNode(topic, "removed user"))["Issues"]);
+        }
+
+        [Fact]
         public async Task Issues_need_no_approval_when_the_setting_is_off()
         {
             int topic = await NewTopic("unapproved");

@@ -118,6 +118,9 @@ namespace JalleLor.Application.Tests
 
             JToken noId = await _client.PostJson(Url + "ImportTable/UpdateImportTableLine", new[] { new { IMPORT_CODE = "CFG", items = new object[0] } });
             Assert.Equal("数据表配置主表的主键参数不能为空", (string)noId["Content"]);
+            JToken laterNoId = await _client.PostJson(Url + "ImportTable/UpdateImportTableLine", new object[] { new { Id = id, IMPORT_CODE = "CFG", items = new object[0] }, new { IMPORT_CODE = "CFG", items = new object[0] } });
+            Assert.Equal((500, "数据表配置主表的主键参数不能为空"), ((int)laterNoId["Type"], (string)laterNoId["Content"]));
+            Assert.Single((await _client.PostJson(Url + "ImportColumn/ReadAll", mine))["Data"]);
 
             JToken seed = await _client.PostJson(Url + "ImportTable/GeneImportSeedData", new[] { id });
             Assert.Equal("生成成功", (string)seed["Data"]);
@@ -162,6 +165,20 @@ namespace JalleLor.Application.Tests
             Assert.Equal(("ORG2", "IP21"), ((string)b2["ORG_CODE"], (string)b2["SERVER_NAME"]));
 
             Assert.Equal("读取数据为空！", (string)(await Upload("ImportData", "IMP", Sheet(false, Header)))["Content"]);
+            Assert.StartsWith("参数“tableData”不能为空", (string)(await Upload("ImportData", "NOPE", Sheet(false, Header, new object[] { "N1" })))["Content"]);
+        }
+
+        [Fact]
+        public async Task A_foreign_key_without_a_sheet_column_is_looked_up_by_its_fixed_value()
+        {
+            object[] columns =
+            {
+                new { COLUMN_NAME = "Id", TEMPLATE_COLUMN_NAME = "$GUID$" }, new { COLUMN_NAME = "TAGINFO_NAME", TEMPLATE_COLUMN_NAME = "位号" }, new { COLUMN_NAME = "Stop_Flag", COLUMN_VAL = "0" },
+                new { COLUMN_NAME = "CreatedTime", TEMPLATE_COLUMN_NAME = "$NOW$" }, new { COLUMN_NAME = "ORG_CODE", COLUMN_VAL = "二车间", FK_TABLE_NAME = "Organization", FK_COLUMN_NAME = "OrgCode", FK_WHERE = "Memo_Text" }
+            };
+            await CreateConfig("FIX", "HT_BASE_TAGINFO", "2", columns);
+            await Upload("ImportData", "FIX", Sheet(false, Header, new object[] { "F1" }, new object[] { "F2" }));
+            Assert.Equal(new[] { "ORG2", "ORG2" }, new[] { "F1", "F2" }.Select(n => (string)Tags(n).Result.Single()["ORG_CODE"]));
         }
 
         [Fact]
@@ -187,6 +204,10 @@ namespace JalleLor.Application.Tests
             x1 = Assert.Single(await Tags("X1"));
             Assert.Equal("replaced", (string)x1["TAGINFO_DESC"]);
             Assert.NotEqual(id, (string)x1["Id"]);
+
+            // A replacing row that fails keeps the row it was to replace.
+            await Upload("ImportData", "DEL", Sheet(false, Header, new object[] { "X1", "lost", "abc", "一车间" }));
+            Assert.Equal("replaced", (string)Assert.Single(await Tags("X1"))["TAGINFO_DESC"]);
         }
 
         [Fact]
@@ -217,6 +238,8 @@ namespace JalleLor.Application.Tests
             Assert.Equal(id, (string)export["Item1"]["Id"]);
             Assert.Equal(9, export["Item2"].Count());
             Assert.DoesNotContain(export["Item2"], c => (string)c["COLUMN_NAME"] == "Memo_Text");
+            HttpResponseMessage unknown = await _client.GetAsync(Url + "ExportManager/ExportImportData?importCode=NOPE");
+            Assert.StartsWith("参数“tableData”不能为空", (string)JToken.Parse(await unknown.Content.ReadAsStringAsync())["Content"]);
         }
     }
 }

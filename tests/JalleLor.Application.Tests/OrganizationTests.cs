@@ -50,13 +50,13 @@ namespace JalleLor.Application.Tests
         }
 
         [Fact]
-        public async Task ReadAll_runs_the_callers_sql()
+        public async Task ReadAll_runs_no_sql_of_the_caller()
         {
             await _client.PostJson(Org + "Create", new[] { new { OrgCode = "SQL1", OrgDesc = "By sql" }, new { OrgCode = "SQL2", OrgDesc = "Other" } });
 
             JArray rows = JArray.Parse(await _client.GetStringAsync(Org + "ReadAll?subjectSql=" + Uri.EscapeDataString("SELECT Id, OrgCode, OrgDesc FROM Organization WHERE OrgCode = 'SQL1'")));
-            Assert.Equal("By sql", (string)Assert.Single(rows)["OrgDesc"]);
-            Assert.Equal(500, (int)(await _client.PostJson(Org + "ReadAll?subjectSql=SELECT%20nope", null))["Type"]);
+            Assert.Contains(rows, o => (string)o["OrgCode"] == "SQL2");
+            Assert.Equal(JTokenType.Array, (await _client.PostJson(Org + "ReadAll?subjectSql=SELECT%20nope", null)).Type);
         }
 
         [Fact]

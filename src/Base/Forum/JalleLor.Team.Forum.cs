@@ -279,7 +279,7 @@ namespace JalleLor.Application.Base.Forum
                 attach.LastIssueId = lastIssue.Id;
                 attach.LastIssueTitle = lastIssue.Title;
                 User user = UserManager.Users.FirstOrDefault(u => u.Id == lastIssue.CreatedId);
-                attach.LastIssueUserName = user.NickName;
+                attach.LastIssueUserName = user?.NickName;
                 attach.LastIssueCreateTime = lastIssue.CreatedTime;
             }
             else

@@ -104,7 +104,7 @@ namespace JalleLor.Application.Base.Import
         {
             //获取导出表信息
             var tableData = Repository.QueryAsNoTracking().Where(x => x.IMPORT_CODE == importCode).ToList();
-            Check.NotNull(tableData, nameof(tableData));
+            Check.NotNullOrEmpty(tableData, nameof(tableData));
             // When several template rows share the same import code, only the first one returned
             // is used, both for its table name and its id.
             var name = tableData.FirstOrDefault().TABLE_NAME;

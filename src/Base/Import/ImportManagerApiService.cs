@@ -75,7 +75,7 @@ namespace JalleLor.Application.Base.Import
             if (dtSource != null && dtSource.Rows.Count > 0)
             {
                 List<HT_BASE_IMPORT_TABLE> tableData = Repository.QueryAsNoTracking().Where(x => x.IMPORT_CODE == importCode).ToList();
-                Check.NotNull(tableData, nameof(tableData));
+                Check.NotNullOrEmpty(tableData, nameof(tableData));
                 string tableName = tableData.FirstOrDefault().TABLE_NAME;
                 string primarykey = tableData.FirstOrDefault().PRIMARY_KEY;
                 List<HT_BASE_IMPORT_COLUMN> tableColumns = HT_BASE_IMPORT_COLUMNRepository.QueryAsNoTracking().Where(y => y.TABLE_CODE == tableData.FirstOrDefault().Id && y.Stop_Flag == 0).ToList();
@@ -235,7 +235,7 @@ namespace JalleLor.Application.Base.Import
                                         {
                                             foreach (DataRow dr in dtrs.Rows)
                                             {
-                                                if (dr[Column_Model.FK_WHERE]?.ToString() == rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString())
+                                                if (!string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) && dr[Column_Model.FK_WHERE]?.ToString() == rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString())
                                                 {
                                                     pidvalue = dr[Column_Model.FK_COLUMN_NAME]?.ToString();
                                                     ignoreQuery = true;
@@ -252,7 +252,7 @@ namespace JalleLor.Application.Base.Import
                                         Column_Model.TEMPLATE_COLUMN_NAME = Column_Model.TEMPLATE_COLUMN_NAME.Trim();
                                     }
                                     string fkTableSql = "select * from " + Column_Model.FK_TABLE_NAME + " where 1=1";
-                                    string pValueTemp = rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString();
+                                    string pValueTemp = string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) ? null : rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString();
                                     if (string.IsNullOrEmpty(pValueTemp))
                                     {
                                         pValueTemp = Column_Model.COLUMN_VAL ?? "";

@@ -121,11 +121,11 @@ namespace JalleLor.Application.Base.Import
             result.ResultType = OperationResultType.Error;
             foreach (HtBaseImportTableInputDto item in dtos)
             {
-                // A missing Id stops the loop before any write in this pass, leaving the result as
-                // Error with this message.
+                // A missing Id stops the loop with an Error with this message, so the tables
+                // updated before it are rolled back.
                 if (string.IsNullOrEmpty(item.Id))
                 {
-                    result.Message = "数据表配置主表的主键参数不能为空";
+                    result = new OperationResult(OperationResultType.Error, "数据表配置主表的主键参数不能为空");
                     break;
                 }
                 //更新主表信息

@@ -42,6 +42,10 @@ namespace JalleLor.Application.Base.TableDict
 
             foreach (HT_BASE_TABLEDICTInputDto dto in dtos)
             {
+                if (dtos.Count(d => d.TABLEDICT_TABLENAME == dto.TABLEDICT_TABLENAME) > 1)
+                {
+                    return new OperationResult(OperationResultType.Error, "指定参数的数据已存在").ToAjaxResult();
+                }
                 fg.Rules.Clear();
                 fg.Rules.Add(new FilterRule()
                 {

@@ -137,16 +137,16 @@ namespace JalleLor.Application.Base.TagInfos
                     });
                 }
             }
-            var tagNames = tagr.Data.Select(t => t.NAME);
+            var tagNames = tagr.Data.Select(t => t.NAME.Substring(t.NAME.IndexOf(":") + 1));
 
-            // Tags already in the master table are marked checked and disabled, so the UI cannot
-            // import them again.
+            // Tags already in the master table (stored without a server prefix before ':') are
+            // marked checked and disabled, so the UI cannot import them again.
             var exsitNames = Repository.QueryAsNoTracking().Where(p => tagNames.Contains(p.TAGINFO_NAME)).Select(p => p.TAGINFO_NAME).ToList();
 
             return new PageData<TagPropertyExtention>(tagr.Data.Select(t =>
             {
                 TagPropertyExtention tpe = t.MapTo<TagPropertyExtention>();
-                if (exsitNames.Contains(tpe.NAME))
+                if (exsitNames.Contains(tpe.NAME.Substring(tpe.NAME.IndexOf(":") + 1)))
                 {
                     tpe.@checked = true;
                     tpe.disabled = true;

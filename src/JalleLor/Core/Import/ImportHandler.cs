@@ -4,6 +4,7 @@ using Dapper;
 using JalleLor.Core.Export;
 using JalleLor.Framework.Dapper;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using NPOI.SS.UserModel;
 using OSharp.Core.Packs;
 using OSharp.Entity;
@@ -12,21 +13,23 @@ using OSharp.Identity;
 namespace JalleLor.Core.Import
 {
     /// <summary>
-    /// The import handler on NPOI (Excel) and the request's database connection. Its writes last at
-    /// once, with what the request wrote before them (such as the numbers of new keys), as an import
-    /// is no unit of work.
+    /// The import handler on NPOI (Excel) and the request's database connection. A row written lasts
+    /// at once, with what the request wrote before it (such as the delete of the row it replaces and
+    /// the numbers of new keys), as an import is no unit of work; a row that fails takes those back.
     /// </summary>
     public class ImportHandler : IImportHandler
     {
         private readonly IDapperExecutor _dapper;
         private readonly IHttpContextAccessor _httpContextAccessor;
         private readonly IUnitOfWork _unitOfWork;
+        private readonly DbContext _context;
 
-        public ImportHandler(IDapperExecutor dapper, IHttpContextAccessor httpContextAccessor, IUnitOfWork unitOfWork)
+        public ImportHandler(IDapperExecutor dapper, IHttpContextAccessor httpContextAccessor, IUnitOfWork unitOfWork, DbContext context)
         {
             _dapper = dapper;
             _httpContextAccessor = httpContextAccessor;
             _unitOfWork = unitOfWork;
+            _context = context;
         }
 
         public DataTable ExcelToDataTable(IFormFile file)
@@ -113,11 +116,14 @@ namespace JalleLor.Core.Import
             return row?.Values.FirstOrDefault()?.ToString() ?? "";
         }
 
+        /// <summary>Runs <paramref name="sql"/> in the request's transaction, kept or taken back with the row written next.</summary>
         public int ExecuteSql(string sql)
         {
-            int count = _dapper.ExecuteSqlCommand(sql);
-            _unitOfWork.Commit();
-            return count;
+            if (_context.Database.CurrentTransaction == null)
+            {
+                _context.Database.BeginTransaction();
+            }
+            return _dapper.ExecuteSqlCommand(sql);
         }
 
         public DataTable ExecuteQueryTable(string sql) => ToTable(_dapper.FromSql<dynamic>(sql));
@@ -172,6 +178,7 @@ namespace JalleLor.Core.Import
                 if (_dapper.ExecuteSqlCommand(sql, values) == 0)
                 {
                     executeLog = "sql:[" + sql + "]未写入数据";
+                    _unitOfWork.Rollback();
                     return false;
                 }
                 _unitOfWork.Commit();
@@ -185,6 +192,7 @@ namespace JalleLor.Core.Import
             catch (Exception ex)
             {
                 executeLog = "sql:[" + sql + "]执行失败：" + ex.Message;
+                _unitOfWork.Rollback();
                 return false;
             }
         }
