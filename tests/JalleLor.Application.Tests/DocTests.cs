@@ -93,6 +93,8 @@ namespace JalleLor.Application.Tests
             {
                 new { Id = "org", DOC_FOLDER_DESC = "机构文档", DOC_PARENT_CODE = "-2", DOC_FOLDER_FLAG = 1 },
                 new { Id = "org-sub", DOC_FOLDER_DESC = "制度", DOC_PARENT_CODE = "org", ORG_CODE = "ORG1" },
+                new { Id = "pub", DOC_FOLDER_DESC = "公共", DOC_PARENT_CODE = "-2", DOC_FOLDER_FLAG = -1 },
+                new { Id = "pub-sub", DOC_FOLDER_DESC = "共享", DOC_PARENT_CODE = "pub", ORG_CODE = "ORG1" },
                 new { Id = "li-sub", DOC_FOLDER_DESC = "草稿", DOC_PARENT_CODE = mine }
             });
             await li.PostJson(Info + "Create", new object[]
@@ -100,9 +102,11 @@ namespace JalleLor.Application.Tests
                 new { Id = "li-b", DOC_FOLDER_CODE = mine, DOC_DESC = "b.txt", DOC_VERSION = "1.0.0", DOC_PUBLISH_FLAG = 1 },
                 new { Id = "li-a", DOC_FOLDER_CODE = mine, DOC_DESC = "a.txt", DOC_VERSION = "1.0.1" },
                 new { Id = "org-pub", DOC_FOLDER_CODE = "org", DOC_DESC = "pub.txt", DOC_PUBLISH_FLAG = 1, ORG_CODE = "ORG1" },
-                new { Id = "org-draft", DOC_FOLDER_CODE = "org", DOC_DESC = "draft.txt", ORG_CODE = "ORG1" }
+                new { Id = "org-draft", DOC_FOLDER_CODE = "org", DOC_DESC = "draft.txt", ORG_CODE = "ORG1" },
+                new { Id = "pub-b", DOC_FOLDER_CODE = "pub", DOC_DESC = "b.txt", DOC_PUBLISH_FLAG = 1, ORG_CODE = "ORG1" },
+                new { Id = "pub-a", DOC_FOLDER_CODE = "pub", DOC_DESC = "a.txt", DOC_PUBLISH_FLAG = 0, ORG_CODE = "ORG1" }
             });
-            await wang.PostJson(Info + "Create", new[] { new { Id = "wang-c", DOC_FOLDER_CODE = mine, DOC_DESC = "c.txt" } });
+            await wang.PostJson(Info + "Create", new[] { new { Id = "wang-c", DOC_FOLDER_CODE = mine, DOC_DESC = "c.txt" }, new { Id = "pub-c", DOC_FOLDER_CODE = "pub", DOC_DESC = "c.txt" } });
 
             // No folder given: "我的文件", own files and folders only, by name; the folder's path comes with each file.
             JToken own = await li.PostJson(Info + "GetFolderFile", new { });
@@ -118,10 +122,17 @@ namespace JalleLor.Application.Tests
             Assert.Equal(new[] { "file:pub.txt", "folder:制度" }, Rows(await wang.PostJson(Info + "GetFolderFile", org)));
             Assert.Empty(Rows(await _app.Client("doc-zhao").PostJson(Info + "GetFolderFile", org)));
             // Public kind (-1): own or published files, every folder.
-            Assert.Equal(new[] { "file:b.txt", "file:c.txt", "folder:草稿" }, Rows(await wang.PostJson(Info + "GetFolderFile", new { dto = new { Id = mine, DOC_FOLDER_FLAG = -1 } })));
+            Assert.Equal(new[] { "file:b.txt", "file:c.txt", "folder:共享" }, Rows(await wang.PostJson(Info + "GetFolderFile", new { dto = new { Id = "pub", DOC_FOLDER_FLAG = -1 } })));
+            // The kind is the stored folder's, whatever the request says.
+            Assert.Equal(new[] { "file:c.txt" }, Rows(await wang.PostJson(Info + "GetFolderFile", new { dto = new { Id = mine, DOC_FOLDER_FLAG = -1 } })));
+            Assert.Empty(Rows(await _app.Client("doc-zhao").PostJson(Info + "GetFolderFile", new { dto = new { Id = "org", DOC_FOLDER_FLAG = -1 } })));
 
             // Viewing shows a published history version in place of an unpublished file, and hides the rest.
-            await li.PostJson("api/Doc/FileHistory/Create", new[] { new { DOC_CODE = "li-a", DOC_DESC = "a_V1.0.0.txt", DOC_VERSION = "1.0.0", DOC_PUBLISH_FLAG = 1, DOC_PATH = @"UploadFiles\Files\History\我的文件" } });
+            await li.PostJson("api/Doc/FileHistory/Create", new[]
+            {
+                new { DOC_CODE = "li-a", DOC_DESC = "a_V1.0.0.txt", DOC_VERSION = "1.0.0", DOC_PUBLISH_FLAG = 1, DOC_PATH = @"UploadFiles\Files\History\我的文件" },
+                new { DOC_CODE = "li-a", DOC_DESC = "a_V0.9.0.txt", DOC_VERSION = "0.9.0", DOC_PUBLISH_FLAG = 1, DOC_PATH = "old" }
+            });
             JToken view = await li.PostJson(Info + "GetFolderFile", new { requestType = "view" });
             Assert.Equal(new[] { "file:a.txt", "file:b.txt", "folder:草稿" }, Rows(view));
             Assert.Equal(("1.0.0", @"UploadFiles\Files\History\我的文件"), ((string)view["Rows"][0]["DOC_VERSION"], (string)view["Rows"][0]["DOC_PATH"]));
@@ -251,6 +262,7 @@ namespace JalleLor.Application.Tests
         {
             await _client.PostJson("api/Doc/DocAttachmentCon/Create", new[] { new { Id = "plain", DOC_SAVE_TYPE = "0" } });
             Assert.Equal("附件存储相对路径参数无效", (string)(await Upload("a.txt", 5, ("SCOPE", "../../etc")))["Content"]);
+            Assert.Equal("不能上传后缀为[.html]的文件", (string)(await Upload("a.html", 5, ("SCOPE", "notes")))["Content"]);
             Assert.False(Directory.Exists(Path.Combine(_app.WebRoot, "..", "etc")) && File.Exists(Path.Combine(_app.WebRoot, "..", "etc", "a.txt")));
             Assert.Equal("暂时不支持对当前附件存储类型的附件列表查询", (string)(await _client.PostJson(Attach + "QueryFileList", new { CON_CODE = "plain", DOC_ORDER_KEY = "K" }))["Content"]);
             Assert.Equal("暂时不支持对当前附件存储类型的附件删除", (string)(await _client.PostJson(Attach + "DeleteFiles", new { CON_CODE = "plain", DOC_CODE = "x" }))["Content"]);

@@ -71,6 +71,11 @@ namespace JalleLor.Application.Tests
             Assert.Equal("操作失败", (string)(await Upload("", "x.txt", "x"))["Content"]);
             Assert.Equal("操作失败", (string)(await Upload(mine, "../x.txt", "x"))["Content"]);
             Assert.False(File.Exists(Disk(@"UploadFiles\Files\x.txt")));
+
+            // A new version of a file that has no row fails and leaves the stored file as it was.
+            File.WriteAllText(Disk(@"UploadFiles\Files\我的文件\no-row.txt"), "kept");
+            Assert.Equal(500, (int)(await Upload(mine, "no-row.txt", "new", "&uploadType=update"))["Type"]);
+            Assert.Equal("kept", File.ReadAllText(Disk(@"UploadFiles\Files\我的文件\no-row.txt")));
         }
 
         [Fact]
@@ -110,6 +115,7 @@ namespace JalleLor.Application.Tests
             // A second copy finds its name taken.
             Assert.Equal(500, (int)(await _client.PostJson(Op + "Copy", new[] { one }))["Type"]);
 
+            Assert.Equal("操作失败", (string)(await _client.PostJson($"{Op}Rename?id={one}&DOC_FOLDER_DESC=../cp-out&isFile=true", null))["Content"]);
             await _client.PostJson($"{Op}Rename?id={one}&DOC_FOLDER_DESC=cp-renamed&isFile=true", null);
             await _client.PostJson($"{Op}Move?id={one}&newFolderId={target}&isFile=true", null);
             Assert.Equal(new[] { "cp-renamed.txt" }, await List(target));
@@ -130,6 +136,7 @@ namespace JalleLor.Application.Tests
             Assert.StartsWith((string)(await Folder("fo-a"))["DOC_CHILD"], (string)subRow["DOC_CHILD"]);
             await Upload(sub, "fo-file.txt", "f");
 
+            Assert.Equal("操作失败", (string)(await _client.PostJson($"{Op}Rename?id={a}&DOC_FOLDER_DESC=../fo-out&isFile=false", null))["Content"]);
             await _client.PostJson($"{Op}Rename?id={a}&DOC_FOLDER_DESC=fo-a2&isFile=false", null);
             Assert.True(Directory.Exists(Disk(@"UploadFiles\Files\我的文件\fo-a2\fo-sub")));
             JToken moved = await _client.PostJson($"{Op}Move?id={a}&newFolderId={b}&isFile=false", null);
@@ -145,6 +152,8 @@ namespace JalleLor.Application.Tests
             Assert.False(Directory.Exists(Disk(@"UploadFiles\Files\我的文件\fo-b")));
             Assert.NotNull(await Folder("我的文件"));
             Assert.Equal("操作失败,路径参数为空", (string)(await _client.PostJson(Op + "CreateFolder", new { DOC_FOLDER_DESC = "x" }))["Content"]);
+            Assert.Equal("操作失败", (string)(await _client.PostJson(Op + "CreateFolder", new { DOC_FOLDER_DESC = "out", DOC_PARENT_CODE = mine, DOC_FOLDER_PATH = @"UploadFiles\fo-out" }))["Content"]);
+            Assert.False(Directory.Exists(Disk(@"UploadFiles\fo-out")));
         }
 
         [Fact]
@@ -222,6 +231,10 @@ namespace JalleLor.Application.Tests
             Assert.Equal("转换成功", (string)preview["Content"]);
             Assert.Equal("<table/>", await _client.GetStringAsync(((string)preview["Data"]).Replace('\\', '/')));
             Assert.Equal("物理文件不存在，请联系管理员", (string)(await _client.PostJson(Op + "PreviewExcel", new { workbook.DOC_PATH, DOC_DESC = "none.xlsx", workbook.DOC_POSTFIX, workbook.DOC_VERSION }))["Content"]);
+            // Only workbooks under the documents folder are previewed.
+            File.WriteAllText(Disk(@"UploadFiles\pv.xlsx"), "sheet");
+            File.WriteAllText(Disk(@"UploadFiles\pv1.0.0.html"), "<table/>");
+            Assert.Equal("物理文件不存在，请联系管理员", (string)(await _client.PostJson(Op + "PreviewExcel", new { DOC_PATH = "UploadFiles", workbook.DOC_DESC, workbook.DOC_POSTFIX, workbook.DOC_VERSION }))["Content"]);
         }
     }
 }

@@ -66,6 +66,14 @@ namespace JalleLor.Application.Doc.Attachment
                     ajaxResult.Content = "附件存储相对路径参数不能为空";
                     return ajaxResult;
                 }
+                //无配置时不限大小和类型，但网页和脚本会被原样返回给浏览器，不能上传
+                string scopePostfix = global::System.IO.Path.GetExtension(uploadFilesInputDto.file.FileName);
+                if (new[] { ".htm", ".html", ".xhtml", ".svg", ".xml", ".js" }.Contains(scopePostfix, StringComparer.OrdinalIgnoreCase))
+                {
+                    ajaxResult.Type = AjaxResultType.Error;
+                    ajaxResult.Content = "不能上传后缀为[" + scopePostfix + "]的文件";
+                    return ajaxResult;
+                }
                 string scopeFolderPath = "UploadFiles" + "/" + uploadFilesInputDto.SCOPE;
                 if (string.IsNullOrWhiteSpace(hostingEnvironment.WebRootPath))
                 {
@@ -87,7 +95,7 @@ namespace JalleLor.Application.Doc.Attachment
                     global::System.IO.Directory.CreateDirectory(path);
                 }
                 var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
-                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
+                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeMilliseconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
                 using (var stream = new global::System.IO.FileStream(serverpath, global::System.IO.FileMode.Create))
                 {
@@ -153,7 +161,7 @@ namespace JalleLor.Application.Doc.Attachment
                     global::System.IO.Directory.CreateDirectory(path);
                 }
                 var fileName = global::System.IO.Path.GetFileName(uploadFilesInputDto.file.FileName);
-                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds() + global::System.IO.Path.GetExtension(fileName);
+                string fileServerName = global::System.IO.Path.GetFileNameWithoutExtension(fileName) + "_" + new DateTimeOffset(DateTime.Now).ToUnixTimeMilliseconds() + global::System.IO.Path.GetExtension(fileName);
                 string serverpath = DradarelPath.Combine(path, fileServerName); //名称
                 using (var stream = new global::System.IO.FileStream(serverpath, global::System.IO.FileMode.Create))
                 {

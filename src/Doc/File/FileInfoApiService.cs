@@ -82,7 +82,8 @@ namespace JalleLor.Application.Doc.File
             Expression<Func<HT_DOC_FILE_FOLDER, bool>> filterFolder = a => a.DOC_PARENT_CODE == body.dto.Id && a.Stop_Flag != 1;
             //收藏文件
             List<HT_SMART_USER_DOC_CON> smarts = new List<HT_SMART_USER_DOC_CON>();
-            switch (body.dto.DOC_FOLDER_FLAG)
+            //文件夹类型以库中文件夹为准（收藏等虚拟文件夹不在库中）
+            switch (HT_DOC_FILE_FOLDERRepository.QueryAsNoTracking(a => a.Id == body.dto.Id).Select(a => (int?)a.DOC_FOLDER_FLAG).FirstOrDefault() ?? body.dto.DOC_FOLDER_FLAG)
             {
                 case 0://我的文档
                     filterFile = filterFile.Compose(s => s.CreatedId == userId, Expression.AndAlso); //创建人为自己
@@ -116,7 +117,7 @@ namespace JalleLor.Application.Doc.File
                 {
                     if (o.file.DOC_PUBLISH_FLAG == 0)
                     {
-                        var data = o.his.Where(h => h.DOC_PUBLISH_FLAG == 1).OrderBy(h => h.DOC_VERSION).FirstOrDefault();
+                        var data = o.his.Where(h => h.DOC_PUBLISH_FLAG == 1).OrderByDescending(h => h.DOC_VERSION).FirstOrDefault();
                         if (data != null)
                         {
                             o.file.DOC_PATH = data.DOC_PATH;

@@ -151,6 +151,7 @@ namespace JalleLor.Application.Doc.File
                 {
                     return new AjaxResult("操作失败", AjaxResultType.Error);
                 }
+                bool written = false;
                 try
                 {
                     List<HT_DOC_FILE_INFO> insertList = new List<HT_DOC_FILE_INFO>();
@@ -280,6 +281,7 @@ namespace JalleLor.Application.Doc.File
                         insertList.Add(info);
                     }
                     //到这里才开始生成文件
+                    written = true;
                     using (var stream = new FileStream(filePath, FileMode.Create))
                     {
                         await file.CopyToAsync(stream);
@@ -292,7 +294,7 @@ namespace JalleLor.Application.Doc.File
                 }
                 catch (Exception ex)
                 {
-                    if (global::System.IO.File.Exists(filePath))
+                    if (written && global::System.IO.File.Exists(filePath))
                     {
                         global::System.IO.File.Delete(filePath);
                     }
@@ -319,6 +321,10 @@ namespace JalleLor.Application.Doc.File
 
             string excelFile = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC);
             var htmlFile = excelFile.Replace(fileInfo.DOC_POSTFIX, $"{fileInfo.DOC_VERSION}.html");
+            if (!IsUnderFolder(DradarelPath.Combine(UploadBase, folderPath), excelFile) || !IsUnderFolder(DradarelPath.Combine(UploadBase, folderPath), htmlFile))
+            {
+                return new AjaxResult("物理文件不存在，请联系管理员", AjaxResultType.Error);
+            }
 
             //逻辑判断文件是否存在
             if (global::System.IO.File.Exists(excelFile))
@@ -521,6 +527,10 @@ namespace JalleLor.Application.Doc.File
                         if (global::System.IO.File.Exists(filePath))
                         {
                             var newPath = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, name + fileInfo.DOC_POSTFIX);
+                            if (!IsUnderFolder(DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH), newPath))
+                            {
+                                return new AjaxResult("操作失败", AjaxResultType.Error);
+                            }
                             global::System.IO.File.Move(filePath, newPath);
                             fileInfo.DOC_DESC = name + fileInfo.DOC_POSTFIX;
                             fileInfo.DOC_CATEGORY_CODE = cat;
@@ -547,6 +557,10 @@ namespace JalleLor.Application.Doc.File
                         {
                             //文件夹改名
                             string targetPath = DradarelPath.Combine(Path.GetDirectoryName(path), name);
+                            if (!IsUnderFolder(Path.GetDirectoryName(path), targetPath))
+                            {
+                                return new AjaxResult("操作失败", AjaxResultType.Error);
+                            }
                             var parentFolderPath = Path.GetDirectoryName(DradarelPath.Combine(folder.DOC_FOLDER_PATH));
                             newFolderPath = DradarelPath.Combine(parentFolderPath, name);
 
@@ -695,6 +709,10 @@ namespace JalleLor.Application.Doc.File
                     folderInfo.ORG_CHILD = org.OrgChild;
                 }
                 folderInfo.DOC_FOLDER_PATH = folderInfo.DOC_FOLDER_PATH.Replace("@#$&*", upStr);//$#&*每一层用父级路径拼接过来，MSSQL中层级路径使用字符串会导致查找异常，因此修改为特殊字符。查询时转化回来。
+                if (!IsUnderFolder(DradarelPath.Combine(UploadBase, folderPath), DradarelPath.Combine(UploadBase, folderInfo.DOC_FOLDER_PATH)))
+                {
+                    return new AjaxResult("操作失败", AjaxResultType.Error);
+                }
                 Directory.CreateDirectory(DradarelPath.Combine(UploadBase, folderInfo.DOC_FOLDER_PATH)); //创建这个目录
 
                 var newFolder = folderInfo.MapTo<HT_DOC_FILE_FOLDER>();
@@ -967,6 +985,7 @@ namespace JalleLor.Application.Doc.File
                 sIn = p.StandardInput;
                 sIn.AutoFlush = true;
                 p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
  
                 inputAction(value => sIn.WriteLine(value)); // 这一行影响日志信息
 
