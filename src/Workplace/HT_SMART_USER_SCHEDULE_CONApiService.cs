@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 using JalleLor.Framework.Appsettings.Core;
 using JalleLor.Workplace.Dtos;
@@ -11,6 +12,7 @@ using OSharp.Authorization.Modules;
 using OSharp.Data;
 using OSharp.Entity;
 using OSharp.Filter;
+using OSharp.Identity;
 using Microsoft.AspNetCore.Mvc;
 using JalleLor.Workplace.Helper;
 using JalleLor.Framework.Dapper;
@@ -96,14 +98,17 @@ namespace JalleLor.Application.Workplace
         public async Task<AjaxResult> UpdateWhole(HT_SMART_USER_SCHEDULE_CONInputDto[] dtos)
         {
             List<HT_SMART_USER_SCHEDULE_CONInputDto> dtoList = new List<HT_SMART_USER_SCHEDULE_CONInputDto>();
+            int userId = User.Identity.GetUserId<int>();
             foreach (var dto in dtos)
             {
                 if (dto.REPEAT_FLAG)
                 {
+                    //当前用户的事件重复组，尚无重复组的单个事件按其编号
+                    Expression<Func<HT_SMART_USER_SCHEDULE_CON, bool>> group = x => x.CreatedId == userId && (string.IsNullOrEmpty(dto.REPEAT_CONID) ? x.Id == dto.Id : x.REPEAT_CONID == dto.REPEAT_CONID);
                     //当前事件重复组中最小开始时间
-                    var oldMinStartDate = HT_SMART_USER_SCHEDULE_CONRepository.QueryAsNoTracking().Where(x => x.REPEAT_CONID == dto.REPEAT_CONID).Min(x => x.START_DATE);
+                    var oldMinStartDate = HT_SMART_USER_SCHEDULE_CONRepository.QueryAsNoTracking().Where(group).Min(x => x.START_DATE);
                     //删除重复组全部数据
-                    HT_SMART_USER_SCHEDULE_CONRepository.DeleteBatch(x => dto.REPEAT_CONID == x.REPEAT_CONID);
+                    HT_SMART_USER_SCHEDULE_CONRepository.DeleteBatch(group);
                     if (dto.START_DATE != null)
                     {
                         TimeSpan? eventDurationTime = null;
@@ -142,9 +147,9 @@ namespace JalleLor.Application.Workplace
         [Description("整个重复事件删除")]
         public AjaxResult DeleteWhole(string[] repeatConIds)
         {
-            
-            //删除重复组全部数据
-            int delete = HT_SMART_USER_SCHEDULE_CONRepository.DeleteBatch(x => repeatConIds.Any(y => y == x.REPEAT_CONID));
+            int userId = User.Identity.GetUserId<int>();
+            //删除当前用户重复组全部数据
+            int delete = HT_SMART_USER_SCHEDULE_CONRepository.DeleteBatch(x => x.CreatedId == userId && repeatConIds.Any(y => y == x.REPEAT_CONID));
 
             return (delete > 0 ? new OperationResult(OperationResultType.Success, $"{delete}个信息删除成功") : new OperationResult(OperationResultType.NoChanged)).ToAjaxResult();
         }
@@ -163,6 +168,7 @@ namespace JalleLor.Application.Workplace
             string conId = Guid.NewGuid().ToString("N");
             var startDateTime = dto.START_DATE;
             var endDateTime = dto.END_DATE;
+            int count = 0;
             if (startDateTime != null)
             {
                 var oneYear = startDateTime.Value.AddYears(1);
@@ -185,34 +191,36 @@ namespace JalleLor.Application.Workplace
                         list.Add(copy);
                     }
 
+                    count++;
                     if (endDateTime != null)
                     {
-                        endDateTime = getRepeatDateTime(dto.REPEAT_MODE, endDateTime.Value);
+                        endDateTime = getRepeatDateTime(dto.REPEAT_MODE, dto.END_DATE.Value, count);
                     }
-                    startDateTime = getRepeatDateTime(dto.REPEAT_MODE, startDateTime.Value);
+                    startDateTime = getRepeatDateTime(dto.REPEAT_MODE, dto.START_DATE.Value, count);
                 }
             }
         }
 
         /// <summary>
-        /// 重复事件下个开始时间
+        /// 重复事件第count次重复的时间（按首个事件时间推算，月末、闰日不随短月顺延）
         /// </summary>
         /// <param name="repeatMode">重复模式</param>
-        /// <param name="dateTime">当前事件时间</param>
+        /// <param name="dateTime">首个事件时间</param>
+        /// <param name="count">重复次数</param>
         /// <returns></returns>
-        private DateTime? getRepeatDateTime(string repeatMode, DateTime dateTime)
+        private DateTime? getRepeatDateTime(string repeatMode, DateTime dateTime, int count)
         {
             switch (repeatMode)
             {
                 case "d":
                 case "wd":
-                    return dateTime.AddDays(1);
+                    return dateTime.AddDays(count);
                 case "w":
-                    return dateTime.AddDays(7);
+                    return dateTime.AddDays(7 * count);
                 case "m":
-                    return dateTime.AddMonths(1);
+                    return dateTime.AddMonths(count);
                 case "y":
-                    return dateTime.AddYears(1);
+                    return dateTime.AddYears(count);
                 default:
                     return null;
             }

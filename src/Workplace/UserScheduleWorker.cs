@@ -148,18 +148,19 @@ public class UserScheduleWorker : BackgroundService
                                 ForeignId = p.Id.ToString(),
                                 RelateEntity = typeof(HT_SMART_USER_SCHEDULE_CON),
                                 TypeName = "用户日程",
-                                MessageTitle = $"{p.U_CNAME}, 您的日程安排： {p.TITLE}, {p.START_DATE.Value.ToLocalTime()}",
-                                Message = $"{p.U_CNAME}, 您的日程安排： {p.TITLE}, {p.START_DATE.Value.ToLocalTime()}",
-                                MessageDatas = new string[] { p.U_CNAME, p.START_DATE.Value.ToLocalTime().ToString(), p.TITLE },
+                                MessageTitle = $"{p.U_CNAME}, 您的日程安排： {p.TITLE}, {p.START_DATE.Value}",
+                                Message = $"{p.U_CNAME}, 您的日程安排： {p.TITLE}, {p.START_DATE.Value}",
+                                MessageDatas = new string[] { p.U_CNAME, p.START_DATE.Value.ToString(), p.TITLE },
                                 MessageDate = DateTime.Now,
                                 MessageUserId = p.CreatedId
                             });
                         }
                         catch (Exception ex)
                         {
-                            // A failed publish is recorded in ajaxResult and not logged, so one
+                            // A failed publish is recorded in ajaxResult and logged, so one
                             // failure does not stop the other reminders.
                             ajaxResult = new AjaxResult(ex.Message, AjaxResultType.Error);
+                            _hostLogger.LogError(ex, ex.Message);
                         }
                         
                         ajaxResult.Data = p;

@@ -593,11 +593,9 @@ namespace JalleLor.Application.Workplace
                 foreach (var item in dataBuInfo)
                 {
 
-                    param = "?conName=" + item.KPI_NAME + "&orgCode=" + item.EQ_UNIT_CODE;
-                    // A '#' in a KPI name or unit code would otherwise end the query string as a
-                    // URL fragment and drop the parameters after it. No other character is escaped
-                    // here.
-                    param = param.Replace("#", "%23");
+                    // The KPI name and unit code are escaped, so a '#', '&', '+', '=' or space in them
+                    // stays part of its value and does not end or split the query string.
+                    param = "?conName=" + Uri.EscapeDataString(item.KPI_NAME ?? "") + "&orgCode=" + Uri.EscapeDataString(item.EQ_UNIT_CODE ?? "");
                     String url = @"api/KPI/getConData" + param;
                     var resultData = mesData.GetbyUrl(url, mesUrl);
 

@@ -44,7 +44,9 @@ namespace JalleLor.Application.Tests
             {
                 new { TITLE = "weekly", START_DATE = "2026-01-05T09:00:00", END_DATE = "2026-01-05T10:00:00", REPEAT_FLAG = true, REPEAT_MODE = "w" },
                 new { TITLE = "workdays", START_DATE = "2026-01-02T08:00:00", REPEAT_FLAG = true, REPEAT_MODE = "wd" },
-                new { TITLE = "once", START_DATE = "2026-01-06T09:00:00" }
+                new { TITLE = "once", START_DATE = "2026-01-06T09:00:00" },
+                new { TITLE = "kept", START_DATE = "2026-01-06T10:00:00" },
+                new { TITLE = "monthly", START_DATE = "2026-01-31T09:00:00", REPEAT_FLAG = true, REPEAT_MODE = "m" }
             });
             Assert.Equal(200, (int)created["Type"]);
             JToken[] weekly = (await Post("admin", Schedule + "Read", Where("TITLE", "weekly")))["Rows"].ToArray();
@@ -54,6 +56,7 @@ namespace JalleLor.Application.Tests
             Assert.DoesNotContain(workdays, r => ((DateTime)r["START_DATE"]).DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday);
             Assert.Equal(261, workdays.Length);
             Assert.Equal(0, (int)(await Post("bob", Schedule + "Read", Where("TITLE", "once")))["Total"]);
+            Assert.Equal("2026-03-31", ((DateTime)(await Post("admin", Schedule + "Read", Where("TITLE", "monthly")))["Rows"][2]["START_DATE"]).ToString("yyyy-MM-dd"));
 
             // Moving the series to Wednesdays 14:00-16:00 from a later occurrence starts it in the first week.
             JToken moved = await Post("admin", Schedule + "UpdateWhole", new[] { new { TITLE = "weekly2", START_DATE = "2026-03-11T14:00:00", END_DATE = "2026-03-11T16:00:00", REPEAT_FLAG = true, REPEAT_MODE = "w", REPEAT_CONID = (string)weekly[0]["REPEAT_CONID"] } });
@@ -62,6 +65,12 @@ namespace JalleLor.Application.Tests
             JToken first = (await Post("admin", Schedule + "Read", Where("TITLE", "weekly2")))["Rows"][0];
             Assert.Equal(("2026-01-07T14:00:00", "2026-01-07T16:00:00"), (((DateTime)first["START_DATE"]).ToString("s"), ((DateTime)first["END_DATE"]).ToString("s")));
 
+            // A single event switched to daily replaces itself alone.
+            string once = (string)(await Post("admin", Schedule + "Read", Where("TITLE", "once")))["Rows"][0]["Id"];
+            await Post("admin", Schedule + "UpdateWhole", new[] { new { Id = once, TITLE = "once", START_DATE = "2026-01-06T11:00:00", REPEAT_FLAG = true, REPEAT_MODE = "d" } });
+            Assert.Equal((365, 1), ((int)(await Post("admin", Schedule + "Read", Where("TITLE", "once")))["Total"], (int)(await Post("admin", Schedule + "Read", Where("TITLE", "kept")))["Total"]));
+
+            Assert.Equal(203, (int)(await Post("bob", Schedule + "DeleteWhole", new[] { (string)workdays[0]["REPEAT_CONID"] }))["Type"]);
             JToken deleted = await Post("admin", Schedule + "DeleteWhole", new[] { (string)workdays[0]["REPEAT_CONID"] });
             Assert.Equal("261个信息删除成功", (string)deleted["Content"]);
             Assert.Equal(203, (int)(await Post("admin", Schedule + "DeleteWhole", new[] { "no-such-group" }))["Type"]);

@@ -68,6 +68,10 @@ namespace JalleLor.Workplace.Base
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}", BaseUri, uri));//根据传入的URL排序创建请求
             byte[] arr = (byte[])Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
             request.Method = "PUT";
+            if (!string.IsNullOrEmpty(token))
+            {
+                request.Headers.Add(HttpRequestHeader.Authorization, token);
+            }
             request.ContentLength = arr.Length;
             request.ContentType = "application/json";
             request.MaximumAutomaticRedirections = 1;
@@ -87,6 +91,10 @@ namespace JalleLor.Workplace.Base
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}", BaseUri, uri));//根据传入的URL排序创建请求
             byte[] arr = (byte[])Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
             request.Method = "DELETE";
+            if (!string.IsNullOrEmpty(token))
+            {
+                request.Headers.Add(HttpRequestHeader.Authorization, token);
+            }
             request.ContentLength = arr.Length;
             request.ContentType = "application/json";
             request.MaximumAutomaticRedirections = 1;

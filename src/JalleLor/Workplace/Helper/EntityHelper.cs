@@ -26,7 +26,7 @@ namespace JalleLor.Workplace.Helper
                 // 循环ModelVal，查找Name值相同的Property
                 propertyObj = propertyVals.Where(c => c.Name == varBase.Name).FirstOrDefault();
                 // 判断属性名称和属性类型都相同则进行赋值（属性值可以为空）
-                if (propertyObj != null && varBase.PropertyType.Name == propertyObj.PropertyType.Name)
+                if (propertyObj != null && varBase.PropertyType == propertyObj.PropertyType)
                 {
                     // 给ModelBase的属性赋值
                     varBase.SetValue(modelBase, propertyObj.GetValue(modelValue, null), null);
@@ -118,7 +118,8 @@ namespace JalleLor.Workplace.Helper
             for (int i = 0; i < mc.Count; i++)
             {
                 string strRow = mc[i].Value;
-                string[] strRows = strRow.Split(',');
+                //按引号外的逗号拆分，值中的逗号不拆
+                string[] strRows = Regex.Split(strRow, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
 
                 //创建表
                 if (tb == null)
@@ -169,7 +170,7 @@ namespace JalleLor.Workplace.Helper
                         {
                             foreach (string key in sub.Keys)
                             {
-                                taSchema.Columns.Add(key, sub[key].GetType());
+                                taSchema.Columns.Add(key, sub[key]?.GetType() ?? typeof(object));
                             }
                         }
                         var row = taSchema.NewRow();
@@ -183,6 +184,7 @@ namespace JalleLor.Workplace.Helper
             }
             catch
             {
+                return null;
             }
             return taSchema;
         }
