@@ -78,6 +78,8 @@ namespace JalleLor.Application.Tests
             JToken bad = await _client.PostJson(Group + "SaveConline", new { GROUP_CODE = "G2", GROUP_DESC = "equipment", ENTITYID = "not-a-guid" });
             Assert.Equal(500, (int)bad["Type"]);
             Assert.Equal(E1, (string)Assert.Single((await _client.PostJson(Group + "ReadConline?group_code=G2", null))["Rows"])["ENTITYID"]);
+            Assert.Equal(200, (int)(await _client.PostJson(Group + "SaveConline", new { GROUP_CODE = "G2", GROUP_DESC = "equipment", ENTITYID = "" }))["Type"]);
+            Assert.Empty(Roles("G2"));
 
             await _client.PostJson(Head + "Delete", (await _client.PostJson(Head + "Read", new { FilterGroup = new { Rules = new[] { new { Field = "GROUP_CODE", Value = "G2" } } } }))["Rows"].Select(h => (string)h["Id"]));
             Assert.Equal(200, (int)(await _client.PostJson(Rule + "Delete", new[] { "R2" }))["Type"]);

@@ -93,6 +93,8 @@ namespace JalleLor.Application.Tests
                 new { M_PARENT = "bp2", M_BUTTON_FLAG = 1, M_CNAME = "导入", M_CODE = "Import", M_TREEPATH = "P2.Import" },
             });
             Assert.Equal(200, (int)saved["Type"]);
+            // Each parent saves only its own buttons, so new ones are added, not saved again as updates.
+            Assert.EndsWith("添加成功", (string)saved["Content"]);
             JToken buttons = (await Post("SysModule/ReadAll", Rules(("M_BUTTON_FLAG", 1))))["Data"];
             Assert.Equal(2, buttons.Count());
             // A parent whose path ends in a $-segment passes it on to its buttons.
@@ -227,6 +229,8 @@ namespace JalleLor.Application.Tests
             Assert.Equal(3, (int)table["pageData"]["Total"]);
             Assert.Equal(2, table["pageData"]["Rows"].Count());
             Assert.Equal(new[] { "r", "rw" }, table["allRows"].Select(r => (string)r["P_ACCESSVAL"]).OrderBy(v => v));
+            var either = new { FilterGroup = new { Operate = "Or", Rules = new[] { new { Field = "P_ACCESS", Value = con, Operate = "Equal" }, new { Field = "P_MASTERKEY", Value = "1", Operate = "Equal" }, new { Field = "NAME", Value = "two", Operate = "Contains" }, new { Field = "NAME", Value = "three", Operate = "Contains" } } } };
+            Assert.Equal(new[] { "ft3" }, (await Post("SysPermissionVal/DynamicQueryPermissionTableData", either))["Data"]["allRows"].Select(r => (string)r["ID"]));
 
             JToken cleared = await Post("SysPermissionVal/CreatePermissionVal", new { P_MASTER = "ROLE", P_MASTERKEY = "1", P_ACCESS = con, items = Array.Empty<object>() });
             Assert.Equal("权限信息已清空", (string)cleared["Content"]);
@@ -241,6 +245,8 @@ namespace JalleLor.Application.Tests
             await Post("SysApplications/Create", new[] { new { Id = "ap1", Memo_Text = "app one" }, new { Id = "ap2", Memo_Text = "app two" } });
             var query = new { FilterGroup = new { Rules = new[] { new { Field = "P_ACCESS", Value = con, Operate = "Equal" }, new { Field = "NAME", Value = "app t", Operate = "Contains" } } } };
             Assert.Equal(new[] { "ap2" }, (await Post("SysPermissionVal/DynamicQueryPermissionTableData", query))["Data"]["rows"].Select(r => (string)r["ID"]));
+            var braces = new { FilterGroup = new { Rules = new[] { new { Field = "P_ACCESS", Value = con, Operate = "Equal" }, new { Field = "NAME", Value = "{app}", Operate = "Contains" } } } };
+            Assert.Empty((await Post("SysPermissionVal/DynamicQueryPermissionTableData", braces))["Data"]["rows"]);
 
             JToken updated = await Post("SysPermissionCon/UpdateConConLine", new[] { new { Id = con, CON_CAPTION = "apps2", TABLE_CODE = "SYS_APPLICATIONS", CON_TYPE = "1", items = new[] { new { FIELD_CODE = "Id", FIELD_LABEL = "KEY", KEY_FLAG = 1 } } } });
             Assert.Equal(200, (int)updated["Type"]);
@@ -248,6 +254,7 @@ namespace JalleLor.Application.Tests
             Assert.Equal("-1", Cache(BusinessAuthCacheRefreshEventHandler.StateKey("BusinessAuthState", "APPS")));
             Assert.Equal("0", Cache(BusinessAuthCacheRefreshEventHandler.StateKey("BusinessAuthState", "APPS2")));
             Assert.Equal("权限配置主表的主键参数不能为空", (string)(await Post("SysPermissionCon/UpdateConConLine", new[] { new { CON_CAPTION = "x" } }))["Content"]);
+            Assert.Equal(500, (int)(await Post("SysPermissionCon/UpdateConConLine", new object[] { new { Id = con, CON_CAPTION = "apps3", TABLE_CODE = "SYS_APPLICATIONS", CON_TYPE = "1", items = Array.Empty<object>() }, new { CON_CAPTION = "x" } }))["Type"]);
             Assert.Equal("未查询到业务权限配置主信息", (string)(await Post("SysPermissionVal/DynamicQueryPermissionTableData", Rules(("P_ACCESS", "nope"))))["Content"]);
 
             await Post("SysPermissionVal/CreatePermissionVal", new { P_MASTER = "ROLE", P_MASTERKEY = "1", P_ACCESS = con, items = new[] { new { id = "ap1", name = "app one" } } });

@@ -184,7 +184,7 @@ namespace JalleLor.Application.Admin.Authorization
             conlineRepository.DeleteBatch(c => c.GROUP_CODE == dto.GROUP_CODE);
 
             // 添加新分组对应所有数据
-            var entityIds = dto.ENTITYID.Split(",");
+            var entityIds = dto.ENTITYID.Split(",", StringSplitOptions.RemoveEmptyEntries);
             var entitys = new List<AUTH_ENTITY_GROUP_CONLINEInputDto>();
             foreach (var item in entityIds)
             {

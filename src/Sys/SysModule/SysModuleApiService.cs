@@ -486,7 +486,7 @@ namespace JalleLor.Application.Sys.SysModule
 
                 // Updates count as a permission change because an edited F_MODULEID changes which
                 // functions the linked roles receive.
-                var updateDtos = dtos.Where(a => !string.IsNullOrWhiteSpace(a.Id)).ToArray();
+                var updateDtos = dtos.Where(a => a.M_PARENT == mParent && !string.IsNullOrWhiteSpace(a.Id)).ToArray();
                 if (updateDtos != null && updateDtos.Length != 0)
                 {
                     isRefreshAuth = true;
@@ -502,7 +502,7 @@ namespace JalleLor.Application.Sys.SysModule
                     }
                 }
 
-                var createDtos = dtos.Where(a => string.IsNullOrWhiteSpace(a.Id)).ToArray();
+                var createDtos = dtos.Where(a => a.M_PARENT == mParent && string.IsNullOrWhiteSpace(a.Id)).ToArray();
                 if (createDtos != null && createDtos.Length != 0)
                 {
                     result = CheckAndGenTreePath(ref createDtos);

@@ -137,11 +137,11 @@ namespace JalleLor.Application.Sys.SysPermission
             var eventData = new BusinessAuthCacheRefreshEventData();
             foreach (var data in dtos)
             {
-                // A header without a key ends the loop with the initial Error result and this
-                // message.
+                // A header without a key ends the loop with an Error result and this message, also
+                // after earlier headers were updated.
                 if (string.IsNullOrEmpty(data.Id))
                 {
-                    result.Message = "权限配置主表的主键参数不能为空";
+                    result = new OperationResult(OperationResultType.Error, "权限配置主表的主键参数不能为空");
                     break;
                 }
                 //将部分字段转大写

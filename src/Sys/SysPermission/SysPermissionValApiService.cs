@@ -262,7 +262,7 @@ namespace JalleLor.Application.Sys.SysPermission
             {
                 var vfBuilder = new StringBuilder();
                 vfBuilder.Append("\r\n");
-                vfBuilder.Append("where ");
+                vfBuilder.Append("where (");
                 int index = 0;
                 foreach (var rule in request.FilterGroup.Rules)
                 {
@@ -276,15 +276,15 @@ namespace JalleLor.Application.Sys.SysPermission
                         // Contains wraps the value in % wildcards for LIKE. Quotes in values are
                         // doubled, and field names are stripped to letters, digits and
                         // underscores.
-                        vfBuilder.AppendFormat($" tt.{CleanFieldName(rule.Field)} {op} '%{EscapeSqlValue(rule.Value)}%' ");
+                        vfBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '%{EscapeSqlValue(rule.Value)}%' ");
                     }
                     else
                     {
-                        vfBuilder.AppendFormat($" tt.{CleanFieldName(rule.Field)} {op} '{EscapeSqlValue(rule.Value)}' ");
+                        vfBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '{EscapeSqlValue(rule.Value)}' ");
                     }
                     index++;
                 }
-                vf = vfBuilder.ToString();
+                vf = vfBuilder.Append(")").ToString();
             }
 
             #endregion

@@ -194,7 +194,7 @@ namespace JalleLor.Application.System.SysEvent
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError(ex.Message, ex);
+                    Logger.LogError(ex, ex.Message);
                 }
             });
         }
@@ -276,7 +276,7 @@ namespace JalleLor.Application.System.SysEvent
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError(ex.Message, ex);
+                    Logger.LogError(ex, ex.Message);
                 }
             });
         }

@@ -73,9 +73,9 @@ namespace JalleLor.Application.System.SysOverview
         [LoggedIn]
         public async Task<TaskHistory[]> GetTaskHistories(TaskParams taskParams)
         {
-            // Query values are inserted without URL encoding, so a task or group name containing
-            // '&' or '=' would split into extra parameters.
-            var result = await defaultHttpService.Post<TaskHistory[]>($"{url}TaskBackGround/GetRunLog?taskName={taskParams.taskName}&groupName={taskParams.groupName}&page={taskParams.page}", null, true);
+            // Query values are URL-encoded, so a task or group name containing '&' or '=' stays one
+            // parameter.
+            var result = await defaultHttpService.Post<TaskHistory[]>($"{url}TaskBackGround/GetRunLog?taskName={Uri.EscapeDataString(taskParams.taskName ?? "")}&groupName={Uri.EscapeDataString(taskParams.groupName ?? "")}&page={taskParams.page}", null, true);
             return result;
         }
 

@@ -53,7 +53,7 @@ namespace JalleLor.Application.System.SysSetting
         [AllowAnonymous]
         public List<JalleLor.System.SysSetting.Dtos.SYS_SETTINGSOutputDto<JObject>> ReadStyleSettings(string S_CODE = "StyleSetting")
         {
-            return this.Read<JObject>(S_CODE).ToList();
+            return this.Read<JObject>(User.Identity?.IsAuthenticated == true ? S_CODE : "StyleSetting").ToList();
         }
 
         #endregion
@@ -113,7 +113,7 @@ namespace JalleLor.Application.System.SysSetting
         [HttpPost]
         [ModuleInfo]
         [Description("读取AppSettings配置")]
-        [AllowAnonymous]
+        [LoggedIn]
         public JToken ReadAppSettings(string path)
         {
             JToken json =  settingsHelper.ReadConfig(path);
@@ -308,7 +308,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除邮件配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteMailSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "MailSetting");
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除外观配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteStyleSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "StyleSetting");
         }
 
         /// <summary>
@@ -346,7 +346,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除数据库配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteDatabaseSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "DatabaseSetting");
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除Redis配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteRedisSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "RedisSetting");
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除WebApi配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteMessageSendSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "MessageSendSetting");
         }
 
         [HttpPost]
@@ -394,7 +394,7 @@ namespace JalleLor.Application.System.SysSetting
         [Description("删除扩展配置")]
         public async Task<OSharp.AspNetCore.UI.AjaxResult> DeleteExtensionsSettings(string[] ids)
         {
-            return await Delete(ids);
+            return await Delete(ids, "ExtensionsSetting");
         }
 
         #endregion
@@ -428,10 +428,10 @@ namespace JalleLor.Application.System.SysSetting
             return result.ToAjaxResult();
         }
 
-        private async Task<OSharp.AspNetCore.UI.AjaxResult> Delete(string[] ids)
+        private async Task<OSharp.AspNetCore.UI.AjaxResult> Delete(string[] ids, string S_CODE)
         {
             OSharp.Data.Check.NotNull(ids, nameof(ids));
-            return (await Repository.DeleteAsync(ids)).ToAjaxResult();
+            return (await Repository.DeleteAsync(ids, entity => entity.S_CODE == S_CODE ? Task.CompletedTask : throw new OSharp.Exceptions.OsharpException($"编号为“{entity.Id}”的配置不是{S_CODE}"))).ToAjaxResult();
         }
         private bool CheckExists(string id)
         {

@@ -88,9 +88,9 @@ namespace JalleLor.Application.System.SysSettingExtend
                 {
                     conn.Password = data.Password.ToString();
                 }
-                // The connection is opened only to prove it can be reached. Any failure, including
-                // a bad endpoint string, is reported as "cannot connect".
-                ConnectionMultiplexer.Connect(conn);
+                // The connection is opened only to prove it can be reached, then closed. Any
+                // failure, including a bad endpoint string, is reported as "cannot connect".
+                ConnectionMultiplexer.Connect(conn).Dispose();
             }
             catch (Exception)
             {

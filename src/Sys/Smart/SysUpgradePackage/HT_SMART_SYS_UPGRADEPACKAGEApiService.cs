@@ -97,7 +97,7 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                 // When the alternate address is in use for a "wgt" package, it must end in "wgt".
                 // PACKAGE_TYPE is compared case-insensitively here, but the suffix check is
                 // case-sensitive.
-                if (dto.USE_ALTERNATE_DOWNLOAD_URL == 0 && dto.PACKAGE_TYPE.ToLower() == "wgt" && !dto.ALTERNATE_DOWNLOAD_URL.EndsWith("wgt"))
+                if (dto.USE_ALTERNATE_DOWNLOAD_URL == 0 && dto.PACKAGE_TYPE?.ToLower() == "wgt" && !dto.ALTERNATE_DOWNLOAD_URL.EndsWith("wgt"))
                 {
                     ajaxResult.Content = "IOS平台下升级包类型为wgt，备用下载地址必须指向wgt";
                     return ajaxResult;
@@ -158,7 +158,7 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                     ajaxResult.Content = "备用下载地址不能为空";
                     return ajaxResult;
                 }
-                if (dto.USE_ALTERNATE_DOWNLOAD_URL == 0 && dto.PACKAGE_TYPE.ToLower() == "wgt" && !dto.ALTERNATE_DOWNLOAD_URL.EndsWith("wgt"))
+                if (dto.USE_ALTERNATE_DOWNLOAD_URL == 0 && dto.PACKAGE_TYPE?.ToLower() == "wgt" && !dto.ALTERNATE_DOWNLOAD_URL.EndsWith("wgt"))
                 {
                     ajaxResult.Content = "IOS平台下升级包类型为wgt，备用下载地址必须指向wgt";
                     return ajaxResult;
@@ -326,7 +326,7 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
 
                     //仅对IOS+app进行处理
                     if (packageInfo.PACKAGE_PLATFORM.ToLower() == "ios"
-                        && packageInfo.PACKAGE_TYPE.ToLower() == "app")
+                        && packageInfo.PACKAGE_TYPE?.ToLower() == "app")
                     {
                         var sourcePlistFileFulPath = downloadTemplateFolder + "smartapp.plist";
                         var plistFileFullPath = packageFolderFullPath + "smartapp.plist";
@@ -357,7 +357,7 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                     }
 
                     //构建下载地址
-                    if (packageInfo.PACKAGE_TYPE.ToLower() == "wgt")
+                    if (packageInfo.PACKAGE_TYPE?.ToLower() == "wgt")
                     {
                         packageInfo.DOWNLOAD_URL = packageFolder + sourceFileName;
                     }
