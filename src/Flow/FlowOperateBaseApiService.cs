@@ -174,7 +174,7 @@ namespace JalleLor.Application.Flow
                 }
                 if (afterLaunchAction != null)
                 {
-                    await afterLaunchAction(workTableNumber.CastTo<TKey>(), dto,resultWorkflow.Data);
+                    await afterLaunchAction(dto.Id == null ? workTableNumber.CastTo<TKey>() : dto.Id, dto,resultWorkflow.Data);
                 }
                 else
                 {
@@ -662,7 +662,7 @@ namespace JalleLor.Application.Flow
                 }
                 var proc = new WorkFlowInput
                 {
-                    Executor = entity.LAUNCH_USER,
+                    Executor = User.Identity.GetUserName(),
                     Work_ID = entity.WF_WORK_ID
                 };
                 suc = workFlowService.Revoke(proc);

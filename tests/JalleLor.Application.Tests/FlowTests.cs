@@ -168,6 +168,7 @@ namespace JalleLor.Application.Tests
         {
             string work = await SaveLaunch("revoke");
             await Post("boss", Leave + "Approval", new { Work_ID = work });
+            Assert.Equal(500, (int)(await Post("hr", Leave + "Revoke", new { Work_ID = work }))["Type"]);
             JToken revoked = await Post("admin", Leave + "Revoke", new { Work_ID = work });
             Assert.Equal("撤销成功", (string)revoked["Content"]);
             JToken row = await Row(work);

@@ -186,7 +186,7 @@ namespace JalleLor.Application.Tests
             Assert.Equal(form, (string)flowForm["FormCon"]["Id"]);
 
             // A step the engine refuses answers its message and leaves the row as it is.
-            foreach (string refused in new[] { "Cancel", "Revoke" })
+            foreach (string refused in new[] { "Cancel", "Revoke", "Return" })
             {
                 Assert.Equal($"工作“{work}”已结束", (string)(await Post("FormView/" + refused, step))["Content"]);
                 Assert.Equal("流程结束", (string)(await Row(form, "wf-1"))["WF_NODENAME"]);

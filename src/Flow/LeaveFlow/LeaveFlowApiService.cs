@@ -30,7 +30,7 @@ public class LeaveFlowApiService : FlowOperateBaseApiService<HT_OA_FLOW_LEAVE, H
     public override Task<AjaxResult<WorkFlowNode>> SaveLaunch(HT_OA_FLOW_LEAVEInputDto dto, Func<string, HT_OA_FLOW_LEAVEInputDto, WorkFlowNode, Task> afterLaunchAction = null)
     {
         // The callback runs after the base class has launched the flow, and it receives the
-        // primary key the flow assigned.
+        // row's primary key, the one generated for it on a first save.
         return base.SaveLaunch(dto, async (primaryKeyValue, flowLevelInputDto, workFlowNode) =>
         {
             OperationResult operationResult = new OperationResult();

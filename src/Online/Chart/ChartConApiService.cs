@@ -72,6 +72,7 @@ namespace JalleLor.Application.Online.Chart
                 result = Repository.Insert(new[] { dto });
                 if (result.ResultType != OperationResultType.Success)
                 {
+                    result.ResultType = OperationResultType.Error;
                     Repository.UnitOfWork.Rollback();
                     break;
                 }

@@ -111,6 +111,7 @@ namespace JalleLor.Application.Online.Form
                 }
                 else
                 {
+                    result.ResultType = OperationResultType.Error;
                     Repository.UnitOfWork.Rollback();//回滚操作
                     break;
                 }
@@ -222,6 +223,7 @@ namespace JalleLor.Application.Online.Form
                 // Only FROM_JSON is copied, so the other header fields and child lines stay as
                 // stored.
                 var entity = Repository.Get(item.Id);
+                Check.NotNull(entity, nameof(entity));
                 entity.FROM_JSON = item.FROM_JSON;
                 // The result reflects only the last form in the array, because each pass
                 // overwrites the message and type.

@@ -95,6 +95,7 @@ namespace JalleLor.Application.Online.Group
                 }
                 else
                 {
+                    result.ResultType = OperationResultType.Error;
                     Repository.UnitOfWork.Rollback();
                     break;
                 }

@@ -98,6 +98,7 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
                 break;
 
             }
+            result.ResultType = OperationResultType.Error;
             Repository.UnitOfWork.Rollback();
             break;
         }

@@ -44,7 +44,8 @@ namespace JalleLor.Application.Report.Report
         {
             Check.NotNull(dtos, nameof(dtos));
             //判断报表名称是否重复
-            if (Repository.QueryAsNoTracking(a => dtos.Select(b => b.TEMPLATE_DESC).Any(p => p == a.TEMPLATE_DESC)).Count() > 0)
+            if (Repository.QueryAsNoTracking(a => dtos.Select(b => b.TEMPLATE_DESC).Any(p => p == a.TEMPLATE_DESC)).Count() > 0
+                || dtos.Select(b => b.TEMPLATE_DESC).Distinct().Count() < dtos.Length)
             {
                 AjaxResult ajax = new AjaxResult();
                 ajax.Type = AjaxResultType.Error;
@@ -85,7 +86,7 @@ namespace JalleLor.Application.Report.Report
         /// <returns>返回AjaxResult</returns>
         [HttpPost]
         [UnitOfWork]
-        [AllowAnonymous]
+        [LoggedIn]
         [Description("报表保存回调函数")]
         public AjaxResult OnSaveCallBack(HT_REPORT_TEMPLATE_EDITSAVE_CALLBACKInputDto para)
         {
