@@ -321,7 +321,8 @@ namespace JalleLor.Application.Doc.File
 
             string excelFile = DradarelPath.Combine(UploadBase, fileInfo.DOC_PATH, fileInfo.DOC_DESC);
             var htmlFile = excelFile.Replace(fileInfo.DOC_POSTFIX, $"{fileInfo.DOC_VERSION}.html");
-            if (!IsUnderFolder(DradarelPath.Combine(UploadBase, folderPath), excelFile) || !IsUnderFolder(DradarelPath.Combine(UploadBase, folderPath), htmlFile))
+            string documentsRoot = DradarelPath.Combine(UploadBase, folderPath);
+            if (!IsUnderFolder(documentsRoot, excelFile) || !IsUnderFolder(documentsRoot, htmlFile))
             {
                 return new AjaxResult("物理文件不存在，请联系管理员", AjaxResultType.Error);
             }
