@@ -115,7 +115,7 @@ namespace JalleLor.Application.Base
         [NonAction]
         private async Task<OperationResult> CreateOrganizations(params OrganizationInputDto[] dtos)
         {
-            int xx = 1;
+            int showOrderStep = 1;
             List<HT_BASE_ORGANIZATION_FLOWCHARTInputDto> orgFlowCharts = new List<HT_BASE_ORGANIZATION_FLOWCHARTInputDto>();
 
             OperationResult result = new OperationResult(OperationResultType.NoChanged);
@@ -142,7 +142,7 @@ namespace JalleLor.Application.Base
 
                     if (dto.Show_Order == null || dto.Show_Order <= 0)
                     {
-                        dto.Show_Order = founds.OrderBy(p => p.Show_Order).Last().Show_Order + xx;
+                        dto.Show_Order = founds.OrderBy(p => p.Show_Order).Last().Show_Order + showOrderStep;
                     }
                 }
                 else
@@ -153,7 +153,7 @@ namespace JalleLor.Application.Base
 
                     if (dto.Show_Order == null || dto.Show_Order <= 0)
                     {
-                        dto.Show_Order = xx;
+                        dto.Show_Order = showOrderStep;
                     }
                 }
 

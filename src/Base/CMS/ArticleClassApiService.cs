@@ -80,12 +80,11 @@ namespace JalleLor.Application.Base.CMS
             request.FilterGroup.Rules.Add(new FilterRule() { Field = nameof(HT_CMS_ARTICLE_CLASS.CLASS_PID), Value = Id, Operate = FilterOperate.Equal });
 
             CheckPageRequest(ref request);
-            Expression<Func<HT_CMS_ARTICLE_CLASS, bool>> expression = FilterService.GetExpression<HT_CMS_ARTICLE_CLASS>(request.FilterGroup);
 
-            List<HT_CMS_ARTICLE_CLASSOutputDto> __list = GetOutputs(request).ToList();
+            List<HT_CMS_ARTICLE_CLASSOutputDto> classes = GetOutputs(request).ToList();
 
             List<childrens> childrens2 = new List<childrens>();
-            foreach (var item in __list)
+            foreach (var item in classes)
             {
                 childrens c = new childrens();
                 c.title = item.CLASS_DESC;

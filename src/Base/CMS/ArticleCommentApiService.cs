@@ -31,7 +31,7 @@ namespace JalleLor.Application.Base.CMS
     /// </summary>
     [ModuleInfo(Position = "CMS", PositionName = "CMS管理模块")]
     [Description("基础管理-评论管理")]
-    public class ArticleCommentApiService : BaseApiService<HT_CMS_ARTICLE_COMMENT, HT_CMS_ARTICLE_COMMENTInputDto, HT_CMS_ARTICLE_COMMENTOutputDto, Int32>
+    public class ArticleCommentApiService : BaseApiService<HT_CMS_ARTICLE_COMMENT, HT_CMS_ARTICLE_COMMENTInputDto, HT_CMS_ARTICLE_COMMENTOutputDto, int>
     {
     /// <summary>
     /// 初始化一个<see cref="ArticleCommentApiService"/>类型的新实例
@@ -42,8 +42,8 @@ namespace JalleLor.Application.Base.CMS
     {
     }
 #region Service
-        protected IRepository<User,global::System.Int32> UserRepository => ServiceProvider.GetService<IRepository<User,global::System.Int32>>();
-        protected IRepository<HT_CMS_ARTICLE_LIST,global::System.Int32> HT_CMS_ARTICLE_LISTRepository => ServiceProvider.GetService<IRepository<HT_CMS_ARTICLE_LIST,global::System.Int32>>();
+        protected IRepository<User,int> UserRepository => ServiceProvider.GetService<IRepository<User,int>>();
+        protected IRepository<HT_CMS_ARTICLE_LIST,int> HT_CMS_ARTICLE_LISTRepository => ServiceProvider.GetService<IRepository<HT_CMS_ARTICLE_LIST,int>>();
         protected IRepository<SYS_DATAFIELD,string> SYS_DATAFIELDRepository => ServiceProvider.GetService<IRepository<SYS_DATAFIELD,string>>();
 #endregion
 
@@ -86,8 +86,7 @@ namespace JalleLor.Application.Base.CMS
             var query = Repository.QueryAsNoTracking();
             var queryUser = UserRepository.QueryAsNoTracking();
             var queryHT_CMS_ARTICLE_LIST = HT_CMS_ARTICLE_LISTRepository.QueryAsNoTracking();
-            var query1 = queryUser;
-            var query2 = query.Join(query1, a => a.CreatedId, u => u.UserDetail.UserId, (a, u) => new HT_CMS_ARTICLE_COMMENT
+            var query2 = query.Join(queryUser, a => a.CreatedId, u => u.UserDetail.UserId, (a, u) => new HT_CMS_ARTICLE_COMMENT
             {
                   Id = a.Id
                 ,COM_CAPTION = a.COM_CAPTION
@@ -110,8 +109,7 @@ namespace JalleLor.Application.Base.CMS
                 ,LastUpdaterId = a.LastUpdaterId
                 ,LastUpdatedTime = a.LastUpdatedTime
                 });
-            var query3 = queryHT_CMS_ARTICLE_LIST;
-            var query4 = query2.Join(query3, a => a.COM_ART_ID, u => u.Id, (a, u) => new HT_CMS_ARTICLE_COMMENT
+            var query4 = query2.Join(queryHT_CMS_ARTICLE_LIST, a => a.COM_ART_ID, u => u.Id, (a, u) => new HT_CMS_ARTICLE_COMMENT
             {
                   Id = a.Id
                 ,COM_CAPTION = a.COM_CAPTION

@@ -162,11 +162,11 @@ namespace JalleLor.Application.Base.CMS
             }
             
             
-            int[] idx = ids.Distinct().ToArray();
+            int[] classIds = ids.Distinct().ToArray();
             Expression<Func<HT_CMS_ARTICLE_LIST, bool>> filter2 = null;
-            if (idx.Length>0)
+            if (classIds.Length>0)
             {
-                filter2 = (a => idx.Contains(a.ART_CLOUMN_ID));
+                filter2 = (a => classIds.Contains(a.ART_CLOUMN_ID));
             }
             var query = Repository.QueryAsNoTracking(filter2).Where(filter, request.PageCondition.SortConditions);
 

@@ -53,8 +53,7 @@ namespace JalleLor.Application.Base.ClassGroup
         {
             // This blocks on the async Get, and whatever it returns is mapped directly to the
             // output DTO.
-            TOutputDto outputDto = Get(id).Result.MapTo<TOutputDto>();
-            return outputDto;
+            return Get(id).Result.MapTo<TOutputDto>();
         }
     }
 }

@@ -95,12 +95,12 @@ namespace JalleLor.Application.Base.Forum
                     // one topic in a batch refresh it several times.
                     IssueApiService.UpdateIssueAttach(item.IssueId);
 
-                    // The cast calls the base class Get on the issue service, which supplies the
-                    // topic title and the creator whose email receives the message.
-                    var issue = await ((ServiceQueryBase<Issue, IssueInputDto, IssueOutputDto, int>)IssueApiService).Get(item.IssueId);
+                    // The issue supplies the topic title and the creator whose email receives the
+                    // message.
+                    var issue = await IssueApiService.Get(item.IssueId);
                     // The recipient is the topic's creator, looked up again for each reply because
                     // replies in one batch may belong to different topics.
-                    var user2 = UserManager.Users.FirstOrDefault(u => u.Id == issue.CreatedId);
+                    var issueCreator = UserManager.Users.FirstOrDefault(u => u.Id == issue.CreatedId);
                     //发送回复通知的即时消息
                     eventBus.PublishAsync(new MessageSendEventData()
                     {
@@ -108,7 +108,7 @@ namespace JalleLor.Application.Base.Forum
                         MessageType = MessageType.System, // 消息类型：系统消息
                         Title = $"[{DateTime.Now:yyyy/MM/dd HH:mm:ss}] {user.NickName} 回复了你的主题 {issue.Title}", // 消息标题
                         Message = $"[即时消息案例][{DateTime.Now:yyyy/MM/dd HH:mm:ss}] {user.NickName} 回复了你的主题 {issue.Title}: {item.Content}", // 消息内容
-                        MessageAddress = user2.Email //收信地址：主题创建者的邮箱
+                        MessageAddress = issueCreator.Email //收信地址：主题创建者的邮箱
                     });
                 }
             }
@@ -175,8 +175,8 @@ namespace JalleLor.Application.Base.Forum
                 if (issueTitle.Value != null)
                 {
                     string schText = issueTitle.Value.ToString();
-                    var issusids = IssueRepository.QueryAsNoTracking(i => i.Title.Contains(schText)).Select(i => i.Id).ToList();
-                    query = query.Where(i => issusids.Contains(i.IssueId));
+                    var issueIds = IssueRepository.QueryAsNoTracking(i => i.Title.Contains(schText)).Select(i => i.Id).ToList();
+                    query = query.Where(i => issueIds.Contains(i.IssueId));
                 }
             }
 

@@ -124,31 +124,30 @@ namespace JalleLor.Application.Base.Forum
 
             // Attachments are paired with topics by the same id; a topic with no attachment gets
             // null.
-            var query1 = TopicAttachRepository.QueryAsNoTracking().Where(a => retTopics.Select(t => t.Id).Contains(a.Id)).ToList();
+            var attaches = TopicAttachRepository.QueryAsNoTracking().Where(a => retTopics.Select(t => t.Id).Contains(a.Id)).ToList();
             // Only parentless topics become roots, and each one pulls in its children from the
             // gathered list.
-            var list = retTopics.Where(t => t.ParentId == null);
+            var roots = retTopics.Where(t => t.ParentId == null);
 
-            var pages = list.Select(t => MkTreeDto(retTopics, query1, t.Id)).ToList();
-            return pages.ToList();
+            return roots.Select(t => MakeTreeDto(retTopics, attaches, t.Id)).ToList();
         }
 
         /// <summary>
         /// Builds one node and then calls itself for each child inside the gathered list; a node
         /// with no children keeps its default Children value.
         /// </summary>
-        private TreeTopicOutputDto MkTreeDto(List<Topic> query, List<TopicAttach> query1, int id)
+        private TreeTopicOutputDto MakeTreeDto(List<Topic> topics, List<TopicAttach> attaches, int id)
         {
-            var m = query.FirstOrDefault(t => t.Id == id);
-            var attach = query1.FirstOrDefault(a => a.Id == id);
-            var dto = new TreeTopicOutputDto(m, attach);
-            var childrens = query.Where(t => t.ParentId == id);
+            var topic = topics.FirstOrDefault(t => t.Id == id);
+            var attach = attaches.FirstOrDefault(a => a.Id == id);
+            var dto = new TreeTopicOutputDto(topic, attach);
+            var childrens = topics.Where(t => t.ParentId == id);
             if (childrens.Count() > 0)
             {
                 List<TreeTopicOutputDto> childrensList = new List<TreeTopicOutputDto>();
                 foreach (Topic item in childrens)
                 {
-                    var childrenDto = MkTreeDto(query, query1, item.Id);
+                    var childrenDto = MakeTreeDto(topics, attaches, item.Id);
                     childrensList.Add(childrenDto);
                 }
                 dto.Children = childrensList;
@@ -170,10 +169,10 @@ namespace JalleLor.Application.Base.Forum
                     topics.Add(topic);
                 if (topic.ParentId != null)
                 {
-                    var prt = Repository.QueryAsNoTracking().FirstOrDefault(t => t.Id == topic.ParentId);
-                    if (!topics.Contains(prt))
+                    var parent = Repository.QueryAsNoTracking().FirstOrDefault(t => t.Id == topic.ParentId);
+                    if (!topics.Contains(parent))
                     {
-                        GetAncestors(topics, prt);
+                        GetAncestors(topics, parent);
                     }
                 }
             }

@@ -67,8 +67,7 @@ namespace JalleLor.Application.Base.Import
             IQueryable<HT_BASE_IMPORT_COLUMNOutputDto> outputs = GetOutputs(request);
             // The total passed to PageData is the count of the same query that supplies the rows,
             // so both reflect the filters in the request.
-            var result = new PageData<HT_BASE_IMPORT_COLUMNOutputDto>(outputs, outputs.Count());
-            return result;
+            return new PageData<HT_BASE_IMPORT_COLUMNOutputDto>(outputs, outputs.Count());
         }
         /// <summary>
         /// 读取全部数据

@@ -91,7 +91,7 @@ namespace JalleLor.Application.Base.Import
                 string errorLog = string.Empty;
                 Dictionary<string, DataTable> chRes = null;
                 Dictionary<string, DataTable> dFkMapping = new Dictionary<string, DataTable>();
-                foreach (DataRow rows in dtSource.Rows)
+                foreach (DataRow row in dtSource.Rows)
                 {
                     errorLog = string.Empty;
                     bool resultFlag = false;
@@ -118,7 +118,7 @@ namespace JalleLor.Application.Base.Import
                                 string parametesql = Column_Model.COLUMN_EXECUTESQL.Replace("[", "").Replace("]", "");
                                 if (!string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) && dtSource.Columns.Contains(Column_Model.TEMPLATE_COLUMN_NAME))
                                 {
-                                    parametesql = parametesql.Replace("?", "'" + importHandler.ReplaceChar(@rows[Column_Model.TEMPLATE_COLUMN_NAME]) + "'");
+                                    parametesql = parametesql.Replace("?", "'" + importHandler.ReplaceChar(row[Column_Model.TEMPLATE_COLUMN_NAME]) + "'");
                                 }
                                 //如果是自定义的，执行相应的方法
                                 string findstr = string.Empty;
@@ -132,7 +132,7 @@ namespace JalleLor.Application.Base.Import
                                         mstr = importHandler.ExecuteCode(findstr.Replace("$", ""), item.TABLE_NAME, param);
                                         if (mstr.ToLower().IndexOf("soure.") != -1)
                                         {
-                                            mstr = importHandler.ReplaceChar(@rows[mstr.Replace("soure.", "")]);
+                                            mstr = importHandler.ReplaceChar(row[mstr.Replace("soure.", "")]);
                                         }
                                         parametesql = parametesql.Replace(findstr, mstr);
                                     }
@@ -148,7 +148,7 @@ namespace JalleLor.Application.Base.Import
                                         findstr = m.ToString();
                                         try
                                         {
-                                            value = importHandler.ReplaceChar(@rows[findstr.Replace("{", "").Replace("}", "")]);
+                                            value = importHandler.ReplaceChar(row[findstr.Replace("{", "").Replace("}", "")]);
                                         }
                                         catch
                                         {
@@ -175,7 +175,7 @@ namespace JalleLor.Application.Base.Import
                                 }
                                 else if (dtSource.Columns.Contains(Column_Model.TEMPLATE_COLUMN_NAME))
                                 {
-                                    info.Value = importHandler.ReplaceChar(@rows[Column_Model.TEMPLATE_COLUMN_NAME]);
+                                    info.Value = importHandler.ReplaceChar(row[Column_Model.TEMPLATE_COLUMN_NAME]);
                                 }
                                 else if (Column_Model.COLUMN_NAME == primarykey)
                                 {
@@ -235,7 +235,7 @@ namespace JalleLor.Application.Base.Import
                                         {
                                             foreach (DataRow dr in dtrs.Rows)
                                             {
-                                                if (!string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) && dr[Column_Model.FK_WHERE]?.ToString() == rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString())
+                                                if (!string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) && dr[Column_Model.FK_WHERE]?.ToString() == row[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString())
                                                 {
                                                     pidvalue = dr[Column_Model.FK_COLUMN_NAME]?.ToString();
                                                     ignoreQuery = true;
@@ -252,7 +252,7 @@ namespace JalleLor.Application.Base.Import
                                         Column_Model.TEMPLATE_COLUMN_NAME = Column_Model.TEMPLATE_COLUMN_NAME.Trim();
                                     }
                                     string fkTableSql = "select * from " + Column_Model.FK_TABLE_NAME + " where 1=1";
-                                    string pValueTemp = string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) ? null : rows[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString();
+                                    string pValueTemp = string.IsNullOrEmpty(Column_Model.TEMPLATE_COLUMN_NAME) ? null : row[Column_Model.TEMPLATE_COLUMN_NAME]?.ToString();
                                     if (string.IsNullOrEmpty(pValueTemp))
                                     {
                                         pValueTemp = Column_Model.COLUMN_VAL ?? "";
@@ -330,7 +330,7 @@ namespace JalleLor.Application.Base.Import
                                         }
                                         else if (dtSource.Columns.Contains(Column_Model.TEMPLATE_COLUMN_NAME))
                                         {
-                                            info.Value = importHandler.ReplaceChar(@rows[Column_Model.TEMPLATE_COLUMN_NAME]);
+                                            info.Value = importHandler.ReplaceChar(row[Column_Model.TEMPLATE_COLUMN_NAME]);
                                         }
                                         else
                                         {

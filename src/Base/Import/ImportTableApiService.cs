@@ -53,22 +53,22 @@ namespace JalleLor.Application.Base.Import
             result.ResultType = OperationResultType.Error;
             foreach (HtBaseImportTableInputDto item in dtos)
             {
-                var dtostr = new HT_BASE_IMPORT_TABLEInputDto[] { item };
+                var tableDtos = new HT_BASE_IMPORT_TABLEInputDto[] { item };
               
                 // Each table goes in alone so that its Id can be read back and given to its
                 // columns before the next table is handled.
-                result = Repository.Insert<HT_BASE_IMPORT_TABLEInputDto>(dtostr);
+                result = Repository.Insert<HT_BASE_IMPORT_TABLEInputDto>(tableDtos);
 
                 if (result.ResultType == OperationResultType.Success)
                 {
                     // items is enumerated without a null check, so a table DTO without a column
                     // list throws here.
                     var items = item.items.ToArray();
-                    foreach (HT_BASE_IMPORT_COLUMNInputDto itemex in items)
+                    foreach (HT_BASE_IMPORT_COLUMNInputDto column in items)
                     {
                         // Read after Insert on the one-element array, so Id is whatever the insert
                         // left on the DTO; every column of this table is linked to that value.
-                        itemex.TABLE_CODE = dtostr.FirstOrDefault().Id;
+                        column.TABLE_CODE = tableDtos.FirstOrDefault().Id;
                     }
                     result = HT_BASE_IMPORT_COLUMNRepository.Insert<HT_BASE_IMPORT_COLUMNInputDto>(items);
                     // Only Error triggers the rollback; any other column result lets the loop go
@@ -129,10 +129,10 @@ namespace JalleLor.Application.Base.Import
                     break;
                 }
                 //更新主表信息
-                var dtostr = new HT_BASE_IMPORT_TABLEInputDto[] { item };
+                var tableDtos = new HT_BASE_IMPORT_TABLEInputDto[] { item };
                 // The main row is updated first; on Error nothing further happens for this or
                 // later tables.
-                result = Repository.Update<HT_BASE_IMPORT_TABLEInputDto>(dtostr);
+                result = Repository.Update<HT_BASE_IMPORT_TABLEInputDto>(tableDtos);
 
 
                 if (result.ResultType == OperationResultType.Error)
@@ -146,11 +146,11 @@ namespace JalleLor.Application.Base.Import
 
                 //新增子表信息
                 var items = item.items.ToArray();
-                foreach (HT_BASE_IMPORT_COLUMNInputDto itemex in items)
+                foreach (HT_BASE_IMPORT_COLUMNInputDto column in items)
                 {
                     // Columns take the Id of the DTO just updated, so they stay tied to the same
                     // table row.
-                    itemex.TABLE_CODE = dtostr.FirstOrDefault().Id;
+                    column.TABLE_CODE = tableDtos.FirstOrDefault().Id;
                 }
                 result = HT_BASE_IMPORT_COLUMNRepository.Insert<HT_BASE_IMPORT_COLUMNInputDto>(items);
                 if (result.ResultType == OperationResultType.Error)

@@ -135,8 +135,7 @@ namespace JalleLor.Application.Base.Order
                 mGroup.Operate = FilterOperate.Or;
                 request.FilterGroup.Groups.Add(mGroup);
             }
-            var result = base.Read(request);
-            return result;
+            return base.Read(request);
         }
 
     }

@@ -69,12 +69,12 @@ namespace JalleLor.Application.Base.TableDict
         public AjaxResult TestGenId(string strTableName="HT_BASE_TAGINFO")
         {
 
-            var result = base.GenerateService.GetTableNumber(strTableName,"");
-            OperationResult rr = new OperationResult();
-            rr.Data = result;
-            rr.Message = result;
-            rr.ResultType = OperationResultType.Success;
-            return rr.ToAjaxResult();
+            var number = base.GenerateService.GetTableNumber(strTableName,"");
+            OperationResult result = new OperationResult();
+            result.Data = number;
+            result.Message = number;
+            result.ResultType = OperationResultType.Success;
+            return result.ToAjaxResult();
         } 
     }
     #endregion

@@ -141,12 +141,12 @@ namespace JalleLor.Application.Base.TagInfos
 
             // Tags already in the master table (stored without a server prefix before ':') are
             // marked checked and disabled, so the UI cannot import them again.
-            var exsitNames = Repository.QueryAsNoTracking().Where(p => tagNames.Contains(p.TAGINFO_NAME)).Select(p => p.TAGINFO_NAME).ToList();
+            var existNames = Repository.QueryAsNoTracking().Where(p => tagNames.Contains(p.TAGINFO_NAME)).Select(p => p.TAGINFO_NAME).ToList();
 
             return new PageData<TagPropertyExtention>(tagr.Data.Select(t =>
             {
                 TagPropertyExtention tpe = t.MapTo<TagPropertyExtention>();
-                if (exsitNames.Contains(tpe.NAME.Substring(tpe.NAME.IndexOf(":") + 1)))
+                if (existNames.Contains(tpe.NAME.Substring(tpe.NAME.IndexOf(":") + 1)))
                 {
                     tpe.@checked = true;
                     tpe.disabled = true;
@@ -301,7 +301,7 @@ namespace JalleLor.Application.Base.TagInfos
             var nPageIndex = 1;
             var nPageSize = 200;
             List<TagProperty> result = new List<TagProperty>();
-            List<TagProperty> tmp;
+            List<TagProperty> page;
             // Pages of 200 are requested until an empty page comes back, so there is always one
             // extra request after the last full page. Any error aborts the whole import.
             do
@@ -312,9 +312,9 @@ namespace JalleLor.Application.Base.TagInfos
                     Logger.LogError(tagr.Message);
                     throw new OsharpException("请求数据错误");
                 }
-                tmp = tagr.Data;
-                result.AddRange(tmp);
-            } while (tmp.Count > 0);
+                page = tagr.Data;
+                result.AddRange(page);
+            } while (page.Count > 0);
 
             return await ImportRtdb(new ImportRtdbTagDto
             {
