@@ -44,7 +44,7 @@ namespace JalleLor.Application.Messages
         [Description("读取全部数据（非分页格式,管理员")]
         public virtual AjaxResult ReadAll_ADMIN(PageRequest request)
         {
-            return ReadALLCommon(request, true);
+            return ReadAllCommon(request, true);
         }
 
         [HttpPost]
@@ -55,7 +55,7 @@ namespace JalleLor.Application.Messages
         [Description("读取全部数据（非分页格式")]
         public virtual AjaxResult ReadAll(PageRequest request)
         {
-            return ReadALLCommon(request, false);
+            return ReadAllCommon(request, false);
         }
 
         [HttpPost]
@@ -79,13 +79,13 @@ namespace JalleLor.Application.Messages
             // The whole set is replaced per user: every existing setting of that user is deleted,
             // then only the entries sent for that user are inserted. A user who is absent from the
             // array keeps the settings they have.
-            var useids = dtos.Select(a => a.USERID).Distinct().ToList();
-            foreach (var useId in useids)
+            var userIds = dtos.Select(a => a.USERID).Distinct().ToList();
+            foreach (var userId in userIds)
             {
                 //删除原始
-                this.Repository.DeleteBatch(a => a.USERID == useId);
+                this.Repository.DeleteBatch(a => a.USERID == userId);
                 //新建
-                var array = dtos.Where(a => a.USERID == useId).ToArray();
+                var array = dtos.Where(a => a.USERID == userId).ToArray();
                 // On an insert error the method returns at once. Earlier users have already been
                 // processed in this request, so the [UnitOfWork] transaction decides whether those
                 // changes persist.
@@ -140,7 +140,7 @@ namespace JalleLor.Application.Messages
 
         [NonAction]
         [Description("读取方法公共部分")]
-        private AjaxResult ReadALLCommon(PageRequest request, bool isAdmin)
+        private AjaxResult ReadAllCommon(PageRequest request, bool isAdmin)
         {
             this.CheckPageRequest(ref request);
 
@@ -153,19 +153,19 @@ namespace JalleLor.Application.Messages
 
             // Only the first rule with Field "TYPE_DESC" is used, as a substring match on the type
             // description; other filter rules are not applied to the query.
-            FilterRule rule1 = request.FilterGroup.Rules.Where(r => r.Field == "TYPE_DESC").FirstOrDefault();
-            if (rule1 != null)
+            FilterRule typeDescRule = request.FilterGroup.Rules.Where(r => r.Field == "TYPE_DESC").FirstOrDefault();
+            if (typeDescRule != null)
             {
-                typeDesc = rule1.Value.ToString();
+                typeDesc = typeDescRule.Value.ToString();
             }
             //empty 代表用的当前系统用户，否则为设置用户
             if (isAdmin)
             {
                 //管理员情况下找id,否则找管理员用户
-                var rule2 = request.FilterGroup.Rules.Where(r => r.Field == "Id").FirstOrDefault();   //管理员的用户ID
-                if (rule2 != null)
+                var idRule = request.FilterGroup.Rules.Where(r => r.Field == "Id").FirstOrDefault();   //管理员的用户ID
+                if (idRule != null)
                 {
-                    userId = Convert.ToInt32(rule2.Value);
+                    userId = Convert.ToInt32(idRule.Value);
                 }
                 else
                 {
@@ -203,22 +203,22 @@ namespace JalleLor.Application.Messages
             var list = baseTypeQueryable.GroupJoin(userConQueryable
                     , baseType => baseType.Id
                     , userCon => userCon.TYPE_CODE
-                    , (baseType, userConTmp) => new { baseType, userConTmp })
-                .SelectMany(p => p.userConTmp.DefaultIfEmpty()
-                , (p, userConTmpi) => new
+                    , (baseType, userCons) => new { baseType, userCons })
+                .SelectMany(p => p.userCons.DefaultIfEmpty()
+                , (p, userCon) => new
                 {
                     Id = p.baseType.Id,
                     TYPE_DESC = p.baseType.TYPE_DESC,
                     TYPE_CAPTION = p.baseType.TYPE_CAPTION,
-                    SMS_FLAG = userConTmpi.SMS_FLAG,
+                    SMS_FLAG = userCon.SMS_FLAG,
                     SMS_ENABLE_FLAG = p.baseType.SMS_FLAG,
-                    APP_FLAG = userConTmpi.APP_FLAG,
+                    APP_FLAG = userCon.APP_FLAG,
                     APP_ENABLE_FLAG = p.baseType.APP_FLAG,
-                    EMAIL_FLAG = userConTmpi.EMAIL_FLAG,
+                    EMAIL_FLAG = userCon.EMAIL_FLAG,
                     EMAIL_ENABLE_FLAG = p.baseType.EMAIL_FLAG,
-                    WECHART_FLAG = userConTmpi.WECHART_FLAG,
+                    WECHART_FLAG = userCon.WECHART_FLAG,
                     WECHART_ENABLE_FLAG = p.baseType.WECHART_FLAG,
-                    OTHER_FLAG = userConTmpi.OTHER_FLAG,
+                    OTHER_FLAG = userCon.OTHER_FLAG,
                     OTHER_ENABLE_FLAG = p.baseType.OTHER_FLAG,
                     RELATE_TABLE = p.baseType.RELATE_TABLE,
                     RELATE_WHERE = p.baseType.RELATE_WHERE,
@@ -233,19 +233,19 @@ namespace JalleLor.Application.Messages
                     TYPE_LEAFFLAG = p.baseType.TYPE_LEAFFLAG,
                     USERID = userId,
                     NickName = nickName,
-                    MSG_PERIOD = userConTmpi.MSG_PERIOD,
-                    ORG_RANGE_TYPE = userConTmpi.ORG_RANGE_TYPE,
-                    SUBSCRIBE_FLAG = userConTmpi.SUBSCRIBE_FLAG,
-                    Memo_Text = userConTmpi.Memo_Text,
-                    Stop_Flag = userConTmpi.Stop_Flag,
-                    Show_Order = userConTmpi.Show_Order,
-                    DeletedTime = userConTmpi.DeletedTime,
-                    CreatedId = userConTmpi.CreatedId,
-                    CreatedUser = userConTmpi.CreatedUser,
-                    CreatedTime = userConTmpi.CreatedTime,
-                    LastUpdaterId = userConTmpi.LastUpdaterId,
-                    LastUpdatedUser = userConTmpi.LastUpdatedUser,
-                    LastUpdatedTime = userConTmpi.LastUpdatedTime,
+                    MSG_PERIOD = userCon.MSG_PERIOD,
+                    ORG_RANGE_TYPE = userCon.ORG_RANGE_TYPE,
+                    SUBSCRIBE_FLAG = userCon.SUBSCRIBE_FLAG,
+                    Memo_Text = userCon.Memo_Text,
+                    Stop_Flag = userCon.Stop_Flag,
+                    Show_Order = userCon.Show_Order,
+                    DeletedTime = userCon.DeletedTime,
+                    CreatedId = userCon.CreatedId,
+                    CreatedUser = userCon.CreatedUser,
+                    CreatedTime = userCon.CreatedTime,
+                    LastUpdaterId = userCon.LastUpdaterId,
+                    LastUpdatedUser = userCon.LastUpdatedUser,
+                    LastUpdatedTime = userCon.LastUpdatedTime,
                 }).ToList();
             AjaxResult result = new AjaxResult();
             result.Type = AjaxResultType.Success;

@@ -129,8 +129,8 @@ namespace JalleLor.Application.Doc.File
                 folderFiles = fileHistories.Select(t => t.file).Where(a => a.DOC_PUBLISH_FLAG == 1).ToList();
             }
 
-            var folders1 = HT_DOC_FILE_FOLDERRepository.QueryAsNoTracking(filterFolder).ToOutputs<HT_DOC_FILE_FOLDER, FolderFileOutputDto>(new PageRequest()).ToList();
-            var folderFilesAll = folderFiles.Concat(folders1).ToList();
+            var subFolders = HT_DOC_FILE_FOLDERRepository.QueryAsNoTracking(filterFolder).ToOutputs<HT_DOC_FILE_FOLDER, FolderFileOutputDto>(new PageRequest()).ToList();
+            var folderFilesAll = folderFiles.Concat(subFolders).ToList();
 
             IQueryable<FolderFileOutputDto> queryFile;
             if (smarts.Count > 0 && folderFilesAll.Count() > 0)
@@ -163,8 +163,8 @@ namespace JalleLor.Application.Doc.File
             if (result.Message == "指定参数的数据已存在")
             {
                 Expression<Func<HT_DOC_FILE_INFO, bool>> queryExpression = FilterService.GetExpression<HT_DOC_FILE_INFO>(filterGroup);
-                HT_DOC_FILE_INFO dtype = Repository.QueryAsNoTracking(queryExpression).FirstOrDefault();
-                result.Data = dtype;
+                HT_DOC_FILE_INFO existing = Repository.QueryAsNoTracking(queryExpression).FirstOrDefault();
+                result.Data = existing;
             }
             return result.ToAjaxResult(true);
         }

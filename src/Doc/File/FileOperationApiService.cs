@@ -160,30 +160,30 @@ namespace JalleLor.Application.Doc.File
                         if (uploadType == "newFile")
                         {
                             filePath = DradarelPath.Combine(folder, string.IsNullOrWhiteSpace(rename) ? file.FileName : rename);
-                            var rst = "";
+                            var newName = "";
                             //改名 及后缀
-                            var filesPlit = new List<string>();
+                            var nameParts = new List<string>();
                             if (string.IsNullOrWhiteSpace(rename))
                             {
                                 var ticks = DateTime.Now.Ticks.ToString();
-                                filesPlit = file.FileName.Split(".").ToList();
-                                if (filesPlit.Count == 1)
+                                nameParts = file.FileName.Split(".").ToList();
+                                if (nameParts.Count == 1)
                                 {
-                                    rst = filesPlit[0] + ticks;
+                                    newName = nameParts[0] + ticks;
                                 }
                                 else
                                 {
-                                    filesPlit[filesPlit.Count - 2] = filesPlit[filesPlit.Count - 2] + ticks;
-                                    rst = string.Join(".", filesPlit);
+                                    nameParts[nameParts.Count - 2] = nameParts[nameParts.Count - 2] + ticks;
+                                    newName = string.Join(".", nameParts);
                                 }
                             }
                             else
                             {
-                                rst = rename;
-                                filesPlit = rst.Split(".").ToList();
+                                newName = rename;
+                                nameParts = newName.Split(".").ToList();
                             }
                             //修改服务器上文件名
-                            filePath = DradarelPath.Combine(UploadBase, folder, rst);
+                            filePath = DradarelPath.Combine(UploadBase, folder, newName);
                             if (!IsUnderFolder(folder, filePath))
                             {
                                 return new AjaxResult("操作失败", AjaxResultType.Error);
@@ -193,9 +193,9 @@ namespace JalleLor.Application.Doc.File
                             {
                                 DOC_FOLDER_CODE = folderInfo.Id,
                                 DOC_CATEGORY_CODE = folderInfo.DOC_CATEGORY_CODE,
-                                DOC_POSTFIX = filesPlit.Count == 1 ? "" : "." + filesPlit[filesPlit.Count - 1],
+                                DOC_POSTFIX = nameParts.Count == 1 ? "" : "." + nameParts[nameParts.Count - 1],
                                 DOC_VERSION = "1.0.0",
-                                DOC_DESC = rst,
+                                DOC_DESC = newName,
                                 DOC_PUBLISH_FLAG = folderInfo.DOC_FOLDER_FLAG == 0 ? 1 : 0,
                                 ORG_CHILD = folderInfo.ORG_CHILD,
                                 ORG_DESC = folderInfo.ORG_DESC,
@@ -257,7 +257,7 @@ namespace JalleLor.Application.Doc.File
                         }
                         else
                         {
-                            HT_DOC_FILE_INFO? info = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == DOC_FOLDER_CODE && a.DOC_DESC == file.FileName).FirstOrDefault();
+                            HT_DOC_FILE_INFO info = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == DOC_FOLDER_CODE && a.DOC_DESC == file.FileName).FirstOrDefault();
                             ids.Add(info.Id);
                         }
                     }
@@ -382,10 +382,10 @@ namespace JalleLor.Application.Doc.File
                     {
                         Directory.CreateDirectory(DradarelPath.Combine(UploadBase, folderTempPath)); //创建这个目录
                     }
-                    var folderPath = HT_DOC_FILE_FOLDERRepository.QueryAsNoTracking(a => ids.Contains(a.Id)).Where(a => a.DOC_BELONG_FLAG == 0).FirstOrDefault();
+                    var folder = HT_DOC_FILE_FOLDERRepository.QueryAsNoTracking(a => ids.Contains(a.Id)).Where(a => a.DOC_BELONG_FLAG == 0).FirstOrDefault();
                     var ticks = DateTime.Now.Ticks.ToString();
                     fileName = folderTempPath + ticks + ".zip";
-                    ZipFolder(DradarelPath.Combine(UploadBase, folderPath.DOC_FOLDER_PATH), DradarelPath.Combine(UploadBase, fileName));
+                    ZipFolder(DradarelPath.Combine(UploadBase, folder.DOC_FOLDER_PATH), DradarelPath.Combine(UploadBase, fileName));
                 }
                 else
                 {
@@ -412,7 +412,7 @@ namespace JalleLor.Application.Doc.File
                         //目标文件的全路径名
                         List<string> targetFile = new List<string>();
                         //目标文件的文件名，但真实文件名不一样--解决无后缀时
-                        List<string> reallFile = new List<string>();
+                        List<string> realFile = new List<string>();
                         var ticks = DateTime.Now.Ticks.ToString();
                         var files = HT_DOC_FILE_INFORepository.QueryAsNoTracking(c => (idList.Contains(c.Id))).Where(a => a.DOC_BELONG_FLAG == 0).ToOutputs();
                         if (files == null || files.Count == 0)
@@ -424,10 +424,10 @@ namespace JalleLor.Application.Doc.File
                             //没办法解决真实文件名；只好依次添加。最后再压包
                             string savePath = DradarelPath.Combine(UploadBase, file.DOC_PATH, file.DOC_DESC);
                             targetFile.Add(savePath);
-                            reallFile.Add(file.DOC_DESC);
+                            realFile.Add(file.DOC_DESC);
                         }
                         string tempPath = folderTempPath + ticks + ".zip";
-                        ZipFileMain(targetFile.ToArray(), reallFile.ToArray(), DradarelPath.Combine(UploadBase, tempPath), 9);
+                        ZipFileMain(targetFile.ToArray(), realFile.ToArray(), DradarelPath.Combine(UploadBase, tempPath), 9);
                         fileName = tempPath;
                     }
                 }
@@ -478,7 +478,7 @@ namespace JalleLor.Application.Doc.File
                     }
                     var newName = string.Join(".", catNames) + "_复制" + file.DOC_POSTFIX;
                     var savePath = DradarelPath.Combine(UploadBase, file.DOC_PATH, newName);
-                    FileInfo File = new FileInfo(DradarelPath.Combine(UploadBase, file.DOC_PATH, file.DOC_DESC));
+                    FileInfo source = new FileInfo(DradarelPath.Combine(UploadBase, file.DOC_PATH, file.DOC_DESC));
 
                     file.Id = null;
                     file.DOC_DESC = newName;
@@ -486,7 +486,7 @@ namespace JalleLor.Application.Doc.File
                     file.CreatedUser = userName;
                     file.CreatedTime = DateTime.Now;
                     newFileList.Add(file.MapTo<HT_DOC_FILE_INFO>());
-                    File.CopyTo(savePath);
+                    source.CopyTo(savePath);
                 });
                 HT_DOC_FILE_INFORepository.Insert(newFileList.ToArray());
             }
@@ -869,12 +869,12 @@ namespace JalleLor.Application.Doc.File
                 ids.Add(file);
                 if (!cancel)
                 {
-                    var file2 = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == fileInfo.DOC_FOLDER_CODE && a.INDEX_FLAG == 1 && a.Id != fileInfo.Id).FirstOrDefault();
+                    var currentIndexFile = HT_DOC_FILE_INFORepository.QueryAsNoTracking(a => a.DOC_FOLDER_CODE == fileInfo.DOC_FOLDER_CODE && a.INDEX_FLAG == 1 && a.Id != fileInfo.Id).FirstOrDefault();
                     //移除当前的
-                    if (file2 != null)
+                    if (currentIndexFile != null)
                     {
-                        file2.INDEX_FLAG = 0;
-                        ids.Add(file2);
+                        currentIndexFile.INDEX_FLAG = 0;
+                        ids.Add(currentIndexFile);
                     }
                 }
                 if (HT_DOC_FILE_INFORepository.Update(ids.ToArray()) > 0)
@@ -932,21 +932,21 @@ namespace JalleLor.Application.Doc.File
             {
                 foreach (OrganizationOutputDto org in Organizations)
                 {
-                    HT_DOC_FILE_FOLDER d = new HT_DOC_FILE_FOLDER();
-                    d.Id = Guid.NewGuid().ToString("N");
-                    d.DOC_FOLDER_DESC = org.OrgDesc;
-                    d.DOC_FOLDER_CAPTION = org.OrgDesc;
-                    d.DOC_FOLDER_FLAG = 4;
-                    d.ORG_CODE = org.OrgCode;
-                    d.ORG_DESC = org.OrgDesc;
-                    d.ORG_CHILD = org.OrgChild;
-                    d.DOC_PARENT_CODE = parentFolderId;
-                    d.Show_Order = org.Show_Order;
+                    HT_DOC_FILE_FOLDER orgFolder = new HT_DOC_FILE_FOLDER();
+                    orgFolder.Id = Guid.NewGuid().ToString("N");
+                    orgFolder.DOC_FOLDER_DESC = org.OrgDesc;
+                    orgFolder.DOC_FOLDER_CAPTION = org.OrgDesc;
+                    orgFolder.DOC_FOLDER_FLAG = 4;
+                    orgFolder.ORG_CODE = org.OrgCode;
+                    orgFolder.ORG_DESC = org.OrgDesc;
+                    orgFolder.ORG_CHILD = org.OrgChild;
+                    orgFolder.DOC_PARENT_CODE = parentFolderId;
+                    orgFolder.Show_Order = org.Show_Order;
                     //文件夹虚拟
-                    d.DOC_FOLDER_PATH = DradarelPath.Combine(parentFolder.DOC_FOLDER_PATH, org.OrgFlowChartFolder != null ? org.OrgFlowChartFolder : org.OrgDesc);
-                    folders.Add(d);
+                    orgFolder.DOC_FOLDER_PATH = DradarelPath.Combine(parentFolder.DOC_FOLDER_PATH, org.OrgFlowChartFolder != null ? org.OrgFlowChartFolder : org.OrgDesc);
+                    folders.Add(orgFolder);
 
-                    Recursion(d, org, dtos, ref folders);
+                    Recursion(orgFolder, org, dtos, ref folders);
                 }
             }
         }
@@ -1057,7 +1057,7 @@ namespace JalleLor.Application.Doc.File
                     byte[] buffer = new byte[fs.Length];
                     fs.Read(buffer, 0, buffer.Length);
 
-                    ZipEntry entry = new ZipEntry(fileName[i].ToString());
+                    ZipEntry entry = new ZipEntry(fileName[i]);
                     entry.DateTime = DateTime.Now;
                     entry.Size = fs.Length;
                     fs.Close();
