@@ -220,20 +220,20 @@ namespace JalleLor.Application.Flow
         public virtual async Task<AjaxResult> Launch(TKey[] ids,  Func<TKey[],List<TEntity>, Task> beforeLaunchAction = null,  Func<TKey[], List<TEntity>, Task> afterLaunchAction = null)
         {
             Check.NotNull(ids, nameof(ids));
-            List<TEntity> entity = null;
+            List<TEntity> entities = null;
             var suc = new List<string>();
             try
             {
-                entity = Repository.QueryAsNoTracking(c => ids.Contains(c.Id)).ToList();
-                if (entity == null || entity.Count < 1)
+                entities = Repository.QueryAsNoTracking(c => ids.Contains(c.Id)).ToList();
+                if (entities == null || entities.Count < 1)
                 {
                     throw new OsharpException("暂无可操作的数据！");
                 }
                 if (beforeLaunchAction != null)
                 {
-                    await beforeLaunchAction(ids, entity);
+                    await beforeLaunchAction(ids, entities);
                 }
-                foreach (var flowEntity in entity)
+                foreach (var flowEntity in entities)
                 {
                     AjaxResult<WorkFlowNode> resultWorkflow = new AjaxResult<WorkFlowNode>();
 
@@ -281,19 +281,19 @@ namespace JalleLor.Application.Flow
                 }
                 if (afterLaunchAction != null)
                 {
-                    await afterLaunchAction(ids, entity);
+                    await afterLaunchAction(ids, entities);
                 }
                 else
                 {
-                    await Repository.UpdateAsync(entity.ToArray());
+                    await Repository.UpdateAsync(entities.ToArray());
                 }
                 return new AjaxResult("操作成功", AjaxResultType.Success,suc);
             }
             catch (Exception ex)
             {
-                if (entity != null)
+                if (entities != null)
                 {
-                    workFlowService.Delete(User.Identity.GetUserName(), entity.Where(p => !string.IsNullOrEmpty(p.WF_WORK_ID) && !Repository.CheckExists(c => c.WF_WORK_ID == p.WF_WORK_ID)).Select(p => p.WF_WORK_ID).ToList());
+                    workFlowService.Delete(User.Identity.GetUserName(), entities.Where(p => !string.IsNullOrEmpty(p.WF_WORK_ID) && !Repository.CheckExists(c => c.WF_WORK_ID == p.WF_WORK_ID)).Select(p => p.WF_WORK_ID).ToList());
                 }
                 return new AjaxResult(ex.Message ?? "", AjaxResultType.Error);
             }
@@ -715,7 +715,7 @@ namespace JalleLor.Application.Flow
             return new AjaxResult("获取成功！", AjaxResultType.Success,value);
         }
         [NonAction]
-        public AjaxResult<WorkFlowNode> FlowLauch(string fk_Flow, string flowName, string flowTitle)
+        public AjaxResult<WorkFlowNode> FlowLaunch(string fk_Flow, string flowName, string flowTitle)
         {
             string executor = User.Identity.GetUserName();
             var proc = new WorkFlowInput

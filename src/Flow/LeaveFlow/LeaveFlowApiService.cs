@@ -31,7 +31,7 @@ public class LeaveFlowApiService : FlowOperateBaseApiService<HT_OA_FLOW_LEAVE, H
     {
         // The callback runs after the base class has launched the flow, and it receives the
         // row's primary key, the one generated for it on a first save.
-        return base.SaveLaunch(dto, async (primaryKeyValue, flowLevelInputDto, workFlowNode) =>
+        return base.SaveLaunch(dto, async (primaryKeyValue, flowLeaveInputDto, workFlowNode) =>
         {
             OperationResult operationResult = new OperationResult();
             // Starts as Error so that a branch which never assigns a result would still be treated
@@ -39,18 +39,18 @@ public class LeaveFlowApiService : FlowOperateBaseApiService<HT_OA_FLOW_LEAVE, H
             operationResult.ResultType = OperationResultType.Error;
             //编辑表单时，我们保存表单数据的时候也会调用该方法，由于dto已包含主键，所以直接保存即可
             //如果，发起表单的时候可以保存表单也可以是空白表单；
-            //首次保存空白表单会传入primaryKeyValue主键，再次保存表单会传入flowLevelInputDto主键
-            //判断flowLevelInputDto是否保存表单的主键
-            if (flowLevelInputDto.Id == null)
+            //首次保存空白表单会传入primaryKeyValue主键，再次保存表单会传入flowLeaveInputDto主键
+            //判断flowLeaveInputDto是否保存表单的主键
+            if (flowLeaveInputDto.Id == null)
             {
                 // A null Id means this is the first save, so the form row takes the launch key to
                 // stay linked to the flow.
-                flowLevelInputDto.Id = primaryKeyValue;
-                operationResult = await Repository.InsertAsync(new[] { flowLevelInputDto });
+                flowLeaveInputDto.Id = primaryKeyValue;
+                operationResult = await Repository.InsertAsync(new[] { flowLeaveInputDto });
             }
             else
             {
-                operationResult = await Repository.UpdateAsync(new[] { flowLevelInputDto });
+                operationResult = await Repository.UpdateAsync(new[] { flowLeaveInputDto });
             }
             if (operationResult.ResultType == OperationResultType.Error)
             {

@@ -77,12 +77,12 @@ namespace JalleLor.Application.Online.Chart
                     break;
                 }
 
-                var data123= dto.items.ToArray();
-                foreach (var item in data123)
+                var lines= dto.items.ToArray();
+                foreach (var item in lines)
                 {
                     item.CHART_CODE = dto.Id;
                 }
-                result = HT_ONLINE_CHART_CONLINERepository.Insert(data123);
+                result = HT_ONLINE_CHART_CONLINERepository.Insert(lines);
                 if (result.ResultType != OperationResultType.Error)
                 {
                     continue;

@@ -38,7 +38,7 @@ namespace JalleLor.Application.Online.Form
         /// <summary>
         /// 获取 在线表单参数配置表仓储
         /// </summary>
-        protected IRepository<HT_ONLINE_FORM_CONPARAMLINE, string> HT_ONLINE_FORM_CONPARAMLINEReponsitory => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CONPARAMLINE, string>>();
+        protected IRepository<HT_ONLINE_FORM_CONPARAMLINE, string> HT_ONLINE_FORM_CONPARAMLINERepository => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CONPARAMLINE, string>>();
 
         /// <summary>
         /// 构造在线表单数据配置表
@@ -95,7 +95,7 @@ namespace JalleLor.Application.Online.Form
                     {
                         itm.FORM_CODE = item.Id;
                     }
-                    result = HT_ONLINE_FORM_CONPARAMLINEReponsitory.Insert(paramitem);
+                    result = HT_ONLINE_FORM_CONPARAMLINERepository.Insert(paramitem);
                     // Only Error stops the loop; NoChanged from an empty parameter list counts as
                     // success and moves to the next form.
                     if (result.ResultType != OperationResultType.Error)
@@ -104,7 +104,7 @@ namespace JalleLor.Application.Online.Form
                     }
                     else
                     {
-                        HT_ONLINE_FORM_CONPARAMLINEReponsitory.UnitOfWork.Rollback();//回滚操作
+                        HT_ONLINE_FORM_CONPARAMLINERepository.UnitOfWork.Rollback();//回滚操作
                         break;
                     }
 
@@ -177,17 +177,17 @@ namespace JalleLor.Application.Online.Form
                 }
                 // The same replace rule applies to parameter lines; sending an empty list clears
                 // all of them.
-                HT_ONLINE_FORM_CONPARAMLINEReponsitory.DeleteBatch(c => c.FORM_CODE == item.Id); // 先删除
+                HT_ONLINE_FORM_CONPARAMLINERepository.DeleteBatch(c => c.FORM_CODE == item.Id); // 先删除
                 var paramitem = item.paramItems.ToArray();
                 foreach (var itm in paramitem)
                 {
                     itm.FORM_CODE = item.Id;
                 }
-                result = HT_ONLINE_FORM_CONPARAMLINEReponsitory.Insert(paramitem);
+                result = HT_ONLINE_FORM_CONPARAMLINERepository.Insert(paramitem);
 
                 if (result.ResultType == OperationResultType.Error)
                 {
-                    HT_ONLINE_FORM_CONPARAMLINEReponsitory.UnitOfWork.Rollback();//回滚操作
+                    HT_ONLINE_FORM_CONPARAMLINERepository.UnitOfWork.Rollback();//回滚操作
                     break;
                 }
             }
@@ -284,7 +284,7 @@ namespace JalleLor.Application.Online.Form
             // Child lines are deleted before the headers, matched by FORM_CODE against every
             // requested id.
             HT_ONLINE_FORM_CONLINERepository.DeleteBatch(e => ids.Any(p => p == e.FORM_CODE));
-            HT_ONLINE_FORM_CONPARAMLINEReponsitory.DeleteBatch(e => ids.Any(p => p == e.FORM_CODE));
+            HT_ONLINE_FORM_CONPARAMLINERepository.DeleteBatch(e => ids.Any(p => p == e.FORM_CODE));
 
             return await base.Delete(ids);
         }

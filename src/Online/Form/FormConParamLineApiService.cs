@@ -47,8 +47,7 @@ namespace JalleLor.Application.Online.Form
             IQueryable<HT_ONLINE_FORM_CONPARAMLINEOutputDto> datas = GetOutputs(request);
             // The total passed is the count of the same filtered query, so it matches the returned
             // rows.
-            var pageData = new PageData<HT_ONLINE_FORM_CONPARAMLINEOutputDto>(datas, datas.Count());
-            return pageData;
+            return new PageData<HT_ONLINE_FORM_CONPARAMLINEOutputDto>(datas, datas.Count());
         }
 
         /// <summary>

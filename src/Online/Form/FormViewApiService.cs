@@ -60,7 +60,7 @@ namespace JalleLor.Application.Online.Form
 
         protected IRepository<HT_ONLINE_FORM_CON, string> Repository => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CON, string>>();
         protected IRepository<HT_ONLINE_FORM_CONLINE, string> HT_ONLINE_FORM_CONLINERepository => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CONLINE, string>>();
-        protected IRepository<HT_ONLINE_FORM_CONPARAMLINE, string> HT_ONLINE_FORM_CONPARAMLINEReponsitory => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CONPARAMLINE, string>>();
+        protected IRepository<HT_ONLINE_FORM_CONPARAMLINE, string> HT_ONLINE_FORM_CONPARAMLINERepository => ServiceProvider.GetService<IRepository<HT_ONLINE_FORM_CONPARAMLINE, string>>();
         /// <summary>
         /// Services are resolved from the provider on every access rather than held in fields.
         /// </summary>
@@ -88,20 +88,20 @@ namespace JalleLor.Application.Online.Form
             // before the column and parameter lookups use it.
             HT_ONLINE_FORM_CONOutputDto cons = Repository.QueryAsNoTracking(p => p.Id == id).ToOutput<HT_ONLINE_FORM_CON, HT_ONLINE_FORM_CONOutputDto>().SingleOrDefault();
             cons.NotNull("cons");
-            List<HT_ONLINE_FORM_CONLINEOutputDto> columns_tmp = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == cons.Id)
+            List<HT_ONLINE_FORM_CONLINEOutputDto> columns = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == cons.Id)
                 .OrderBy(m => m.Show_Order).ToOutput<HT_ONLINE_FORM_CONLINE, HT_ONLINE_FORM_CONLINEOutputDto>().ToList();
 
-            List<HT_ONLINE_FORM_CONPARAMLINEOutputDto> paramsinfo = HT_ONLINE_FORM_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.FORM_CODE == cons.Id)
+            List<HT_ONLINE_FORM_CONPARAMLINEOutputDto> paramsinfo = HT_ONLINE_FORM_CONPARAMLINERepository.QueryAsNoTracking(x => x.FORM_CODE == cons.Id)
                 .ToOutput<HT_ONLINE_FORM_CONPARAMLINE, HT_ONLINE_FORM_CONPARAMLINEOutputDto>().ToList();
 
             HtOnlineFormConOutputDto dto = cons.MapTo<HtOnlineFormConOutputDto>();
-            dto.columnsInfo = columns_tmp;
+            dto.columnsInfo = columns;
             // The grid, form and search lists are subsets of the ordered columns selected by their
             // display flags. A column counts only when its flag equals 1, and it can appear in
             // several lists.
-            dto.gridInfo = columns_tmp.Where(p => p.GRID_DISPLAY_FLAG == 1).ToList();
-            dto.formInfo = columns_tmp.Where(p => p.FORM_DISPLAY_FLAG == 1).ToList();
-            dto.searchInfo = columns_tmp.Where(p => p.SEARCH_QUERY_FLAG == 1).ToList();
+            dto.gridInfo = columns.Where(p => p.GRID_DISPLAY_FLAG == 1).ToList();
+            dto.formInfo = columns.Where(p => p.FORM_DISPLAY_FLAG == 1).ToList();
+            dto.searchInfo = columns.Where(p => p.SEARCH_QUERY_FLAG == 1).ToList();
             dto.paramsInfo = paramsinfo;
             return new OperationResult(OperationResultType.QuerySuccess, null, dto).ToAjaxResult(true);
         }
@@ -120,7 +120,7 @@ namespace JalleLor.Application.Online.Form
         {
             if (String.IsNullOrEmpty(dto.Id))
             {
-                throw new OsharpException(String.Format("查询在线表单SQL数据的id参数不能为空"));
+                throw new OsharpException("查询在线表单SQL数据的id参数不能为空");
             }
             DynamicParameters dynamicParam = new DynamicParameters();
             int pageIndex = dto.PageCondition.PageIndex;
@@ -129,12 +129,12 @@ namespace JalleLor.Application.Online.Form
             string strFilter = "";
             if (dto.FilterGroup.Rules.Count > 0)
             {
-                SqlExpression WhereList = DapperFilterHelper.GetSqlExpression(dto.FilterGroup);
-                strFilter = WhereList.GetConditions();
+                SqlExpression sqlExpression = DapperFilterHelper.GetSqlExpression(dto.FilterGroup);
+                strFilter = sqlExpression.GetConditions();
                 // This replaces the empty parameter set with the one holding the filter's
                 // placeholders. The form parameters added below are appended to it, so this step
                 // must run first.
-                dynamicParam = WhereList.GetParameters();
+                dynamicParam = sqlExpression.GetParameters();
             }
 
             string strSortConditions = "";
@@ -150,16 +150,16 @@ namespace JalleLor.Application.Online.Form
                     {
                         continue;
                     }
-                    String s = "ASC";
+                    String sortType = "ASC";
                     if (sort.ListSortDirection == ListSortDirection.Ascending)
                     {
-                        s = "ASC";
+                        sortType = "ASC";
                     }
                     else
                     {
-                        s = "DESC";
+                        sortType = "DESC";
                     }
-                    strSortConditions += sort.SortField + " " + s + " ,";
+                    strSortConditions += sort.SortField + " " + sortType + " ,";
                 }
                 if (strSortConditions.Length > 0)
                 {
@@ -172,7 +172,7 @@ namespace JalleLor.Application.Online.Form
             HT_ONLINE_FORM_CON formcon = await Repository.GetAsync(dto.Id);
             formcon.NotNull("formcon");
 
-            List<HT_ONLINE_FORM_CONPARAMLINE> conparams = HT_ONLINE_FORM_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
+            List<HT_ONLINE_FORM_CONPARAMLINE> conparams = HT_ONLINE_FORM_CONPARAMLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
 
             JObject param = dto.Params;
             // When the form has configured parameters, the request may only supply those codes.
@@ -216,10 +216,7 @@ namespace JalleLor.Application.Online.Form
             // sort are applied around this SQL by the paging call.
             string sql = string.IsNullOrEmpty(formcon.GRID_DATASQL) ? "select * from " + formcon.FORM_DATATABLE : formcon.GRID_DATASQL;
 
-            PageData<object> recordList = new PageData<object>(dapper.GetListPagedFromSql<object>(sql, pageIndex, pageSize, out int recordCount, strFilter, strSortConditions, dynamicParam), recordCount);
-
-
-            return recordList;
+            return new PageData<object>(dapper.GetListPagedFromSql<object>(sql, pageIndex, pageSize, out int recordCount, strFilter, strSortConditions, dynamicParam), recordCount);
         }
 
         /// <summary>
@@ -237,7 +234,7 @@ namespace JalleLor.Application.Online.Form
         {
             if (string.IsNullOrEmpty(dto.Id))
             {
-                throw new OsharpException(String.Format("新增表单数据时在线表单配置Id参数不能为空"));
+                throw new OsharpException("新增表单数据时在线表单配置Id参数不能为空");
             }
             string workId = null;
 
@@ -246,16 +243,16 @@ namespace JalleLor.Application.Online.Form
 
 
                 HT_ONLINE_FORM_CON formcon = await Repository.GetAsync(dto.Id);
-                List<HT_ONLINE_FORM_CONLINE> entityType = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
-                List<string> columnCodes = entityType.Where(p => p.FORM_DISPLAY_FLAG == 1).Select(p => p.COLUMN_CODE).ToList();
+                List<HT_ONLINE_FORM_CONLINE> lines = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
+                List<string> columnCodes = lines.Where(p => p.FORM_DISPLAY_FLAG == 1).Select(p => p.COLUMN_CODE).ToList();
 
-                JObject p = dto.Data;
+                JObject data = dto.Data;
                 DynamicParameters dynamicParam = new DynamicParameters();
-                foreach (HT_ONLINE_FORM_CONLINE line in entityType.Where(p => p.FORM_DISPLAY_FLAG == 1))
+                foreach (HT_ONLINE_FORM_CONLINE line in lines.Where(p => p.FORM_DISPLAY_FLAG == 1))
                 {
-                    if (p.ContainsKey(line.COLUMN_CODE))
+                    if (data.ContainsKey(line.COLUMN_CODE))
                     {
-                        dynamicParam.Add(line.COLUMN_CODE, p[line.COLUMN_CODE].ToCSharpValue());
+                        dynamicParam.Add(line.COLUMN_CODE, data[line.COLUMN_CODE].ToCSharpValue());
                     }
                     else if (line.DEFAULT_VAL != null)
                     {
@@ -267,7 +264,7 @@ namespace JalleLor.Application.Online.Form
                     }
                 }
                 //流程标识
-                HT_ONLINE_FORM_CONLINE flowline = entityType.FirstOrDefault(line => line.KEY_FLAG == 1);
+                HT_ONLINE_FORM_CONLINE flowline = lines.FirstOrDefault(line => line.KEY_FLAG == 1);
                 // A key is generated only when the key column was not already filled from the
                 // posted data or a default and the column is a string. Key columns of other types
                 // are left to the database.
@@ -296,22 +293,22 @@ namespace JalleLor.Application.Online.Form
                     columnCodes.Add(flowline.COLUMN_CODE);
                 }
                 //创建人
-                if (entityType.Any(p => p.COLUMN_CODE == "CREATED_ID") && !dynamicParam.ParameterNames.Contains("CREATED_ID"))
+                if (lines.Any(p => p.COLUMN_CODE == "CREATED_ID") && !dynamicParam.ParameterNames.Contains("CREATED_ID"))
                 {
                     dynamicParam.Add("CREATED_ID", this.User.Identity.GetUserId<int>());
                     columnCodes.Add("CREATED_ID");
                 }
-                if (entityType.Any(p => p.COLUMN_CODE == "CREATED_USER") && !dynamicParam.ParameterNames.Contains("CREATED_USER"))
+                if (lines.Any(p => p.COLUMN_CODE == "CREATED_USER") && !dynamicParam.ParameterNames.Contains("CREATED_USER"))
                 {
                     dynamicParam.Add("CREATED_USER", this.User.Identity.GetNickName() ?? this.User.Identity.GetUserName());
                     columnCodes.Add("CREATED_USER");
                 }
-                if (entityType.Any(p => p.COLUMN_CODE == "CREATED_TIME") && !dynamicParam.ParameterNames.Contains("CREATED_TIME"))
+                if (lines.Any(p => p.COLUMN_CODE == "CREATED_TIME") && !dynamicParam.ParameterNames.Contains("CREATED_TIME"))
                 {
                     dynamicParam.Add("CREATED_TIME", DateTime.Now);
                     columnCodes.Add("CREATED_TIME");
                 }
-                if (entityType.Any(p => p.COLUMN_CODE == "STOP_FLAG") && !dynamicParam.ParameterNames.Contains("STOP_FLAG"))
+                if (lines.Any(p => p.COLUMN_CODE == "STOP_FLAG") && !dynamicParam.ParameterNames.Contains("STOP_FLAG"))
                 {
                     dynamicParam.Add("STOP_FLAG", false);
                     columnCodes.Add("STOP_FLAG");
@@ -411,7 +408,7 @@ namespace JalleLor.Application.Online.Form
         {
             if (string.IsNullOrEmpty(dto.Id))
             {
-                throw new OsharpException(String.Format("更新表单数据时在线表单配置Id参数不能为空"));
+                throw new OsharpException("更新表单数据时在线表单配置Id参数不能为空");
             }
 
             try
@@ -419,30 +416,30 @@ namespace JalleLor.Application.Online.Form
             {
 
                 HT_ONLINE_FORM_CON formcon = await Repository.GetAsync(dto.Id);
-                List<HT_ONLINE_FORM_CONLINE> entityType = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
-                HT_ONLINE_FORM_CONLINE flowline = entityType.FirstOrDefault(line => line.KEY_FLAG == 1);
+                List<HT_ONLINE_FORM_CONLINE> lines = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
+                HT_ONLINE_FORM_CONLINE flowline = lines.FirstOrDefault(line => line.KEY_FLAG == 1);
 
                 string prefix = this.dapper.GetOsharpDbContextOptions().DatabaseType == DatabaseType.Oracle ? ":" : "@";
 
-                JObject p = dto.Data;
+                JObject data = dto.Data;
                 DynamicParameters dynamicParam = new DynamicParameters();
                 // The row is addressed by the KEY_FLAG column, so the posted data must contain
                 // that column's value. It is bound once as a parameter and reused in the where
                 // clause.
-                if (!p.ContainsKey(flowline.COLUMN_CODE))
+                if (!data.ContainsKey(flowline.COLUMN_CODE))
                 {
                     throw new OsharpException("更新表单数据时数据主键不存在！");
                 }
-                dynamicParam.Add(flowline.COLUMN_CODE, p[flowline.COLUMN_CODE].ToCSharpValue());
+                dynamicParam.Add(flowline.COLUMN_CODE, data[flowline.COLUMN_CODE].ToCSharpValue());
                 string keycondition = flowline.COLUMN_CODE + " = " + prefix + flowline.COLUMN_CODE;
                 List<string> columnCodes = new List<string>();
                 // Every form-displayed column is rewritten. A column absent from the posted data
                 // falls back to its default, and with no default the update is rejected.
-                foreach (HT_ONLINE_FORM_CONLINE line in entityType.Where(p => p.FORM_DISPLAY_FLAG == 1))
+                foreach (HT_ONLINE_FORM_CONLINE line in lines.Where(p => p.FORM_DISPLAY_FLAG == 1))
                 {
-                    if (p.ContainsKey(line.COLUMN_CODE))
+                    if (data.ContainsKey(line.COLUMN_CODE))
                     {
-                        dynamicParam.Add(line.COLUMN_CODE, p[line.COLUMN_CODE].ToCSharpValue());
+                        dynamicParam.Add(line.COLUMN_CODE, data[line.COLUMN_CODE].ToCSharpValue());
                         columnCodes.Add(line.COLUMN_CODE);
                     }
                     else if (line.DEFAULT_VAL != null)
@@ -459,17 +456,17 @@ namespace JalleLor.Application.Online.Form
 
                 // Update audit columns follow the same rule as on create: they are set only when
                 // configured and not already posted.
-                if (entityType.Any(p => p.COLUMN_CODE == "LASTUPDATER_ID") && !dynamicParam.ParameterNames.Contains("LASTUPDATER_ID"))
+                if (lines.Any(p => p.COLUMN_CODE == "LASTUPDATER_ID") && !dynamicParam.ParameterNames.Contains("LASTUPDATER_ID"))
                 {
                     dynamicParam.Add("LASTUPDATER_ID", ServiceProvider.GetCurrentUser().Identity.GetUserId<int>());
                     columnCodes.Add("LASTUPDATER_ID");
                 }
-                if (entityType.Any(p => p.COLUMN_CODE == "LASTUPDATED_USER") && !dynamicParam.ParameterNames.Contains("LASTUPDATED_USER"))
+                if (lines.Any(p => p.COLUMN_CODE == "LASTUPDATED_USER") && !dynamicParam.ParameterNames.Contains("LASTUPDATED_USER"))
                 {
                     dynamicParam.Add("LASTUPDATED_USER", this.User.Identity.GetNickName() ?? this.User.Identity.GetUserName());
                     columnCodes.Add("LASTUPDATED_USER");
                 }
-                if (entityType.Any(p => p.COLUMN_CODE == "LASTUPDATED_TIME") && !dynamicParam.ParameterNames.Contains("LASTUPDATED_TIME"))
+                if (lines.Any(p => p.COLUMN_CODE == "LASTUPDATED_TIME") && !dynamicParam.ParameterNames.Contains("LASTUPDATED_TIME"))
                 {
                     dynamicParam.Add("LASTUPDATED_TIME", DateTime.Now);
                     columnCodes.Add("LASTUPDATED_TIME");
@@ -504,7 +501,7 @@ namespace JalleLor.Application.Online.Form
         {
             if (string.IsNullOrEmpty(dto.Id))
             {
-                throw new OsharpException(String.Format("删除表单数据时在线表单配置Id参数不能为空"));
+                throw new OsharpException("删除表单数据时在线表单配置Id参数不能为空");
             }
 
             try
@@ -513,8 +510,8 @@ namespace JalleLor.Application.Online.Form
 
 
                 HT_ONLINE_FORM_CON formcon = await Repository.GetAsync(dto.Id);
-                List<HT_ONLINE_FORM_CONLINE> entityType = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
-                HT_ONLINE_FORM_CONLINE flowline = entityType.FirstOrDefault(line => line.KEY_FLAG == 1);
+                List<HT_ONLINE_FORM_CONLINE> lines = HT_ONLINE_FORM_CONLINERepository.QueryAsNoTracking(x => x.FORM_CODE == formcon.Id).ToList();
+                HT_ONLINE_FORM_CONLINE flowline = lines.FirstOrDefault(line => line.KEY_FLAG == 1);
 
                 string prefix = this.dapper.GetOsharpDbContextOptions().DatabaseType == DatabaseType.Oracle ? ":" : "@";
 
@@ -523,7 +520,7 @@ namespace JalleLor.Application.Online.Form
                 // "in" list.
                 if (formcon.FORM_CLASS == "WorkFlow")
                 {
-                    List<string> workids = dapper.FromSql<string>($"select WF_WORK_ID from {formcon.FORM_DATATABLE} where {flowline.COLUMN_CODE} in {prefix}ids", new { ids = dto.DeletedIds.Select(p => (object)p.ToCSharpValue()).ToArray() }).ToList();
+                    List<string> workids = dapper.FromSql<string>($"select WF_WORK_ID from {formcon.FORM_DATATABLE} where {flowline.COLUMN_CODE} in {prefix}ids", new { ids = dto.DeletedIds.Select(p => p.ToCSharpValue()).ToArray() }).ToList();
                     workFlowService.Delete(this.User.Identity.GetUserName(), workids);
                 }
 

@@ -143,7 +143,7 @@ namespace JalleLor.Application.Online.Group
                 {
                     // The old member lines are removed first, so the items sent become the
                     // complete new set, not a merge.
-                    var singleList = HT_ONLINE_CHART_GROUP_CONLINERepository.DeleteBatch(p => p.GROUP_CODE == dto.Id);
+                    HT_ONLINE_CHART_GROUP_CONLINERepository.DeleteBatch(p => p.GROUP_CODE == dto.Id);
                     // Throws if items is null.
                     var lineDtos = dto.items.ToArray();
                     //新增
@@ -183,13 +183,12 @@ namespace JalleLor.Application.Online.Group
             // The request is normalized before the query; Content carries the row count as text.
             CheckPageRequest(ref request);
             var list = GetOutputs(request);
-            var jsonList = new AjaxResult()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = list.Count().ToString(),
                 Data = list
             };
-            return jsonList;
         }
         /// <summary>
         /// 删除实体信息，并返回业务（或OSharp）操作结果
@@ -226,30 +225,27 @@ namespace JalleLor.Application.Online.Group
             // An empty id returns an error result instead of throwing.
             if (string.IsNullOrEmpty(id))
             {
-                var cons = new OperationResult(OperationResultType.Error, $"查询在线组合报表配置信息的id参数不能为空");
-                return cons.ToAjaxResult();
+                return new OperationResult(OperationResultType.Error, $"查询在线组合报表配置信息的id参数不能为空").ToAjaxResult();
             }
 
             // SingleOrDefault throws if more than one group has this id.
-            var cons1 = Repository.QueryAsNoTracking(p => p.Id == id).ToOutput<HT_ONLINE_CHART_GROUP_CON, HT_ONLINE_CHART_GROUP_CONOutputDto>().SingleOrDefault();
+            var cons = Repository.QueryAsNoTracking(p => p.Id == id).ToOutput<HT_ONLINE_CHART_GROUP_CON, HT_ONLINE_CHART_GROUP_CONOutputDto>().SingleOrDefault();
             
             // An unknown id throws here rather than returning an error result.
-            Check.NotNull(cons1, "cons");
+            Check.NotNull(cons, nameof(cons));
 
-            var where = HT_ONLINE_CHART_GROUP_CONLINERepository.QueryAsNoTracking(x => x.GROUP_CODE == cons1.Id);
+            var lines = HT_ONLINE_CHART_GROUP_CONLINERepository.QueryAsNoTracking(x => x.GROUP_CODE == cons.Id);
 
-            var columnsInfo = new HtOnlineChartGroupConOutputDto();
-            columnsInfo = cons1.MapTo<HtOnlineChartGroupConOutputDto>();
+            var groupInfo = cons.MapTo<HtOnlineChartGroupConOutputDto>();
             //获取子表记录
-            columnsInfo.columnsInfo = where.ToOutput<HT_ONLINE_CHART_GROUP_CONLINE, HT_ONLINE_CHART_GROUP_CONLINEOutputDto>().ToList();
+            groupInfo.columnsInfo = lines.ToOutput<HT_ONLINE_CHART_GROUP_CONLINE, HT_ONLINE_CHART_GROUP_CONLINEOutputDto>().ToList();
             // Each member is enriched with its chart details through the chart service, one call
             // per line. Chart becomes null when that result's Data is not a
             // HtOnlineChartConOutputDto.
-            columnsInfo.columnsInfo.ForEach(column => {
+            groupInfo.columnsInfo.ForEach(column => {
                 column.Chart = ChartConService.GetChartInfo(column.Chart_Code).Data as HtOnlineChartConOutputDto;
             });
-            var ajaxResult = new OperationResult(OperationResultType.Success, null, columnsInfo);
-            return ajaxResult.ToAjaxResult(true);
+            return new OperationResult(OperationResultType.Success, null, groupInfo).ToAjaxResult(true);
         }
     }
 }

@@ -66,13 +66,12 @@ namespace JalleLor.Application.Online.Group
             var list = GetOutputs(request);
             // Content is the row count as text, for example "5" for five lines, and Data holds the
             // lines.
-            var jsonList = new AjaxResult()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = list.Count().ToString(),
                 Data = list
             };
-            return jsonList;
         }
 
         #endregion

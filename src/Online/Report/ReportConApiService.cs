@@ -39,7 +39,7 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
     private IDapperExecutor dapper => ServiceProvider.GetService<IDapperExecutor>();
     private ISqlService sqlService => ServiceProvider.GetService<ISqlService>();
     protected IRepository<HT_ONLINE_REPORT_CONLINE, string> HT_ONLINE_REPORT_CONLINERepository => ServiceProvider.GetService<IRepository<HT_ONLINE_REPORT_CONLINE, string>>();
-    protected IRepository<HT_ONLINE_REPORT_CONPARAMLINE, string> HT_ONLINE_REPORT_CONPARAMLINEReponsitory => ServiceProvider.GetService<IRepository<HT_ONLINE_REPORT_CONPARAMLINE, string>>();
+    protected IRepository<HT_ONLINE_REPORT_CONPARAMLINE, string> HT_ONLINE_REPORT_CONPARAMLINERepository => ServiceProvider.GetService<IRepository<HT_ONLINE_REPORT_CONPARAMLINE, string>>();
     #endregion
 
     #region Methods
@@ -68,11 +68,11 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
             {
                 //数据行
                 var lineInputs = onlineReport.lineItems.ToArray();
-                foreach (var items in lineInputs)
+                foreach (var item in lineInputs)
                 {
                     // Line rows are tied to the parent by its Id. This relies on the Id already
                     // being set on the input object at this point.
-                    items.REPORT_CODE = onlineReport.Id;
+                    item.REPORT_CODE = onlineReport.Id;
                 }
                 result = HT_ONLINE_REPORT_CONLINERepository.Insert(lineInputs);
                 if (result.ResultType == OperationResultType.Error)
@@ -83,18 +83,18 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
 
                 //参数
                 var paramInputs = onlineReport.paramItems.ToArray();
-                foreach (var items in paramInputs)
+                foreach (var item in paramInputs)
                 {
-                    items.REPORT_CODE = onlineReport.Id;
+                    item.REPORT_CODE = onlineReport.Id;
                 }
-                result = HT_ONLINE_REPORT_CONPARAMLINEReponsitory.Insert(paramInputs);
+                result = HT_ONLINE_REPORT_CONPARAMLINERepository.Insert(paramInputs);
                 // Any result other than Error moves on to the next report. Reaching the end of the
                 // loop body means the header insert did not succeed.
                 if (result.ResultType != OperationResultType.Error)
                 {
                     continue;
                 }
-                HT_ONLINE_REPORT_CONPARAMLINEReponsitory.UnitOfWork.Rollback();
+                HT_ONLINE_REPORT_CONPARAMLINERepository.UnitOfWork.Rollback();
                 break;
 
             }
@@ -133,8 +133,8 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
                 break;
             }
 
-            HT_ONLINE_REPORT_CONInputDto[] HT_ONLINE_REPORT_CONInput = [dto];
-            result = Repository.Update(HT_ONLINE_REPORT_CONInput);
+            HT_ONLINE_REPORT_CONInputDto[] reportDtos = [dto];
+            result = Repository.Update(reportDtos);
 
             if (result.ResultType == OperationResultType.Error)
             {
@@ -147,9 +147,9 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
             HT_ONLINE_REPORT_CONLINERepository.DeleteBatch(p => p.REPORT_CODE == dto.Id);
 
             var lineInputs = dto.lineItems.ToArray();
-            foreach (var items in lineInputs)
+            foreach (var item in lineInputs)
             {
-                items.REPORT_CODE = dto.Id;
+                item.REPORT_CODE = dto.Id;
             }
             result = HT_ONLINE_REPORT_CONLINERepository.Insert(lineInputs);
 
@@ -159,18 +159,18 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
                 break;
             }
 
-            HT_ONLINE_REPORT_CONPARAMLINEReponsitory.DeleteBatch(p => p.REPORT_CODE == dto.Id);
+            HT_ONLINE_REPORT_CONPARAMLINERepository.DeleteBatch(p => p.REPORT_CODE == dto.Id);
 
             var paramInputs = dto.paramItems.ToArray();
-            foreach (var items in paramInputs)
+            foreach (var item in paramInputs)
             {
-                items.REPORT_CODE = dto.Id;
+                item.REPORT_CODE = dto.Id;
             }
-            result = HT_ONLINE_REPORT_CONPARAMLINEReponsitory.Insert(paramInputs);
+            result = HT_ONLINE_REPORT_CONPARAMLINERepository.Insert(paramInputs);
 
             if (result.ResultType == OperationResultType.Error)
             {
-                HT_ONLINE_REPORT_CONPARAMLINEReponsitory.UnitOfWork.Rollback();
+                HT_ONLINE_REPORT_CONPARAMLINERepository.UnitOfWork.Rollback();
                 break;
             }
 
@@ -212,7 +212,7 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
         // Line and parameter rows are deleted before the report headers, inside the same unit of
         // work.
         HT_ONLINE_REPORT_CONLINERepository.DeleteBatch(a => ids.Any(p => p == a.REPORT_CODE));
-        HT_ONLINE_REPORT_CONPARAMLINEReponsitory.DeleteBatch(a => ids.Any(p => p == a.REPORT_CODE));
+        HT_ONLINE_REPORT_CONPARAMLINERepository.DeleteBatch(a => ids.Any(p => p == a.REPORT_CODE));
         return await base.Delete(ids);
     }
 
@@ -230,17 +230,17 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
 
         // SingleOrDefault yields null for an unknown id, which Check.NotNull turns into an
         // exception rather than an empty result.
-        HT_ONLINE_REPORT_CONOutputDto? cons = Repository.QueryAsNoTracking(p => p.Id == id).ToOutput().SingleOrDefault();
+        HT_ONLINE_REPORT_CONOutputDto cons = Repository.QueryAsNoTracking(p => p.Id == id).ToOutput().SingleOrDefault();
         Check.NotNull(cons, nameof(cons));
         // Columns are returned in Show_Order. Parameters come back in no specified order.
         var lineList = HT_ONLINE_REPORT_CONLINERepository.QueryAsNoTracking(x => x.REPORT_CODE == cons.Id).OrderBy(m => m.Show_Order).ToOutput();
-        var paramList = HT_ONLINE_REPORT_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.REPORT_CODE == cons.Id).ToOutput();
+        var paramList = HT_ONLINE_REPORT_CONPARAMLINERepository.QueryAsNoTracking(x => x.REPORT_CODE == cons.Id).ToOutput();
 
         HtOnlineReportConOutputDto obj = cons.MapTo<HtOnlineReportConOutputDto>();
         obj.columnsInfo = lineList.ToList();
         obj.paramsInfo = paramList.ToList();
         // Search fields are the subset of columns whose QUERY_FLAG is 1.
-        obj.searchInfo = obj.columnsInfo.Where<HT_ONLINE_REPORT_CONLINEOutputDto>(p => p.QUERY_FLAG == 1).ToList();
+        obj.searchInfo = obj.columnsInfo.Where(p => p.QUERY_FLAG == 1).ToList();
 
         return new OperationResult(OperationResultType.Success, null, obj).ToAjaxResult(true);
     }
@@ -361,10 +361,10 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
             }
         }
 
-        HT_ONLINE_REPORT_CON reportcon = (await Get(dto.Id))!;
+        HT_ONLINE_REPORT_CON reportcon = await Get(dto.Id);
         Check.NotNull(reportcon, nameof(reportcon));
         //获取需要进行参数替换的参数
-        var conparams = HT_ONLINE_REPORT_CONPARAMLINEReponsitory.QueryAsNoTracking(x => x.REPORT_CODE == reportcon.Id).ToList();
+        var conparams = HT_ONLINE_REPORT_CONPARAMLINERepository.QueryAsNoTracking(x => x.REPORT_CODE == reportcon.Id).ToList();
         var param = dto.Params;
 
         //手动添加为空的树参数
@@ -407,10 +407,8 @@ public class ReportConApiService : OnlineApiService<HT_ONLINE_REPORT_CON, HT_ONL
 
         // recordCount is set by the paged query and gives the total before paging. The returned
         // list holds only the requested page.
-        PageData<dynamic> data = new PageData<dynamic>(dapper.GetListPagedFromSql<dynamic>(reportcon.REPORT_DATASQL,
+        return new PageData<dynamic>(dapper.GetListPagedFromSql<dynamic>(reportcon.REPORT_DATASQL,
         pageIndex, pageSize, out recordCount, strWhere, strOrder, dynamicParam), recordCount);
-
-        return data;
 
 
     }

@@ -68,13 +68,12 @@ namespace JalleLor.Application.Online.Report
             var list = GetOutputs(request);
             // Content carries the row count as a string, for example "12" for twelve rows, and
             // Data carries the rows.
-            var jsonList = new AjaxResult()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = list.Count().ToString(),
                 Data = list
             };
-            return jsonList;
         }
 
         #endregion

@@ -66,13 +66,12 @@ namespace JalleLor.Application.Online.Report
             var list = GetOutputs(request);
             // Content holds the row count as text, for example "3" for three rows, and Data holds
             // the rows themselves.
-            var jsonList = new AjaxResult()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = list.Count().ToString(),
                 Data = list
             };
-            return jsonList;
         }
 
         #endregion

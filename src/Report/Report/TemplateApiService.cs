@@ -94,8 +94,8 @@ namespace JalleLor.Application.Report.Report
             HT_REPORT_TEMPLATE data = Repository.QueryAsNoTracking(a => a.Id == Id).FirstOrDefault();
             if (data != null)
             {
-                var mystr = para.TEMPLATE_DESC.Split('.');
-                data.TEMPLATE_DESC = mystr[0];
+                var nameParts = para.TEMPLATE_DESC.Split('.');
+                data.TEMPLATE_DESC = nameParts[0];
                 data.TEMPLATE_PATH = data.Id + "-" + data.TEMPLATE_DESC + ".rdlx";
 
                 StringBuilder sb = new StringBuilder();
