@@ -260,13 +260,12 @@ namespace JalleLor.Application.Sys.SysModule
             CheckPageRequest(ref request);
             IQueryable<SYS_MODULEOutputDto> outputs = GetOutputs(request);
             // Content holds the row count as text, and Data holds the rows.
-            AjaxResult ajaxResult = new AjaxResult()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = outputs.Count().ToString(),
                 Data = outputs
             };
-            return ajaxResult;
         }
 
 
@@ -295,7 +294,7 @@ namespace JalleLor.Application.Sys.SysModule
                 whereSet = Repository.QueryAsNoTracking(a => a.M_BUTTON_FLAG == 0 && a.Stop_Flag == 0 && a.APP_PLATFORM == "SMART");
             }
 
-            var result= whereSet.OrderBy(m => m.Show_Order) .Select(m => new
+            return whereSet.OrderBy(m => m.Show_Order) .Select(m => new
             {
                 Id = m.Id,
                 key = m.Id,
@@ -325,9 +324,6 @@ namespace JalleLor.Application.Sys.SysModule
                 m_message_type=m.M_MESSAGE_TYPE,
                 m_message_url=m.M_MESSAGE_URL,
             }).ToList();
-
-
-            return result;
         }
 
 
@@ -363,10 +359,7 @@ namespace JalleLor.Application.Sys.SysModule
                 var fModules = new List<Module>();
 
                 var fModule = ModuleRepository.GetFirst(m => m.TreePath == fModuleId);
-                int fid2 = fModule.Id;
-
-
-                fModules = ModuleRepository.QueryAsNoTracking(a => a.ParentId == fid2).ToList();
+                fModules = ModuleRepository.QueryAsNoTracking(a => a.ParentId == fModule.Id).ToList();
                 if (fModules.Count() > 0)
                 {
                     foreach (var module in fModules)
@@ -463,10 +456,10 @@ namespace JalleLor.Application.Sys.SysModule
 
                 // Existing buttons under this parent whose ids are missing from the submitted list
                 // are treated as removed. Submitted items without an id are new.
-                var tempArray = Repository.QueryAsNoTracking(
+                var storedButtonIds = Repository.QueryAsNoTracking(
             m => m.M_PARENT.Equals(mParent)&&m.M_BUTTON_FLAG==1).Select(m => m.Id).ToArray();
                 var updateModuleIds = dtos.Where(a => a.M_PARENT == mParent && !string.IsNullOrWhiteSpace(a.Id)&&a.M_BUTTON_FLAG==1).Select(m => m.Id).ToArray();
-                var removeModuleIds = tempArray.Except(updateModuleIds).ToArray();
+                var removeModuleIds = storedButtonIds.Except(updateModuleIds).ToArray();
                 var insertModuleIds = dtos.Where(a => a.M_PARENT == mParent && string.IsNullOrWhiteSpace(a.Id)&&a.M_BUTTON_FLAG==1).Select(m => m.Id).ToArray();
                 // Role ids are read before the deletes below because the link rows of removed
                 // buttons are gone afterwards, and those roles still need their permissions
@@ -551,8 +544,8 @@ namespace JalleLor.Application.Sys.SysModule
                 if (mButtons != null && mButtons.Count > 0)
                 {
                     var mButtonIds = mButtons.Select(p => p.Id);
-                    var ajaxResult = await Repository.DeleteAsync(mButtons.ToArray());
-                    if (ajaxResult > 0)
+                    var deletedCount = await Repository.DeleteAsync(mButtons.ToArray());
+                    if (deletedCount > 0)
                     {
                         Expression<Func<SYS_MODULEROLE, bool>> predicate = null;
                         for (int i = 0; i < mButtonIds.Count() / 1000 + 1; i++)
@@ -568,10 +561,10 @@ namespace JalleLor.Application.Sys.SysModule
                         // Roles are refreshed only when some link rows were actually removed.
                         if (SysModuleRoleRepository.DeleteBatch(predicate) > 0)
                         {
-                            var ajaxResult2 = await UpdateRoleFModules(roleIds);
-                            if (ajaxResult2.Errored())
+                            var ajaxResult = await UpdateRoleFModules(roleIds);
+                            if (ajaxResult.Errored())
                             {
-                                return ajaxResult2;
+                                return ajaxResult;
                             }
                         }
                     }
@@ -597,8 +590,7 @@ namespace JalleLor.Application.Sys.SysModule
 
             // All entries are loaded once. The tree is then built in memory by recursion, one
             // level per depth of the menu.
-            var roles = GetModulesWithChecked(rootIds, checkedModuleIds, Repository.QueryAsNoTracking().ToList());
-            return roles;
+            return GetModulesWithChecked(rootIds, checkedModuleIds, Repository.QueryAsNoTracking().ToList());
         }
 
         /// <summary>
@@ -674,18 +666,18 @@ namespace JalleLor.Application.Sys.SysModule
 
             {
 
-                Expression<Func<Module, bool>> predicate2 = null;
+                Expression<Func<Module, bool>> fModulePredicate = null;
                 for (int i = 0; i < FModuleIds.Count / 1000 + 1; i++)
                 {
                     var keys = FModuleIds.Skip(i * 1000).Take(1000);
                     Expression<Func<Module, bool>> where = m => keys.Contains(m.TreePath);
-                    predicate2 = predicate2 == null ? where : predicate2.Or(where);
+                    fModulePredicate = fModulePredicate == null ? where : fModulePredicate.Or(where);
                 }
-                var moduleIds2 = ModuleRepository.QueryAsNoTracking(predicate2).Select(m => m.Id);
+                var fModuleKeys = ModuleRepository.QueryAsNoTracking(fModulePredicate).Select(m => m.Id);
                 // The function manager gets the Module ids for the whole requested selection, not
                 // only the added ones. It runs before any SYS_MODULEROLE row changes, so an error
                 // here returns before those rows are touched.
-                var ajaxResult = await _functionAuthorizationManager.SetRoleModules(dto.RoleId, moduleIds2.ToArray());
+                var ajaxResult = await _functionAuthorizationManager.SetRoleModules(dto.RoleId, fModuleKeys.ToArray());
                 if (ajaxResult.Error)
                 {
                     return ajaxResult.ToAjaxResult();

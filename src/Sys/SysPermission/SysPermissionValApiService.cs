@@ -166,11 +166,11 @@ namespace JalleLor.Application.Sys.SysPermission
             if (sysPermissionCon == null) { return new AjaxResult { Content = "未查询到业务权限配置主信息", Type = AjaxResultType.Error }; }
 
             //查询出扩展字段即配置的数据结构
-            var knxArr = SYS_PERMISSION_CONLINERepository.Query(a => a.CON_CODE == sysPermissionCon.Id).ToList();
-            if (knxArr.Count == 0) { return new AjaxResult { Content = "未查询到业务权限配置信息", Type = AjaxResultType.Error }; }
+            var conLines = SYS_PERMISSION_CONLINERepository.Query(a => a.CON_CODE == sysPermissionCon.Id).ToList();
+            if (conLines.Count == 0) { return new AjaxResult { Content = "未查询到业务权限配置信息", Type = AjaxResultType.Error }; }
 
             //找出key字段，用于查询
-            var keyCol = knxArr.FirstOrDefault(a => a.KEY_FLAG == 1)?.FIELD_CODE;
+            var keyCol = conLines.FirstOrDefault(a => a.KEY_FLAG == 1)?.FIELD_CODE;
             if (string.IsNullOrEmpty(keyCol)) { return new AjaxResult { Content = "未设置主键列", Type = AjaxResultType.Error }; }
 
             #region 拼装查询SQL
@@ -190,14 +190,14 @@ namespace JalleLor.Application.Sys.SysPermission
             var fields = "";
             var accessFieldBuilder = new StringBuilder();
             var accessKey = ""; //访问主键字段
-            foreach (var itemKnx in knxArr)
+            foreach (var conLine in conLines)
             {
-                var field = itemKnx.FIELD_CODE;
-                var label = itemKnx.FIELD_LABEL;
+                var field = conLine.FIELD_CODE;
+                var label = conLine.FIELD_LABEL;
                 // Each configured field is selected from alias t under its label, so the outer
                 // query and the grid see labels rather than raw column names.
                 accessFieldBuilder.AppendFormat($" t{"." }{field!} {label.Encapsulate()}, ");
-                if (itemKnx.KEY_FLAG == 1)
+                if (conLine.KEY_FLAG == 1)
                 {
                     accessKey = field;
                 }
@@ -223,31 +223,31 @@ namespace JalleLor.Application.Sys.SysPermission
             fields = accessFieldBuilder.ToString();
 
             //处理条件
-            var condivtionBuilder = new StringBuilder();
+            var conditionBuilder = new StringBuilder();
             var whereCondition = "";
             // A configured TABLE_WHERE completely replaces the default STOP_FLAG and soft-delete
             // filters.
             if (!string.IsNullOrEmpty(whereClause))
             {
-                condivtionBuilder.Append("\r\n");
-                condivtionBuilder.AppendFormat($" where " + whereClause);
+                conditionBuilder.Append("\r\n");
+                conditionBuilder.AppendFormat($" where " + whereClause);
             }
             else
             {
-                condivtionBuilder.Append("\r\n");
+                conditionBuilder.Append("\r\n");
                 Type entityType = efConvert.GetEntityType(tableName)!;
                 if (entityType != null && typeof(ISoftDeletable).IsAssignableFrom(entityType))
                 {
                     string isDelName = efConvert.GetColumnName(entityType, nameof(ISoftDeletable.DeletedTime));
-                    condivtionBuilder.AppendFormat($" where t.{isDelName} is null");
-                    condivtionBuilder.AppendFormat($"  and t.{nameof(SYS_PERMISSION_CON.Stop_Flag).ToUpper()}=0");
+                    conditionBuilder.AppendFormat($" where t.{isDelName} is null");
+                    conditionBuilder.AppendFormat($"  and t.{nameof(SYS_PERMISSION_CON.Stop_Flag).ToUpper()}=0");
                 }
                 else
                 {
-                    condivtionBuilder.AppendFormat($" where t.{nameof(SYS_PERMISSION_CON.Stop_Flag).ToUpper()}=0");
+                    conditionBuilder.AppendFormat($" where t.{nameof(SYS_PERMISSION_CON.Stop_Flag).ToUpper()}=0");
                 }
             }
-            whereCondition = condivtionBuilder.ToString();
+            whereCondition = conditionBuilder.ToString();
             
             //删除掉原始过滤方案中可能含有的pMaster和pMasterKey的过滤条件，第二方案中不用他们过滤了已经
             request.FilterGroup.Rules.Remove(request.FilterGroup.Rules.FirstOrDefault(r => r.Field == nameof(SYS_PERMISSION_VAL.P_MASTER)));
@@ -257,34 +257,34 @@ namespace JalleLor.Application.Sys.SysPermission
 
             //构造可能用户传入的查询条件条件
 
-            var vf = "";
+            var outerWhere = "";
             if (request != null && request.FilterGroup.Rules.Count > 0)//这个条件分页查询肯定会走
             {
-                var vfBuilder = new StringBuilder();
-                vfBuilder.Append("\r\n");
-                vfBuilder.Append("where (");
+                var outerWhereBuilder = new StringBuilder();
+                outerWhereBuilder.Append("\r\n");
+                outerWhereBuilder.Append("where (");
                 int index = 0;
                 foreach (var rule in request.FilterGroup.Rules)
                 {
-                    vfBuilder.Append("\r\n");
+                    outerWhereBuilder.Append("\r\n");
                     var op = rule.Operate.ToOperateSql();
                     // Rules after the first are joined with the group's AND/OR operator. Nested
                     // groups are not read.
-                    if (index != 0) { vfBuilder.Append( $" {request.FilterGroup.Operate.ToOperateCode()}"); } //第一次不用管
+                    if (index != 0) { outerWhereBuilder.Append( $" {request.FilterGroup.Operate.ToOperateCode()}"); } //第一次不用管
                     if (rule.Operate == FilterOperate.Contains)
                     {
                         // Contains wraps the value in % wildcards for LIKE. Quotes in values are
                         // doubled, and field names are stripped to letters, digits and
                         // underscores.
-                        vfBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '%{EscapeSqlValue(rule.Value)}%' ");
+                        outerWhereBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '%{EscapeSqlValue(rule.Value)}%' ");
                     }
                     else
                     {
-                        vfBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '{EscapeSqlValue(rule.Value)}' ");
+                        outerWhereBuilder.Append($" tt.{CleanFieldName(rule.Field)} {op} '{EscapeSqlValue(rule.Value)}' ");
                     }
                     index++;
                 }
-                vf = vfBuilder.Append(")").ToString();
+                outerWhere = outerWhereBuilder.Append(")").ToString();
             }
 
             #endregion
@@ -298,7 +298,7 @@ namespace JalleLor.Application.Sys.SysPermission
                 countSql = countSql.Replace("{SelectColumns_Inner}", fields);//include check column etc .below is table fields
                 countSql = countSql.Replace("{TableName}", tableName);
                 countSql = countSql.Replace("{WhereClause_Inner}", whereCondition);
-                countSql = countSql.Replace("{WhereClause_Outter}", vf);
+                countSql = countSql.Replace("{WhereClause_Outter}", outerWhere);
 
                 //构建分页请求参数
                 var pageSize = request.PageCondition.PageSize;
@@ -307,7 +307,7 @@ namespace JalleLor.Application.Sys.SysPermission
                 pagedSql = pagedSql.Replace("{SelectColumns_Inner}", fields);
                 pagedSql = pagedSql.Replace("{TableName}", tableName);
                 pagedSql = pagedSql.Replace("{WhereClause_Inner}", whereCondition);
-                pagedSql = pagedSql.Replace("{WhereClause_Outter}", vf);
+                pagedSql = pagedSql.Replace("{WhereClause_Outter}", outerWhere);
                 // Offset is computed from a 1-based page index; for example, page 3 with 20 rows
                 // per page gives 40.
                 pagedSql = pagedSql.Replace("{Offset}", ((pageIndex - 1) * pageSize).ToString());
@@ -336,15 +336,15 @@ namespace JalleLor.Application.Sys.SysPermission
                     // The outer filter is extended, not replaced, so the user's filters still
                     // apply to the checked rows. It tests tt.checked, the alias produced by the
                     // correlated "select 1" column.
-                    if (string.IsNullOrEmpty(vf)) { vf = " where "; }
-                    else { vf += " and "; }
-                    vf += " tt.checked=1 ";
+                    if (string.IsNullOrEmpty(outerWhere)) { outerWhere = " where "; }
+                    else { outerWhere += " and "; }
+                    outerWhere += " tt.checked=1 ";
 
                     sql = sql.Replace("{SelectColumns_Outter}", "tt.*");
                     sql = sql.Replace("{SelectColumns_Inner}", fields);
                     sql = sql.Replace("{TableName}", tableName);
                     sql = sql.Replace("{WhereClause_Inner}", whereCondition);
-                    sql = sql.Replace("{WhereClause_Outter}", vf);
+                    sql = sql.Replace("{WhereClause_Outter}", outerWhere);
                     using (var cn = DapperExecutor.GetDbConnection())
                     {
                         rowsAll = cn.Query(sql);
@@ -367,7 +367,7 @@ namespace JalleLor.Application.Sys.SysPermission
                 sql = sql.Replace("{SelectColumns_Inner}", fields);
                 sql = sql.Replace("{TableName}", tableName);
                 sql = sql.Replace("{WhereClause_Inner}", whereCondition);
-                sql = sql.Replace("{WhereClause_Outter}", vf);
+                sql = sql.Replace("{WhereClause_Outter}", outerWhere);
                 IEnumerable<dynamic>? rows;
                 using (var cn = DapperExecutor.GetDbConnection())
                 {

@@ -41,14 +41,12 @@ namespace JalleLor.Application.System.Button
             var outdata = GetOutputs(request);
 
             // Content holds the number of rows as text, and Data holds the rows themselves.
-            AjaxResult result = new()
+            return new AjaxResult()
             {
                 Type = AjaxResultType.Success,
                 Content = outdata.Count().ToString(),
                 Data = outdata
             };
-
-            return result;
         }
     }
 }

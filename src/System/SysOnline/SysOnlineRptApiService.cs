@@ -83,20 +83,20 @@ namespace JalleLor.Application.System.SysOnline
         public virtual SysOnlineRptOutputDto RefreshOnline()
         {
             var result = new SysOnlineRptOutputDto();
-            var bsl = sysOnlineRepository.QueryAsNoTracking(p => p.MODULE_LAST_ID != null).ToList(); // 全部用户
+            var onlineRows = sysOnlineRepository.QueryAsNoTracking(p => p.MODULE_LAST_ID != null).ToList(); // 全部用户
             var userModuleList = new List<JalleLor.System.SysOnline.Entities.SYS_ONLINE>();
 
-            foreach (var item in bsl)
+            foreach (var item in onlineRows)
             {
                 // Each user keeps one row: the one with the latest LastUpdatedTime, a row with a
                 // time beating one without, and with both times null, the later LOGIN_TIME. Rows
                 // tied on these keep the first one read.
-                var tmp = userModuleList.FirstOrDefault(p => p.USER_ID == item.USER_ID);
-                if (tmp != null)
+                var kept = userModuleList.FirstOrDefault(p => p.USER_ID == item.USER_ID);
+                if (kept != null)
                 {
-                    if (item.LastUpdatedTime > tmp.LastUpdatedTime || (item.LastUpdatedTime != null && tmp.LastUpdatedTime == null) || (item.LastUpdatedTime == null && tmp.LastUpdatedTime == null && item.LOGIN_TIME > tmp.LOGIN_TIME))
+                    if (item.LastUpdatedTime > kept.LastUpdatedTime || (item.LastUpdatedTime != null && kept.LastUpdatedTime == null) || (item.LastUpdatedTime == null && kept.LastUpdatedTime == null && item.LOGIN_TIME > kept.LOGIN_TIME))
                     {
-                        userModuleList.Remove(tmp);
+                        userModuleList.Remove(kept);
                         userModuleList.Add(item);
                     }
                 }
@@ -177,10 +177,10 @@ namespace JalleLor.Application.System.SysOnline
                 .OrderByDescending(p => p.count);
             // Trend data groups by first-level module and date; the "all" series below sums these
             // per date, and days with no rows are left out, not shown as zero.
-            var Typerpt = rptEventList.GroupBy(p => new { p.MODULE_FIRST_ID, p.MODULE_FIRST_NAME, p.REPORT_DATE })
+            var firstModuleRpt = rptEventList.GroupBy(p => new { p.MODULE_FIRST_ID, p.MODULE_FIRST_NAME, p.REPORT_DATE })
                 .Select(group => new { group.Key.MODULE_FIRST_ID, group.Key.MODULE_FIRST_NAME, group.Key.REPORT_DATE, count = group.Sum(p => p.count) })
                 .OrderBy(p => p.REPORT_DATE);
-            var hisFirstModuleCount = Typerpt.GroupBy(p => new { p.MODULE_FIRST_ID, p.MODULE_FIRST_NAME })
+            var hisFirstModuleCount = firstModuleRpt.GroupBy(p => new { p.MODULE_FIRST_ID, p.MODULE_FIRST_NAME })
                 .Select(group => new { group.Key.MODULE_FIRST_ID, group.Key.MODULE_FIRST_NAME, count = group.Sum(p => p.count) })
                 .OrderByDescending(p => p.count);
 
@@ -191,13 +191,13 @@ namespace JalleLor.Application.System.SysOnline
             result.Trend = g2List;
 
             // 浏览数趋势
-            List<G2Data> g2AllList = Typerpt.GroupBy(p => p.REPORT_DATE).Select(p => new G2Data() { x = p.Key.ToString("yyyy-MM-dd"), y = p.Sum(a => a.count) }).ToList();
+            List<G2Data> g2AllList = firstModuleRpt.GroupBy(p => p.REPORT_DATE).Select(p => new G2Data() { x = p.Key.ToString("yyyy-MM-dd"), y = p.Sum(a => a.count) }).ToList();
             // "all" is added first, and module ids are added only when not yet present. If a
             // first-level and a last-level module share an id, the first-level series wins.
             result.TrendDic.Add("all", g2AllList);
             foreach (var item in hisFirstModuleCount) // 一级模块浏览趋势
             {
-                var g2ItemList = Typerpt.Where(p => p.MODULE_FIRST_ID == item.MODULE_FIRST_ID).Select(p => new G2Data() { x = p.REPORT_DATE.ToString("yyyy-MM-dd"), y = p.count }).ToList();
+                var g2ItemList = firstModuleRpt.Where(p => p.MODULE_FIRST_ID == item.MODULE_FIRST_ID).Select(p => new G2Data() { x = p.REPORT_DATE.ToString("yyyy-MM-dd"), y = p.count }).ToList();
                 if (!result.TrendDic.ContainsKey(item.MODULE_FIRST_ID))
                 {
                     result.TrendDic.Add(item.MODULE_FIRST_ID, g2ItemList);

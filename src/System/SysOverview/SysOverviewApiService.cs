@@ -60,8 +60,7 @@ namespace JalleLor.Application.System.SysOverview
         {
             // The job list is returned as untyped objects, so the shape the task service sends
             // passes straight through to the caller.
-            var result = await defaultHttpService.Get<object[]>($"{url}TaskBackGround/GetJobs", true);
-            return result;
+            return await defaultHttpService.Get<object[]>($"{url}TaskBackGround/GetJobs", true);
         }
 
         /// <summary>
@@ -75,8 +74,7 @@ namespace JalleLor.Application.System.SysOverview
         {
             // Query values are URL-encoded, so a task or group name containing '&' or '=' stays one
             // parameter.
-            var result = await defaultHttpService.Post<TaskHistory[]>($"{url}TaskBackGround/GetRunLog?taskName={Uri.EscapeDataString(taskParams.taskName ?? "")}&groupName={Uri.EscapeDataString(taskParams.groupName ?? "")}&page={taskParams.page}", null, true);
-            return result;
+            return await defaultHttpService.Post<TaskHistory[]>($"{url}TaskBackGround/GetRunLog?taskName={Uri.EscapeDataString(taskParams.taskName ?? "")}&groupName={Uri.EscapeDataString(taskParams.groupName ?? "")}&page={taskParams.page}", null, true);
         }
 
         /// <summary>
@@ -133,8 +131,7 @@ namespace JalleLor.Application.System.SysOverview
                 // Wait returns false once waitTime milliseconds pass without a connection, which
                 // counts as unreachable. Disposing the client when the method exits drops the
                 // pending attempt.
-                bool connecting = client.ConnectAsync(ipString, port).Wait(waitTime);
-                return connecting;
+                return client.ConnectAsync(ipString, port).Wait(waitTime);
             }
             catch (Exception e)
             {

@@ -241,7 +241,7 @@ namespace JalleLor.Application.System.SysSettingExtend
             JObject config,
             string[] queryParams = null,
             Func<SYS_SETTINGS_EXT_CON, JObject> procData = null,
-            Func<SYS_SETTINGS_EXT_CON[], List<SYS_SETTINGS_EXT_CON>, SYS_SETTINGS_EXT_CON[]> procResut = null,
+            Func<SYS_SETTINGS_EXT_CON[], List<SYS_SETTINGS_EXT_CON>, SYS_SETTINGS_EXT_CON[]> procResult = null,
             bool upStatus = true,
             string syncTitle = null
             )
@@ -284,9 +284,9 @@ namespace JalleLor.Application.System.SysSettingExtend
             }
             // The hook can swap in a different set of rows before they are saved, such as the
             // merged default rows.
-            if (procResut != null)
+            if (procResult != null)
             {
-                settingsArr = procResut(settingsArr, succeedList);
+                settingsArr = procResult(settingsArr, succeedList);
             }
             // Rows, logs and the commit happen once after the loop, so a failing target never
             // stops the others from being logged.
@@ -294,8 +294,8 @@ namespace JalleLor.Application.System.SysSettingExtend
             LogRepository.Insert(syncLogList.ToArray());
             Repository.UnitOfWork.Commit();
             var ajaxR = new AjaxResult();
-            var ajaxRFriList = ajaxRList.Where(x => x.Type == AjaxResultType.Error).ToList();
-            var successCount = ajaxRList.Count - ajaxRFriList.Count;
+            var failedResults = ajaxRList.Where(x => x.Type == AjaxResultType.Error).ToList();
+            var successCount = ajaxRList.Count - failedResults.Count;
             // An empty selection gives Info with "no external system to sync" rather than Success.
             if (ajaxRList.Count > 0)
             {
@@ -307,8 +307,8 @@ namespace JalleLor.Application.System.SysSettingExtend
                     {
                         ajaxR.Type = AjaxResultType.Info;
                         ajaxR.Content = $"{successCount}个配置同步成功,"
-                        + $"{ajaxRFriList.Count}个配置同步失败;" +
-                        $"失败原因:{string.Join(",", ajaxRFriList.Select(x => x.Content))}";
+                        + $"{failedResults.Count}个配置同步失败;" +
+                        $"失败原因:{string.Join(",", failedResults.Select(x => x.Content))}";
                     }
                     else
                     {
@@ -320,7 +320,7 @@ namespace JalleLor.Application.System.SysSettingExtend
                 {
                     ajaxR.Type = AjaxResultType.Error;
                     ajaxR.Content = $"同步失败;" +
-                        $"失败原因:{string.Join(",", ajaxRFriList.Select(x => x.Content))}";
+                        $"失败原因:{string.Join(",", failedResults.Select(x => x.Content))}";
                 }
             }
             else
@@ -379,11 +379,10 @@ namespace JalleLor.Application.System.SysSettingExtend
             }
             // Groups in memory. A group with no DEFAULT_FLAG == 1 row yields null, and only the
             // first flagged row counts.
-            var groupDF = query.AsEnumerable()
+            return query.AsEnumerable()
                 .GroupBy(x => x.S_GROUP_CODE)
                 .Select(x => (x.Key, x.FirstOrDefault(a => a.DEFAULT_FLAG == 1)))
                 .ToArray();
-            return groupDF;
         }
 
         private Func<SYS_SETTINGS_EXT_CON, SYS_SETTINGS_EXT_CON> GetDefaultConfig((string, SYS_SETTINGS_EXT_CON)[] groups)
@@ -421,14 +420,14 @@ namespace JalleLor.Application.System.SysSettingExtend
             // Called on the shared config object once per item, so every target system sees the
             // same converted object. Any change this makes to obj is also visible to later items.
             settingsHelper.ConvertConnStringToIPs(obj);
-            var tu_arr = JObject.Parse(Encoding.UTF8.GetString(sVal));
+            var targetSettings = JObject.Parse(Encoding.UTF8.GetString(sVal));
             foreach (var path in paths)
             {
                 // When the target's stored settings already contain the path, the incoming section
                 // replaces it as a whole and the special cases below are skipped.
-                if (tu_arr.SelectToken(path) != null)
+                if (targetSettings.SelectToken(path) != null)
                 {
-                    tu_arr.SelectToken(path).Replace(obj.SelectToken(path));
+                    targetSettings.SelectToken(path).Replace(obj.SelectToken(path));
                     continue;
                 }
                 
@@ -438,11 +437,11 @@ namespace JalleLor.Application.System.SysSettingExtend
                 // the service name fixed to "Default".
                 if (path == "OSharp.DbContexts.Default") {
                     var jsonpath = "opcNetDemoConfig.DataSourceValue";
-                    if (tu_arr.SelectToken(jsonpath) != null)
+                    if (targetSettings.SelectToken(jsonpath) != null)
                     {
                         var labelSource = obj.SelectToken(path);
-                        var nowLblOjb = labelSource.SelectToken("ConnectionString");
-                        var nowLbl = JToken.Parse(settingsHelper.ReplaceDbConfigLabel(nowLblOjb.ToString(),
+                        var nowLblObj = labelSource.SelectToken("ConnectionString");
+                        var nowLbl = JToken.Parse(settingsHelper.ReplaceDbConfigLabel(nowLblObj.ToString(),
                                                                                 "DataSourceHost",
                                                                                 "DataSourcePort",
                                                                                 "Database",
@@ -453,7 +452,7 @@ namespace JalleLor.Application.System.SysSettingExtend
 
                         nowLbl["DataSourceType"] = labelSource["DatabaseType"];
                         nowLbl["DataSourceServiceName"] = "Default";
-                        tu_arr.SelectToken(jsonpath).Replace(nowLbl);
+                        targetSettings.SelectToken(jsonpath).Replace(nowLbl);
                     }
                 }
 
@@ -462,25 +461,25 @@ namespace JalleLor.Application.System.SysSettingExtend
                     var labelSource = obj.SelectToken(path);
                     // Splits "host:port" on ':' and reads both halves, so a Configuration value
                     // with no colon throws here. The options after the first comma are left out.
-                    var Configuration = ((string)labelSource.SelectToken("Configuration")).Split(',')[0].Split(":");
-                    labelSource["RedisHost"] = Configuration[0];
-                    labelSource["RedisPort"] = Configuration[1];
+                    var hostPort = ((string)labelSource.SelectToken("Configuration")).Split(',')[0].Split(":");
+                    labelSource["RedisHost"] = hostPort[0];
+                    labelSource["RedisPort"] = hostPort[1];
 
                     var redisJsonPath = "opcNetServiceConfig.RedisConfigValue";
-                    var redisJsonPath2 = "RedisConfigValue";
+                    var rootRedisJsonPath = "RedisConfigValue";
                     // The nested Redis path is tried first, then the top-level one. Only the first
                     // match is replaced.
-                    if (tu_arr.SelectToken(redisJsonPath) != null)
+                    if (targetSettings.SelectToken(redisJsonPath) != null)
                     {
-                        tu_arr.SelectToken(redisJsonPath).Replace(labelSource);
+                        targetSettings.SelectToken(redisJsonPath).Replace(labelSource);
                     }
-                    else if (tu_arr.SelectToken(redisJsonPath2) != null)
+                    else if (targetSettings.SelectToken(rootRedisJsonPath) != null)
                     {
-                        tu_arr.SelectToken(redisJsonPath2).Replace(labelSource);
+                        targetSettings.SelectToken(rootRedisJsonPath).Replace(labelSource);
                     }
                 }
             }
-            return Encoding.UTF8.GetBytes(tu_arr.ToString());
+            return Encoding.UTF8.GetBytes(targetSettings.ToString());
         }
     }
 }

@@ -213,7 +213,7 @@ namespace JalleLor.Application.Sys.Smart.SysUpgradePackage
                 //修改记录状态
                 packageInfo.PUBLISH_FLAG = publishFlag_published;
                 //将同应用、同平台其他已发布版本下架
-                await Repository.UpdateBatchAsync(a => a.APP_ID == packageInfo.APP_ID && a.PACKAGE_PLATFORM == packageInfo.PACKAGE_PLATFORM && a.PUBLISH_FLAG == 1 && a.Id != packageInfo.Id, a => new HT_SMART_SYS_UPGRADEPACKAGE { PUBLISH_FLAG = publishFlag_offered });
+                await Repository.UpdateBatchAsync(a => a.APP_ID == packageInfo.APP_ID && a.PACKAGE_PLATFORM == packageInfo.PACKAGE_PLATFORM && a.PUBLISH_FLAG == publishFlag_published && a.Id != packageInfo.Id, a => new HT_SMART_SYS_UPGRADEPACKAGE { PUBLISH_FLAG = publishFlag_offered });
                 //拼装下载地址
                 if (packageInfo.DOWNLOAD_URL.Contains("Temp"))
                 {
