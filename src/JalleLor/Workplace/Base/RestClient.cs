@@ -66,7 +66,7 @@ namespace JalleLor.Workplace.Base
         public string Put(string data, string uri)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}", BaseUri, uri));//根据传入的URL排序创建请求
-            byte[] arr = (byte[])Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
+            byte[] arr = Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
             request.Method = "PUT";
             if (!string.IsNullOrEmpty(token))
             {
@@ -80,7 +80,7 @@ namespace JalleLor.Workplace.Base
             writer.Write(arr, 0, arr.Length);
             writer.Close();
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();//返回响应，用StreamReader读取响应流的内容
-            StreamReader sr = new StreamReader(response.GetResponseStream(), global::System.Text.Encoding.UTF8);
+            StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
             string result = sr.ReadToEnd();
             sr.Close();
             response.Close();
@@ -89,7 +89,7 @@ namespace JalleLor.Workplace.Base
         public string Delete(string data, string uri)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}", BaseUri, uri));//根据传入的URL排序创建请求
-            byte[] arr = (byte[])Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
+            byte[] arr = Encoding.GetEncoding("UTF-8").GetBytes(data);//用UTF-8的方式，把传入的参数转成二进制数据
             request.Method = "DELETE";
             if (!string.IsNullOrEmpty(token))
             {

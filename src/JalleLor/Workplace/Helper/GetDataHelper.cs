@@ -11,7 +11,7 @@ namespace JalleLor.Workplace.Helper
 {
     public class GetDataHelper
     {
-        public RestClient _ProjectFlowMangement10WebApi;
+        public RestClient _restClient;
 
         private string token;
         public GetDataHelper(HttpContext httpContext)
@@ -35,9 +35,9 @@ namespace JalleLor.Workplace.Helper
                 {
                     smartUrl = config["smartUrls"];
                 }
-                _ProjectFlowMangement10WebApi = new RestClient(smartUrl, token);
+                _restClient = new RestClient(smartUrl, token);
                 string postData = JsonConvert.SerializeObject(qp);
-                return JsonConvert.DeserializeObject<JObject>(_ProjectFlowMangement10WebApi.Post(postData, url));
+                return JsonConvert.DeserializeObject<JObject>(_restClient.Post(postData, url));
 
             }
             catch (Exception ex)
@@ -60,8 +60,8 @@ namespace JalleLor.Workplace.Helper
                 {
                     strUrl = config["smartUrls"];
                 }
-                _ProjectFlowMangement10WebApi = new RestClient(strUrl, token);
-                return JsonConvert.DeserializeObject<JObject>(_ProjectFlowMangement10WebApi.Get(url));
+                _restClient = new RestClient(strUrl, token);
+                return JsonConvert.DeserializeObject<JObject>(_restClient.Get(url));
             }
             catch (Exception ex)
             {
